@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace YambDesktop.Controls;
+
+/// <summary>
+/// Interaction logic for UserControl1.xaml
+/// </summary>
+public partial class UserControl1 : UserControl
+{
+    /// <summary>
+    /// InitializeComponent is not called, so the XAML content never loads.
+    /// </summary>
+    public UserControl1()
+    {
+    }
+}
