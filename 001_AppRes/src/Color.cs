@@ -1,4 +1,3 @@
-using AppRes.Colors;
 
 namespace AppRes
 {

@@ -19,7 +19,7 @@ namespace Businnes
         public static int OtvorenePartije()
         {
             // Only games not yet started count, since those still have a free slot to join.
-            return GlobalCache.Instance.Games.Count(g => g.Status == GameStatuses.NotStarted);
+            return GlobalCache.Instance.Games.Count(g => g.Status == GameStatuses.Waiting);
         }
 
         public static int OnlineIgraci()

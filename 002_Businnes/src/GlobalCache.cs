@@ -102,7 +102,7 @@ namespace Businnes
             int stvarnaZadnja = igra.Verzija + 1;
             igra.Verzija = verzija;
             if (igra.Verzija > stvarnaZadnja && stvarnaZadnja > 1)
-                Instance.SomethingRefresh(RefreshEventTyp.VratiNePravilnuVerziju, gameId);
+                Instance.SomethingRefresh(RefreshEventTyp.PartijaZaostala, gameId);
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace Businnes
             }
         }
 
-        public void InternalgRefresh(InternalEventTyp internalTyp, object ContextObject)
+        public void InternalgRefresh(InternalEventTyp internalTyp, object ContextObject = null)
         {
             var h = InternalChanged;
             if (h != null)
@@ -248,7 +248,7 @@ namespace Businnes
                     case RefreshEventTyp.AllPlayers:
                         AllPlayers(sender);
                         break;
-                    case RefreshEventTyp.GameStatusChanged:
+                    case RefreshEventTyp.GameStatusChenged:
                         if (GameStatusChanged(sender))
                             Instance.InternalgRefresh(InternalEventTyp.GameStatusChanged, sender);
                         break;
@@ -256,30 +256,30 @@ namespace Businnes
                         ProtivnikInOneGameAdded(sender);
                         Instance.InternalgRefresh(InternalEventTyp.ProtivnikInOneGameAdded, sender);
                         break;
-                    case RefreshEventTyp.PlayerRemovedFromGame:
+                    case RefreshEventTyp.RemovePlayerFromGame:
                         RemovePlayerFromGame(sender);
-                        Instance.InternalgRefresh(InternalEventTyp.PlayerRemovedFromGame, sender);
+                        Instance.InternalgRefresh(InternalEventTyp.RemovePlayerFromGame, sender);
                         break;
-                    case RefreshEventTyp.GameLocalStatusChanged:
+                    case RefreshEventTyp.GameLocalStatusChenged:
                         GameLocalStatusChanged(sender);
                         break;
-                    case RefreshEventTyp.PlayersPoReduChange:
+                    case RefreshEventTyp.PlayersPoReduChanged:
                         if (PlayersPoReduChanged(sender))
-                            Instance.InternalgRefresh(InternalEventTyp.PlayersPoReduChange, sender);
+                            Instance.InternalgRefresh(InternalEventTyp.PlayersPoReduChanged, sender);
                         break;
                     case RefreshEventTyp.NewGameAdded:
                         if (NewGameAdded(sender) != null)
                             Instance.InternalgRefresh(InternalEventTyp.NewGameAdded, sender);
                         break;
-                    case RefreshEventTyp.RefreshTokenNumber:
+                    case RefreshEventTyp.TokenNumberChanged:
                         if (RefreshTokenNumber(sender))
-                            Instance.InternalgRefresh(InternalEventTyp.RefreshTokenNumber, sender);
+                            Instance.InternalgRefresh(InternalEventTyp.TokenNumberChanged, sender);
                         break;
                     case RefreshEventTyp.PramionToChanged:
                         if (PramionToChanged(sender))
                             Instance.InternalgRefresh(InternalEventTyp.PramionToChanged, sender);
                         break;
-                    case RefreshEventTyp.SentPlayerStatusOnline:
+                    case RefreshEventTyp.AddOnePlayer:
                         {
                             Player player = (Player)sender;
                             // The favourite's online flag is updated whether or not the player is
@@ -294,17 +294,17 @@ namespace Businnes
                                 PrimijeniCekanje(player);
                                 UiSync.NaUiNiti(() => Instance.Players.Add(player));
                             }
-                            Instance.InternalgRefresh(InternalEventTyp.SentPlayerStatusOnline, sender);
+                            Instance.InternalgRefresh(InternalEventTyp.AddOnePlayer, sender);
                             break;
                         }
-                    case RefreshEventTyp.SentPlayerStatusOffline:
+                    case RefreshEventTyp.RemoveOnePlayer:
                         {
                             int playerId = (int)sender;
                             PostaviOnlineFavoritu(playerId, false);
                             var zaUklanjanje = Instance.SnimakIgraca().FirstOrDefault(p => p.PlayerId == playerId);
                             if (zaUklanjanje != null)
                                 UiSync.NaUiNiti(() => Instance.Players.Remove(zaUklanjanje));
-                            Instance.InternalgRefresh(InternalEventTyp.SentPlayerStatusOffline, sender);
+                            Instance.InternalgRefresh(InternalEventTyp.RemoveOnePlayer, sender);
                             break;
                         }
                     case RefreshEventTyp.AvatarChanged:
@@ -469,7 +469,7 @@ namespace Businnes
             {
                 Instance.Players.Clear();
                 foreach (var player in primljeni) Instance.Players.Add(player);
-                Instance.InternalgRefresh(InternalEventTyp.AllPlayers, primljeni);
+                Instance.InternalgRefresh(InternalEventTyp.SpisakIgracaOsvjezen, primljeni);
             });
         }
 
@@ -657,14 +657,14 @@ namespace Businnes
                         var igrac = PlayerService.IzMete(meta) ?? PlayerService.GetPlayerSafe(playerId);
                         g.AddProtvnik(igrac, poRedu, Instance.LoggedUser.PlayerId);
                     }
-                    // A meta entry is added only once per player. A new one starts as Pozvan with
+                    // A meta entry is added only once per player. A new one starts as Waiting with
                     // the pushed seat order, which overwrites the seat order of a supplied entry.
                     if (g.MetaDateListaProtivnika != null
                         && !g.MetaDateListaProtivnika.Any(p => p.PlayerId == playerId))
                     {
                         var noviMeta = meta ?? new GameHasPlayer { PlayerId = playerId };
                         noviMeta.PoReduIgrac = poRedu;
-                        noviMeta.LocalStatus = GameLocalStatuses.Pozvan;
+                        noviMeta.LocalStatus = GameLocalStatuses.Waiting;
                         g.MetaDateListaProtivnika.Add(noviMeta);
                     }
                     break;
@@ -689,10 +689,10 @@ namespace Businnes
                     bool zaMene = Instance.LoggedUser != null && g.IgracJeUIgri(Instance.LoggedUser.PlayerId);
                     // A started game becomes MyGame only if the logged user plays in it and no
                     // game is current; an existing MyGame is never replaced here.
-                    if (newStatus == GameStatuses.ZapocetaPartija && zaMene && Instance.MyGame == null)
+                    if (newStatus == GameStatuses.UToku && zaMene && Instance.MyGame == null)
                         Instance.MyGame = g;
                     // Any finished status clears MyGame, but only when MyGame is this game.
-                    if (newStatus == GameStatuses.Odigrana || newStatus == GameStatuses.Pobjeda || newStatus == GameStatuses.Poraz)
+                    if (newStatus == GameStatuses.Zavrseno || newStatus == GameStatuses.Prekinuta || newStatus == GameStatuses.Obisana)
                     {
                         if (Instance.MyGame != null && Instance.MyGame.GameId == gameId)
                             Instance.MyGame = null;

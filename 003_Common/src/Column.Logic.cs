@@ -302,7 +302,7 @@ namespace Common
                         }
                     break;
                 case ColumnTyps.OdozgoIodozdo:
-                        if (!IsEmpty(RowTyps.maksimum) && !IsEmpty(RowTyps.minimum))
+                        if (!IsEmpty(RowTyps.minimum) && !IsEmpty(RowTyps.skala))
                         {
                             status = true;
                         }
@@ -418,7 +418,7 @@ namespace Common
                     value = 66;
                     break;
                 case RowTyps.triling:
-                    value = 39;
+                    value = 18 + 20;
                     break;
                 case RowTyps.full:
                     value = 25 + 30 + 3;

@@ -4,7 +4,7 @@ namespace Common
     public class ColumnDefinition(){
         public ColumnTyps columnTyps {get;set;}
         [JsonIgnore]
-        public string Name { get => Lokalizacija.GetString(nameof(Columns.Column)+columnTyps.ToString()); }
+        public string Name { get => Lokalizacija.GetString(nameof(Column)+columnTyps.ToString()); }
         [JsonIgnore]
         public string ColumnGeometry { get => Lokalizacija.GetGeometry(columnTyps.ToString()); }
     }

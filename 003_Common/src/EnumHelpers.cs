@@ -82,7 +82,11 @@ public enum InternalEventTyp
     RemoveOnePlayer = 13,
     PlayersPoReduChanged = 14,
     LobiNapredak = 15,
-    SpisakIgracaOsvjezen = 16
+    SpisakIgracaOsvjezen = 16,
+    OnConected = 17,
+    ServerSignalRHub = 18,
+    OnFavoritesLoaded = 19,
+    OnPlayerResolved = 20
 }
 
 public enum MessageTyp

@@ -91,7 +91,7 @@ public class Game : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// The first two combinations and the columns up to Maksimuma are always enabled. The rest need
+    /// The first two combinations and the columns up to Maksimumi are always enabled. The rest need
     /// at least one of the three flags. Only the first combination's columns are touched.
     /// </summary>
     public void SetIsEnabledOfKombinacije(bool isPramion, bool isAdmin, bool isFriend)
@@ -100,7 +100,7 @@ public class Game : INotifyPropertyChanged
             item.IsEnabled = item.Name <= KombinacijaName.Kombinacija_2 || isPramion || isFriend || isAdmin;
 
         foreach (var item in KombinacijeKolona.MVVMKombinacije[0].ListKolona)
-            item.IsEnabled = item.columnTyps <= ColumnTyps.Maksimuma || isPramion || isFriend || isAdmin;
+            item.IsEnabled = item.columnTyps <= ColumnTyps.Maksimumi || isPramion || isFriend || isAdmin;
     }
     //
     #endregion Kombinacije

@@ -203,7 +203,7 @@ namespace Businnes.Bot
             // guaranteed.
             p.Owner= GlobalCache.Instance.LoggedUser; ;
             p.OwnerId = GlobalCache.Instance.LoggedUser.PlayerId;
-            p.Status = GameStatuses.CekaSePostavka;
+            p.Status = GameStatuses.Waiting;
             p.AddMyTiket(GlobalCache.Instance.LoggedUser, 1);
           
             p.SetSelektovanaKombinacija((KombinacijaName)v.Kombinacija);
@@ -228,11 +228,11 @@ namespace Businnes.Bot
             // koja još čeka postavku
             var game = GlobalCache.Instance.SnimakPartija().FirstOrDefault(g => g.GameId == p.GameId)
                     ?? GlobalCache.Instance.SnimakPartija()
-                        .Where(g => g.OwnerId == GlobalCache.Instance.LoggedUser.PlayerId && g.Status == GameStatuses.CekaSePostavka)
+                        .Where(g => g.OwnerId == GlobalCache.Instance.LoggedUser.PlayerId && g.Status == GameStatuses.Waiting)
                         .OrderByDescending(g => g.GameId).FirstOrDefault();
             // The ready status is set only on a game that was found. Null goes back to Vrti, which
             // exits with code 3.
-            if (game != null) await Facade.Facade.Instance.SetGameLocalStatus(GameLocalStatuses.SpremanZaStart, game.GameId);
+            if (game != null) await Facade.Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Waiting, game.GameId);
             return game;
         }
 
@@ -246,7 +246,7 @@ namespace Businnes.Bot
 
                 // partija se traži po nadimku vlasnika
                 var game = GlobalCache.Instance.SnimakPartija().FirstOrDefault(g =>
-                    g.Status == GameStatuses.CekaSePostavka &&
+                    g.Status == GameStatuses.Waiting &&
                     string.Equals(g.Owner?.NickName, arg.Vlasnik, StringComparison.OrdinalIgnoreCase));
 
                 if (game != null)
@@ -262,7 +262,7 @@ namespace Businnes.Bot
                     // returning.
                     if (game.MyTiket != null)
                     {
-                        await Facade.Facade.Instance.SetGameLocalStatus(GameLocalStatuses.SpremanZaStart, game.GameId);
+                        await Facade.Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Waiting, game.GameId);
                         return game;
                     }
                 }
@@ -304,10 +304,10 @@ namespace Businnes.Bot
 
             while ((DateTime.UtcNow - pocetak).TotalSeconds < rokSekundi)
             {
-                // A finished game and both interrupted statuses all end play without an error
+                // A finished, an interrupted or a deleted game ends play without an error
                 // line.
-                if (partija.Status == GameStatuses.Zakljucena || partija.Status == GameStatuses.PrekinutaIgraSeTrece
-                    || partija.Status == GameStatuses.PrekinutaIgraSeIstina)
+                if (partija.Status == GameStatuses.Zavrseno || partija.Status == GameStatuses.Prekinuta
+                    || partija.Status == GameStatuses.Obisana)
                     return;
 
                 if (partija.MyTiket == null) { okruzenje.Ispisi($"ERROR|bot|Nemam listić u partiji {partija.GameId} (odigrano {odigranoPoteza})."); return; }
@@ -406,9 +406,9 @@ namespace Businnes.Bot
             // server, and the loop tests that value on the next pass.
             for (int j = 0; j < 30; j++)
             {
-                if (partija.Status == GameStatuses.Zakljucena
-                    || partija.Status == GameStatuses.PrekinutaIgraSeTrece
-                    || partija.Status == GameStatuses.PrekinutaIgraSeIstina)
+                if (partija.Status == GameStatuses.Zavrseno
+                    || partija.Status == GameStatuses.Prekinuta
+                    || partija.Status == GameStatuses.Obisana)
                     return;
                 await Task.Delay(500);
 
@@ -491,7 +491,7 @@ namespace Businnes.Bot
                 // These are set inside the UI-thread lambda and read after it, to confirm the
                 // announcement.
                 Column najavljenaKolona = null;
-                RowTyps najavljeniRed = RowTyps.None;
+                RowTyps najavljeniRed = default;
 
                 // Deciding, locking dice, rolling and clicking all run together on the UI thread.
                 var ishod = await sto.NaUiNiti(() =>
@@ -509,7 +509,7 @@ namespace Businnes.Bot
                     string podatak="Bot." + arg.Nick;
                     Dnevnik.Dij(podatak, $"korak {korak}: bacanja={sto.Kockice.BrojBacanja} odluka={odluka.Akcija} {odluka.Kolona?.Typ}/{odluka.Red}");
 
-                    if (odluka.Akcija == BotAkcija.Zadrzi)
+                    if (odluka.Akcija == BotAkcija.Bacaj)
                     {
                         // Dice are locked before the roll check, so the roll uses the chosen
                         // holds.
@@ -610,13 +610,13 @@ namespace Businnes.Bot
             }
 
             // Six steps without a write: the remaining open columns are logged, excluding
-            // NU_UKUPNO, and the move fails.
+            // Sume, and the move fails.
             await sto.NaUiNiti(() =>
             {
                 // dijagnostika: koje su kolone još otvorene
                 var t = sto.Tiket();
                 string otvorene = t == null ? "?" : string.Join(",",
-                    t.columns.Where(c => c.Typ != ColumnTyps.NU_UKUPNO && !c.IsEnd())
+                    t.columns.Where(c => c.Typ != ColumnTyps.Sume && !c.IsEnd())
                              .Select(c => c.Typ.ToString()));
                 Dnevnik.Poruka("BotJezgro", $"nema legalnog polja: bacanja={sto.Kockice.BrojBacanja}" +
                     $" rucno={sto.Kockice.IsRucnoBacanje} otvorene=[{otvorene}]");
@@ -632,7 +632,7 @@ namespace Businnes.Bot
         private BotOdluka MozdaOdlukaNadPrijedlogom(IBotSto sto, Game partija, BotOdluka odluka, int korak)
         {
             // The decision is returned unchanged outside pair games and for hold decisions.
-            if (partija == null || !partija.JeParovi || odluka == null || odluka.Akcija == BotAkcija.Zadrzi) return odluka;
+            if (partija == null || !partija.JeParovi || odluka == null || odluka.Akcija == BotAkcija.Bacaj) return odluka;
             var tiket = sto.Tiket();
             var prijedlog = tiket?.Igrac == null ? null : partija.Prijedlog(tiket.Igrac.PlayerId);
             if (prijedlog == null) return odluka;
@@ -675,7 +675,7 @@ namespace Businnes.Bot
                     await Facade.Facade.Instance.GameResign(partija.GameId);
                     await Task.Delay(1500);
                     break;
-                case Prekid.OdustaaProtivnika:
+                case Prekid.Nestanak:
                     // bot prekida rad bez predaje
                     okruzenje.Ugasi(0);
                     break;

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.SignalR.Client;
 using Common;
 using Common.Exceptions;
-using Businnes.GameRules;
 using Businnes.Service;
 using Businnes.Sto;
 using System.Threading.Tasks;
@@ -55,7 +54,7 @@ namespace Businnes.HubService
                         .FirstOrDefault(g => g.GameId == n.GameId)?.PostaviNapredak(n.Odigrano, n.Ukupno);
             });
 
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.AzurirajPipoveLobija, napredak);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LobiNapredak, napredak);
         }
 
         #region Connect
@@ -95,22 +94,22 @@ namespace Businnes.HubService
         #region Player events, zove server
         public static void MessageHidden(int messageId)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.MessageIsDeleted, messageId);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.MessageHidden, messageId);
         }
 
         public static void BotCheckRequired(int gameId)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.CaptchaRequired, gameId);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.BotCheckRequired, gameId);
         }
 
         public static void PredajaPonuda(int gameId)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PredajaPonudjena, gameId);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PredajaPonuda, gameId);
         }
 
         public static void RewardNotice(int gameId, string text)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.RewardObjavljen,
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.RewardNotice,
                 new KeyValuePair<int, string>(gameId, text));
         }
 
@@ -136,7 +135,7 @@ namespace Businnes.HubService
             // id, player id and deadline.
             if (stanje.Rokovi == null) return;
             foreach (var rok in stanje.Rokovi)
-                GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.RokPromijenjen,
+                GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.MoveDeadlineChanged,
                     new object[] { stanje.GameId, rok.PlayerId, rok.Rok });
         }
 
@@ -184,7 +183,7 @@ namespace Businnes.HubService
         public static void AbsenceDeadline(int gameId, int playerId, DateTime? deadlineUtc)
         {
             GlobalCache.Instance.SomethingRefresh(
-                RefreshEventTyp.AbsenceDeadlineInfo, new object[] { gameId, playerId, deadlineUtc });
+                RefreshEventTyp.AbsenceDeadline, new object[] { gameId, playerId, deadlineUtc });
         }
 
 
@@ -192,12 +191,12 @@ namespace Businnes.HubService
         {
             // Null games are ignored.
             if (newGame == null) return;
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.GameAdded, newGame);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.NewGameAdded, newGame);
         }
 
         public static void ProtivnikInOneGameAdded(int gameId, int playerId, int poRedu, GameHasPlayer ucesnik)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PlayerAddedToGame, new object[] { gameId, playerId, poRedu, ucesnik });
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.ProtivnikInOneGameAdded, new object[] { gameId, playerId, poRedu, ucesnik });
         }
 
 
@@ -217,12 +216,12 @@ namespace Businnes.HubService
         {
             // Same version check as for table state, made before the status event is raised.
             GlobalCache.Instance.ProvjeriVerziju(gameId, verzija);
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.GameLokalStatusChenged, new List<int>() { gameId, playerId, newStatus }); 
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.GameLocalStatusChenged, new List<int>() { gameId, playerId, newStatus }); 
         }
 
         public static void EditGamePlayersPoReduChanged(int gameId, List<GameHasPlayer> playersInGame)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.UcesnikEditer, new KeyValuePair<int, List<GameHasPlayer>>(gameId, playersInGame));
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PlayersPoReduChanged, new KeyValuePair<int, List<GameHasPlayer>>(gameId, playersInGame));
         }
         public static void MoveIsPlayed(Move newMove, StanjeStola stanje, int verzija)
         {
@@ -232,7 +231,7 @@ namespace Businnes.HubService
 
             // The move event is raised before the state is applied, so listeners see PotezOdigran
             // before StanjeStolaChanged.
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PotezOdigran, newMove);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.MoveIsPlayed, newMove);
             if (stanje != null)
                 PrimijeniStanje(stanje);
         }

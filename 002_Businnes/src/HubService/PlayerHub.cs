@@ -124,7 +124,7 @@ namespace Businnes.HubService
             }
 
             player.IsOnline = true;
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.UpdateOnlinePlayer, player);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.AddOnePlayer, player);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Businnes.HubService
         /// </summary>
         public static void RemoveOfflinePlayerFromList(int playerId)
         {
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.UpdateOfflinePlayer, playerId);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.RemoveOnePlayer, playerId);
         }
 
         // U partiji / dostupan za igru
@@ -177,7 +177,7 @@ namespace Businnes.HubService
                 newPramionTo = newPramionTo.Value.ToLocalTime();
             }
 
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.UpdatePramionTo, newPramionTo);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PramionToChanged, newPramionTo);
         }
 
         public static void TokenNumberChanged(int newTokens)

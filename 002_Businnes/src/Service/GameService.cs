@@ -141,10 +141,10 @@ namespace Businnes.Service
                     // Without a meta entry for the owner, the owner is placed first in turn order.
                     var moj = mojaMeta?.PoReduIgrac ?? 1;
 
-                    PostaviMojStatus(mojaMeta, game.Status == GameStatuses.U_Toku);
+                    PostaviMojStatus(mojaMeta, game.Status == GameStatuses.UToku);
                     game.AddMyTiket(GlobalCache.Instance.LoggedUser, moj);
 
-                    if (game.Status == GameStatuses.U_Toku)
+                    if (game.Status == GameStatuses.UToku)
                         await RestoreMovesOfGame(game);
                 }
                 else if (game.MetaDateListaProtivnika.Any(p => p.PlayerId == GlobalCache.Instance.LoggedUser.PlayerId))
@@ -152,16 +152,16 @@ namespace Businnes.Service
                     var bob = game.MetaDateListaProtivnika.Find(p => p.PlayerId == GlobalCache.Instance.LoggedUser.PlayerId);
                     var bobovPotezInd = bob.PoReduIgrac;
 
-                    PostaviMojStatus(bob, game.Status == GameStatuses.U_Toku);
+                    PostaviMojStatus(bob, game.Status == GameStatuses.UToku);
                     game.AddMyTiket(GlobalCache.Instance.LoggedUser, bobovPotezInd);
 
-                    if (game.Status == GameStatuses.U_Toku)
+                    if (game.Status == GameStatuses.UToku)
                         await RestoreMovesOfGame(game);
                 }
 
                 // Only the first in-progress game found becomes MyGame. An existing MyGame is
                 // never replaced here.
-                if (game.Status == GameStatuses.U_Toku && game.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId)
+                if (game.Status == GameStatuses.UToku && game.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId)
                     && GlobalCache.Instance.MyGame == null)
                     GlobalCache.Instance.MyGame = game;
 
@@ -210,7 +210,7 @@ namespace Businnes.Service
             {
                 if (protivnikMeta.PlayerId == player)
                 {
-                    PostaviMojStatus(protivnikMeta, svjeza.Status == GameStatuses.U_Toku);
+                    PostaviMojStatus(protivnikMeta, svjeza.Status == GameStatuses.UToku);
 
                     // A ticket is added only when missing, for example when the user joined after
                     // the game was cached.
@@ -240,7 +240,7 @@ namespace Businnes.Service
             }
 
             // Moves are restored here only when this game becomes MyGame.
-            if (postojeca.Status == GameStatuses.U_Toku && postojeca.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId)
+            if (postojeca.Status == GameStatuses.UToku && postojeca.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId)
                                                         && GlobalCache.Instance.MyGame == null)
             {
                 GlobalCache.Instance.MyGame = postojeca;
@@ -449,12 +449,12 @@ namespace Businnes.Service
                 // still in progress. This way a passing network error does not end the game on
                 // this side.
                 return (await Api.GetJson<Game>($"api/games/{gameId}"))?.Status
-                       ?? GameStatuses.Zavrseno_RokZavrsen;
+                       ?? GameStatuses.Zavrseno;
             }
             catch (Exception ex)
             {
                 Dnevnik.Greska(nameof(GameService) + ".StatusPartije", ex);
-                return GameStatuses.U_Toku;
+                return GameStatuses.UToku;
             }
         }
 
@@ -496,7 +496,7 @@ namespace Businnes.Service
                              && game.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId))
             {
                 // The status is set locally so MyGame is usable before the next list refresh.
-                game.Status = GameStatuses.U_Toku;
+                game.Status = GameStatuses.UToku;
                 GlobalCache.Instance.MyGame = game;
             }
         }

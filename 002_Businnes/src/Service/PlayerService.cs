@@ -18,7 +18,7 @@ namespace Businnes.Service
         public static async Task<bool> Login(string nick, string pass)
         { 
             await HubCache.Connect();
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnConnecting);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LoginIsStarted);
             HttpResponseMessage odgovor;
             try
             {
@@ -57,7 +57,7 @@ namespace Businnes.Service
             GlobalCache.Instance.LoggedUser = await Api.ReadJson<Player>(odgovor);
             await HubCache.HubLogin(Api.Token);
             GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnConected);
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnPlayerLogged);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LoginPlayerIsSeted);
             GlobalCache.Instance.InternalgRefresh(InternalEventTyp.ServerSignalRHub);
             return true;
         }
@@ -69,7 +69,7 @@ namespace Businnes.Service
                 return false;
             }
             await HubCache.Connect();
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnConnecting);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LoginIsStarted);
             Api.PostaviToken(token);
             HttpResponseMessage odgovor;
             try
@@ -100,7 +100,7 @@ namespace Businnes.Service
             GlobalCache.Instance.LoggedUser = await Api.ReadJson<Player>(odgovor);
             await HubCache.HubLogin(Api.Token);
             GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnConected);
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnPlayerLogged);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LoginPlayerIsSeted);
             GlobalCache.Instance.InternalgRefresh(InternalEventTyp.ServerSignalRHub);
             return true;
         }
@@ -122,7 +122,7 @@ namespace Businnes.Service
             await LoadFrameDebljine();
             await SettingService.UcitajSva();
             SettingService.SetPlayerSettings();
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.AfterLogin);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LoginIsEnded);
             return true;
         }
 
@@ -1133,7 +1133,7 @@ namespace Businnes.Service
         {
             Console.WriteLine("LogoutNow...");
             GlobalCache.Instance.OcistiPoslijeOdjave();
-            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.OnLogout);
+            GlobalCache.Instance.InternalgRefresh(InternalEventTyp.LogOffIsEnded);
         }
 
         public static async void Logout()
@@ -1152,7 +1152,7 @@ namespace Businnes.Service
         public static async Task UpdateAllOnlinePlayers()
         {
             List<Player> lista = await Api.GetJson<List<Player>>("api/players/online?playerId=" + GlobalCache.Instance.LoggedUser.PlayerId);
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.OnPlayerIsOnline, lista);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.AllPlayers, lista);
         }
 
         public static async Task GetMyData()
@@ -1160,8 +1160,8 @@ namespace Businnes.Service
             int id = GlobalCache.Instance.LoggedUser.PlayerId;
             MyDataDto mydata = await Api.GetJson<MyDataDto>($"api/players/{id}/mydata");
             GlobalCache.Instance.LoggedUser.EMail = mydata.Email;
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.OnLoggedPlayerTokensIsChanged, mydata.Tokens);
-            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.OnLoggedPlayerPremiumIsChanged, mydata.PremiumTo?.ToLocalTime());
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.TokenNumberChanged, mydata.Tokens);
+            GlobalCache.Instance.SomethingRefresh(RefreshEventTyp.PramionToChanged, mydata.PremiumTo?.ToLocalTime());
             GlobalCache.Instance.LoggedUser.LicniRezultati = mydata.LicniRezultat;
         }
 

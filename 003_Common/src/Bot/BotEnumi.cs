@@ -39,4 +39,6 @@ public enum Prekid
     Nestanak,
     IstekPoteza,
     IstekRoka,
+    GlaveStepen,
+    SilaCinjenicna,
 }

@@ -161,7 +161,7 @@ public static class BotMozak
         int brojKolona = tiket.columns.Count(c => c.Typ != ColumnTyps.Sume);
         int sansa = brojKolona > 0 ? (int)Math.Round(100d / brojKolona * 1.5) : 15;
         if (kvalitet >= 0.55)
-            sansa = Math.Max(sansa, nivo == BotNivo.Low ? 45 : 75);
+            sansa = Math.Max(sansa, nivo == BotNivo.Slab ? 45 : 75);
 
         // rnd.Next(100) yields 0–99, so a chance of 100 or more always announces. When every other
         // column is finished the roll is skipped entirely.
@@ -285,7 +285,7 @@ public static class BotMozak
             return new bool[] { false, false, false, false, false, false };
 
         // nizak nivo ponekad baca sve kocke
-        if (nivo == BotNivo.Low && rnd.Next(100) < 35)
+        if (nivo == BotNivo.Slab && rnd.Next(100) < 35)
             return new bool[] { false, false, false, false, false, false };
 
         // The target is picked before the Rucna check, but it is only used if neither of the
