@@ -52,7 +52,7 @@ public class EffectPlayer
     /// Returns false without starting anything when the canvas or skin is missing, the type is
     /// "nema", the field has no width, or the rules in EfekatPravila reject this win or value.
     /// </summary>
-    public static bool Pusti(Canvas sloj, EffectSkin skin, EffectDobitak dobitak, int vrijednost, Rect polje, ScaleTransform? skala = null)
+    public static bool Pusti(Canvas sloj, EffectSkin skin, EfekatDobitak dobitak, int vrijednost, Rect polje, ScaleTransform? skala = null)
     {
         if (sloj == null || skin == null || skin.Tip == "nema" || polje.Width <= 0) return false;
         if (!Prikazi(skin, dobitak) || !VrijednostSlavi(skin, dobitak, vrijednost)) return false;
@@ -73,9 +73,9 @@ public class EffectPlayer
         return true;
     }
 
-    private static bool Prikazi(EffectSkin s, EffectDobitak d) => EfekatPravila.Prikazi(s, d);
-    private static int Trajanje(EffectSkin s, EffectDobitak d) => EfekatPravila.Trajanje(s, d);
-    private static bool VrijednostSlavi(EffectSkin s, EffectDobitak d, int v) => EfekatPravila.VrijednostSlavi(s, d, v);
+    private static bool Prikazi(EffectSkin s, EfekatDobitak d) => EfekatPravila.Prikazi(s, d);
+    private static int Trajanje(EffectSkin s, EfekatDobitak d) => EfekatPravila.Trajanje(s, d);
+    private static bool VrijednostSlavi(EffectSkin s, EfekatDobitak d, int v) => EfekatPravila.VrijednostSlavi(s, d, v);
 
     private void Start()
     {
