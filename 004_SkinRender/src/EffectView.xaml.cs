@@ -20,6 +20,7 @@ public partial class EffectView
             new PropertyMetadata(null, OnChanged));
 
     private readonly DispatcherTimer timer = new();
+    private bool prikazan;
 
     public EffectView()
     {
@@ -27,8 +28,8 @@ public partial class EffectView
         timer.Tick += (_, _) => Pusti();
         // The loop runs only while the control is shown, so a gallery tile that is dropped stops
         // its timer.
-        Loaded += (_, _) => Rebuild();
-        Unloaded += (_, _) => timer.Stop();
+        Loaded += (_, _) => { prikazan = true; Rebuild(); };
+        Unloaded += (_, _) => { prikazan = false; timer.Stop(); };
         Rebuild();
     }
 
@@ -55,7 +56,7 @@ public partial class EffectView
         var s = Skin ?? EffectSkin.Default();
         // "nema" has no duration, so only the table shows.
         int trajanje = EfekatPravila.TrajanjePretpregleda(s);
-        if (trajanje <= 0 || !IsLoaded) return;
+        if (trajanje <= 0 || !prikazan) return;
         // One round is the effect and then the pause; a negative pause counts as none.
         timer.Interval = TimeSpan.FromMilliseconds(trajanje + Math.Max(0, s.PauzaMs));
         Pusti();

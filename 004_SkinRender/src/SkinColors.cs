@@ -18,7 +18,7 @@ public static class SkinColors
         {
             return ColorConverter.ConvertFromString(boja.Trim()) is Color c ? c : fallback;
         }
-        catch (FormatException)
+        catch (Exception)
         {
             return fallback;
         }
@@ -41,8 +41,8 @@ public static class SkinColors
     /// </summary>
     public static Brush FaceBrush(string boja1, string boja2, string gradijent, double centar)
     {
-        var c1 = ParseColor(boja1, Colors.White);
         if (gradijent == "none" || string.IsNullOrWhiteSpace(boja2)) return Solid(boja1, Colors.White);
+        var c1 = ParseColor(boja1, Colors.White);
         var c2 = ParseColor(boja2, c1);
         double c = Math.Max(0, Math.Min(1, centar));
         GradientBrush b;
