@@ -49,12 +49,8 @@ public partial class TableView
             Celija(s, "25", s.PonistavanjeBoja, s.PonistavanjeTekst, Colors.Orange, false, Polje)));
 
         // sume kolona
-        rows.Children.Add(Red(
-            Celija(s, "63", s.SumaBoja, s.SumaTekst, Colors.SteelBlue, true, Polje),
-            Celija(s, "48", s.SumaBoja, s.SumaTekst, Colors.SteelBlue, true, Polje),
-            Celija(s, "71", s.SumaBoja, s.SumaTekst, Colors.SteelBlue, true, Polje),
-            Celija(s, "55", s.SumaBoja, s.SumaTekst, Colors.SteelBlue, true, Polje),
-            Celija(s, "60", s.SumaBoja, s.SumaTekst, Colors.SteelBlue, true, Polje)));
+        rows.Children.Add(Red(new[] { "63", "48", "71", "55", "60" }
+            .Select(t => Celija(s, t, s.SumaBoja, s.SumaTekst, Colors.SteelBlue, true, Polje)).ToArray()));
 
         // Each field has half the spacing on every side, so the total spans the five fields and
         // the four gaps between them.
