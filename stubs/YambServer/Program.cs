@@ -8,6 +8,7 @@
 // and start the client with YAMB_SERVER_URL=http://127.0.0.1:5080.
 // Settings (appsettings.json, command line, environment): "Config" is what api/config answers,
 // "Banned" the nicks that sign-in refuses with 423.
+using System.Text.Json.Serialization.Metadata;
 
 namespace YambServer;
 
@@ -21,7 +22,12 @@ public static class YambServerApp
         builder.Services.AddSingleton<Store>();
         // The hub keeps the names as declared (PascalCase); REST keeps the web defaults (camelCase).
         // Enums travel as numbers in both.
-        builder.Services.AddSignalR().AddJsonProtocol(o => o.PayloadSerializerOptions.PropertyNamingPolicy = null);
+        builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SamoPodaci } });
+        builder.Services.AddSignalR().AddJsonProtocol(o =>
+        {
+            o.PayloadSerializerOptions.PropertyNamingPolicy = null;
+            o.PayloadSerializerOptions.TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SamoPodaci } };
+        });
         var app = builder.Build();
         app.MapHub<YambHub>("/hubs/yamb");
         app.MapAuth();
@@ -32,6 +38,16 @@ public static class YambServerApp
         app.MapMessages();
         app.MapSettings();
         return app;
+    }
+
+    /// <summary>
+    /// The getter-only members of the shared types are display texts (Player.LicniRezultatText...):
+    /// the client never reads them, and they would ask for texts in the client's language.
+    /// </summary>
+    static void SamoPodaci(JsonTypeInfo ti)
+    {
+        if (ti.Kind != JsonTypeInfoKind.Object || ti.Type.Assembly != typeof(Common.Player).Assembly) return;
+        foreach (var p in ti.Properties.Where(p => p.Set == null).ToList()) ti.Properties.Remove(p);
     }
 
     /// <summary>Runs the server in this process (the tests do); port 0 takes a free port, read it from Urls.</summary>
