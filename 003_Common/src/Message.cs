@@ -3,11 +3,11 @@ using System;
 namespace Common
 {
     /// <summary>
-    /// One chat message; Nick is a plain field, not a property, unlike the other members.
+    /// One chat message.
     /// </summary>
     public class Message
     {
-        public string Nick;
+        public string Nick { get; set; }
         public int MessageId { get; set; }
         public MessageTyp messageTyp { get; set; }
         public int ContextKomeId { get; set; }
