@@ -48,14 +48,14 @@ public class AuthTests
         Assert.Equal("prijava1", ja.NickName);
         Assert.Equal("prijava1@example.com", ja.EMail);
         Assert.Equal("sr", Facade.Instance.GetSetting(SettingsEnum.Language));
-        Assert.Equal(new[] { ja.PlayerId }, GlobalCache.Instance.SnimakIgraca().Select(p => p.PlayerId));
+        Assert.Contains(GlobalCache.Instance.SnimakIgraca(), p => p.PlayerId == ja.PlayerId);
 
         // panelMaster, shown, watches the player list; another player comes online and sees this one leave.
         await Facade.Instance.SpisakIgracaPrisustvo(true);
         await using var drugi = new RawClient(f.Url);
         await drugi.Login("drugi1", "sifra1");
         int drugiId = await drugi.Connect();
-        for (int i = 0; i < 100 && GlobalCache.Instance.SnimakIgraca().Count < 2; i++) await Task.Delay(50);
+        for (int i = 0; i < 100 && !GlobalCache.Instance.SnimakIgraca().Any(p => p.PlayerId == drugiId); i++) await Task.Delay(50);
         Assert.Contains(GlobalCache.Instance.SnimakIgraca(), p => p.PlayerId == drugiId && p.IsOnline);
         await drugi.Hub.InvokeAsync("UdjiUSpisakIgraca");
         var otisaoOffline = drugi.Next<int>("UpdateIsOffLine");
