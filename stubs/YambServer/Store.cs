@@ -23,7 +23,6 @@ public partial class Store
         public int InvitedBy;
         public int Tokens;
         public DateTime? PremiumTo;
-        public DateTime CreatedUtc = DateTime.UtcNow;
     }
 
     readonly object gate = new();
@@ -49,11 +48,6 @@ public partial class Store
     public Account FindAccount(string nick)
     {
         lock (gate) return accounts.Values.FirstOrDefault(a => string.Equals(a.Player.NickName, nick?.Trim(), StringComparison.OrdinalIgnoreCase));
-    }
-
-    public Player GetPlayer(int playerId)
-    {
-        lock (gate) return accounts.TryGetValue(playerId, out var a) ? a.Player : null;
     }
 
     /// <summary>The caller's account, from the bearer token of the request; null without a valid one.</summary>
