@@ -51,4 +51,7 @@ namespace YambDesktop
 
      
     }
+
+    /// <summary>Arguments of a scoreboard counter change; carries nothing beyond EventArgs.</summary>
+    public class PlayerScorecardCounterChangedEventArgs : EventArgs { }
 }

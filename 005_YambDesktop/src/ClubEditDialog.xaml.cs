@@ -12,6 +12,7 @@ using Common;
 using Microsoft.Win32;
 using WPFControls;
 using YambDesktop.Controls;
+using Color = System.Windows.Media.Color;
 
 namespace YambDesktop
 {
@@ -242,7 +243,7 @@ namespace YambDesktop
                     this.avKlub.AvatarRef = r.Item2;
                 }
                 else
-                    MessageBox.Show(Resource.GetString(r.Item1 == ClubService.UploadResult.NedovoljnoPoena ? "KlubAvatarNedovoljno" : r.Item1 == ClubService.UploadResult.Zabranjeno ? "KlubNemaPrava" : "KlubAvatarGreska"), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Resource.GetString(r.Item1 == ClubService.UploadResult.NedovoljnoTokena ? "KlubAvatarNedovoljno" : r.Item1 == ClubService.UploadResult.NemaPrava ? "KlubNemaPrava" : "KlubAvatarGreska"), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             finally { this.btnAvatarUpload.IsEnabled = true; }
         }

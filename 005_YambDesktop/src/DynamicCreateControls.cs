@@ -100,28 +100,28 @@ namespace YambDesktop
             panel.HorizontalAlignment = HorizontalAlignment.Left;
             panel.VerticalAlignment = VerticalAlignment.Top;
 
-            // The Labels icon is an empty 17x17 panel that keeps the label rows aligned under the
-            // column headers. It still raises KlikNaIkonuKolone with Labels when clicked.
-            panel.Children.Add(GetColumnIcon(ColumnTyps.Labels, Colors.Blue));
+            // The Sume icon is an empty 17x17 panel that keeps the label rows aligned under the
+            // column headers. It still raises KlikNaIkonuKolone with Sume when clicked.
+            panel.Children.Add(GetColumnIcon(ColumnTyps.Sume, Colors.Blue));
             // Row order here must match GetColumnGrid exactly, otherwise labels no longer line up
             // with their fields.
-            panel.Children.Add(GetTextBlock(RowTyps.Kecevi, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Dvojke, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Trojke, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Cetvorke, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Petice, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Sestice, dimension));
-            panel.Children.Add(GetSumTextBlock(SumTyps.BrojevaIgrace, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Maksimum, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Minimum, dimension));
-            panel.Children.Add(GetSumTextBlock(SumTyps.MaxMinSaSkalom, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Skala, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Triling, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Full, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Poker, dimension));
-            panel.Children.Add(GetTextBlock(RowTyps.Yamb, dimension));
-            panel.Children.Add(GetSumTextBlock(SumTyps.BonusPlusKombinacije, dimension));
-            panel.Children.Add(GetSumTextBlock(SumTyps.Ukupno, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.kecevi, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.dvojke, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.trojke, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.cetvorke, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.petice, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.sestice, dimension));
+            panel.Children.Add(GetSumTextBlock(SumTyps.Brojeva, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.maksimum, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.minimum, dimension));
+            panel.Children.Add(GetSumTextBlock(SumTyps.MaxMin, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.skala, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.triling, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.full, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.poker, dimension));
+            panel.Children.Add(GetTextBlock(RowTyps.jamb, dimension));
+            panel.Children.Add(GetSumTextBlock(SumTyps.SkalaDoJamb, dimension));
+            panel.Children.Add(GetSumTextBlock(SumTyps.UkupnoKolona, dimension));
             return panel;
         }
 
@@ -160,19 +160,19 @@ namespace YambDesktop
             string txt = "";
             switch (rowTyp)
             {
-                case RowTyps.Kecevi: txt = "1"; break;
-                case RowTyps.Dvojke: txt = "2"; break;
-                case RowTyps.Trojke: txt = "3"; break;
-                case RowTyps.Cetvorke: txt = "4"; break;
-                case RowTyps.Petice: txt = "5"; break;
-                case RowTyps.Sestice: txt = "6"; break;
-                case RowTyps.Maksimum: txt = "Max"; break;
-                case RowTyps.Minimum: txt = "Min"; break;
-                case RowTyps.Skala: txt = "Skala"; break;
-                case RowTyps.Triling: txt = "Triling"; break;
-                case RowTyps.Full: txt = "Full"; break;
-                case RowTyps.Poker: txt = "Poker"; break;
-                case RowTyps.Yamb: txt = "Yamb"; break;
+                case RowTyps.kecevi: txt = "1"; break;
+                case RowTyps.dvojke: txt = "2"; break;
+                case RowTyps.trojke: txt = "3"; break;
+                case RowTyps.cetvorke: txt = "4"; break;
+                case RowTyps.petice: txt = "5"; break;
+                case RowTyps.sestice: txt = "6"; break;
+                case RowTyps.maksimum: txt = "Max"; break;
+                case RowTyps.minimum: txt = "Min"; break;
+                case RowTyps.skala: txt = "Skala"; break;
+                case RowTyps.triling: txt = "Triling"; break;
+                case RowTyps.full: txt = "Full"; break;
+                case RowTyps.poker: txt = "Poker"; break;
+                case RowTyps.jamb: txt = "Yamb"; break;
             }
             return RedOznaka(txt, dimesion);
         }
@@ -184,10 +184,10 @@ namespace YambDesktop
             string txt = "";
             switch (sumTyp)
             {
-                case SumTyps.BrojevaIgrace: txt = ""; break;
-                case SumTyps.MaxMinSaSkalom: txt = ""; break;
-                case SumTyps.BonusPlusKombinacije: txt = ""; break;
-                case SumTyps.Ukupno: txt = "Ukupno"; break;
+                case SumTyps.Brojeva: txt = ""; break;
+                case SumTyps.MaxMin: txt = ""; break;
+                case SumTyps.SkalaDoJamb: txt = ""; break;
+                case SumTyps.UkupnoKolona: txt = "Ukupno"; break;
             }
             return RedOznaka(txt, dimesion);
         }
@@ -203,13 +203,13 @@ namespace YambDesktop
             panel.Background = Brushes.Transparent;
 
             panel.Cursor = Cursors.Hand;
-            // The handler is attached for every type, Labels included, and captures typ for the
+            // The handler is attached for every type, Sume included, and captures typ for the
             // callback.
             panel.MouseLeftButtonUp += (s, e) => KlikNaIkonuKolone?.Invoke(typ);
 
             switch (typ)
             {
-                case ColumnTyps.Ones:
+                case ColumnTyps.OdozgoNaDole:
                     {
                         Path path = new Path();
                         path.Fill = new SolidColorBrush(color);
@@ -227,7 +227,7 @@ namespace YambDesktop
                         panel.Children.Add(path);
                         break;
                     }
-                case ColumnTyps.Twos:
+                case ColumnTyps.Slobodna:
                     {
                         Path path = new Path();
                         path.Fill = new SolidColorBrush(color);
@@ -244,7 +244,7 @@ namespace YambDesktop
                         panel.Children.Add(path);
                         break;
                     }
-                case ColumnTyps.Threes:
+                case ColumnTyps.OdozdoNaGore:
                     {
                         Path path = new Path();
                         path.Fill = new SolidColorBrush(color);
@@ -261,7 +261,7 @@ namespace YambDesktop
                         panel.Children.Add(path);
                         break;
                     }
-                case ColumnTyps.Fours:
+                case ColumnTyps.OdozgoIodozdo:
                     {
                         Path path = new Path();
                         path.Fill = new SolidColorBrush(color);
@@ -292,7 +292,7 @@ namespace YambDesktop
                         panel.Children.Add(path);
                         break;
                     }
-                case ColumnTyps.Fives:
+                case ColumnTyps.IzSredine:
                     {
                         Path path = new Path();
                         path.Fill = new SolidColorBrush(color);
@@ -321,7 +321,7 @@ namespace YambDesktop
                         panel.Children.Add(path);
                         break;
                     }
-                case ColumnTyps.Max:
+                case ColumnTyps.Rucna:
                     {
                         TextBlock text = new TextBlock();
                         text.Text = "R";
@@ -339,7 +339,7 @@ namespace YambDesktop
                         panel.Children.Add(text);
                         break;
                     }
-                case ColumnTyps.Min:
+                case ColumnTyps.Najava:
                     {
                         TextBlock text = new TextBlock();
                         text.Text = "N";
@@ -356,7 +356,7 @@ namespace YambDesktop
                         panel.Children.Add(text);
                         break;
                     }
-                case ColumnTyps.Skala:
+                case ColumnTyps.Dirigovana:
                     {
                         TextBlock text = new TextBlock();
                         text.Text = "D";
@@ -373,7 +373,7 @@ namespace YambDesktop
                         panel.Children.Add(text);
                         break;
                     }
-                case ColumnTyps.Jamb:
+                case ColumnTyps.Maksimumi:
                     {
                         TextBlock text = new TextBlock();
                         text.Text = "M";
@@ -390,13 +390,14 @@ namespace YambDesktop
                         panel.Children.Add(text);
                         break;
                     }
-                case ColumnTyps.Labels:
+                case ColumnTyps.Sume:
                     break;
             }
 
-            // The tooltip key is "Column" plus the enum member name, for example "ColumnOnes".
-            // Renaming a ColumnTyps member changes the key. Labels gets no tooltip.
-            if (typ != ColumnTyps.Labels)
+            // The tooltip key is "Column" plus the enum member name, for example
+            // "ColumnOdozgoNaDole". Renaming a ColumnTyps member changes the key. Sume gets no
+            // tooltip.
+            if (typ != ColumnTyps.Sume)
             {
                 panel.Background = Brushes.Transparent;
                 panel.ToolTip = Lokalizacija.GetString("Column" + typ.ToString());
@@ -409,10 +410,10 @@ namespace YambDesktop
             Skin = tableSkin ?? TableSkin.Default();
             StackPanel panel = new StackPanel();
             panel.Orientation = Orientation.Vertical;
-            if (column.Typ != ColumnTyps.Labels)
+            if (column.Typ != ColumnTyps.Sume)
             {
                 // Width is the button width plus both side margins. Example: 30 + 2 * 2 = 34.
-                // Labels uses 1.5x to fit its wider sum buttons.
+                // The Sume column uses 1.5x to fit its wider sum buttons.
                 panel.Width = dimension + PolaRazmaka * 2;
             }
             else
@@ -424,25 +425,25 @@ namespace YambDesktop
 
             panel.Children.Add(GetColumnIcon(column.Typ, Colors.Blue));
             // Row order must match GetLabelsColumn row for row.
-            panel.Children.Add(GetButton(column, RowTyps.Kecevi, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Dvojke, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Trojke, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Cetvorke, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Petice, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Sestice, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.kecevi, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.dvojke, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.trojke, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.cetvorke, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.petice, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.sestice, dimension, BtnClickMethod));
 
-            panel.Children.Add(GetSumButton(column, SumTyps.BrojevaIgrace, dimension));
-            panel.Children.Add(GetButton(column, RowTyps.Maksimum, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Minimum, dimension, BtnClickMethod));
-            panel.Children.Add(GetSumButton(column, SumTyps.MaxMinSaSkalom, dimension));
-            panel.Children.Add(GetButton(column, RowTyps.Skala, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Triling, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Full, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Poker, dimension, BtnClickMethod));
-            panel.Children.Add(GetButton(column, RowTyps.Yamb, dimension, BtnClickMethod));
+            panel.Children.Add(GetSumButton(column, SumTyps.Brojeva, dimension));
+            panel.Children.Add(GetButton(column, RowTyps.maksimum, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.minimum, dimension, BtnClickMethod));
+            panel.Children.Add(GetSumButton(column, SumTyps.MaxMin, dimension));
+            panel.Children.Add(GetButton(column, RowTyps.skala, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.triling, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.full, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.poker, dimension, BtnClickMethod));
+            panel.Children.Add(GetButton(column, RowTyps.jamb, dimension, BtnClickMethod));
 
-            panel.Children.Add(GetSumButton(column, SumTyps.BonusPlusKombinacije, dimension));
-            panel.Children.Add(GetSumButton(column, SumTyps.Ukupno, dimension));
+            panel.Children.Add(GetSumButton(column, SumTyps.SkalaDoJamb, dimension));
+            panel.Children.Add(GetSumButton(column, SumTyps.UkupnoKolona, dimension));
             return panel;
         }
         static Button GetButton(Common.Column column, RowTyps rowTyp, double dimesion, RoutedEventHandler BtnClickMethod)
@@ -451,9 +452,9 @@ namespace YambDesktop
             btn.Margin = new Thickness(PolaRazmaka);
             btn.Width = dimesion;
             btn.Height = dimesion;
-            // Labels-column fields are Hidden rather than Collapsed, so they keep their space and
+            // Sume-column fields are Hidden rather than Collapsed, so they keep their space and
             // every row stays aligned.
-            if (column.Typ != ColumnTyps.Labels)
+            if (column.Typ != ColumnTyps.Sume)
             {
                 PrimijeniSkin(btn, Skin.CelijaBoja, Skin.CelijaTekst, false, Brushes.LightBlue);
                 // The click handler identifies the field from this Tag: element 0 is the Column
@@ -468,19 +469,19 @@ namespace YambDesktop
                 // path.
                 switch (rowTyp)
                 {
-                    case RowTyps.Kecevi: bindingName = "Kecevi"; isDirBindingName = "NajavaKecevi"; break;
-                    case RowTyps.Dvojke: bindingName = "Dvojke"; isDirBindingName = "NajavaDvojke"; break;
-                    case RowTyps.Trojke: bindingName = "Trojke"; isDirBindingName = "NajavaTrojke"; break;
-                    case RowTyps.Cetvorke: bindingName = "Cetvorke"; isDirBindingName = "NajavaCetvorke"; break;
-                    case RowTyps.Petice: bindingName = "Petice"; isDirBindingName = "NajavaPetice"; break;
-                    case RowTyps.Sestice: bindingName = "Sestice"; isDirBindingName = "NajavaSestice"; break;
-                    case RowTyps.Maksimum: bindingName = "Maksimun"; isDirBindingName = "NajavaMaksimun"; break;
-                    case RowTyps.Minimum: bindingName = "Minimum"; isDirBindingName = "NajavaMinimum"; break;
-                    case RowTyps.Skala: bindingName = "Skala"; isDirBindingName = "NajavaSkala"; break;
-                    case RowTyps.Triling: bindingName = "Triling"; isDirBindingName = "NajavaTriling"; break;
-                    case RowTyps.Full: bindingName = "Full"; isDirBindingName = "NajavaFull"; break;
-                    case RowTyps.Poker: bindingName = "Poker"; isDirBindingName = "NajavaPoker"; break;
-                    case RowTyps.Yamb: bindingName = "Jamb"; isDirBindingName = "NajavaJamb"; break;
+                    case RowTyps.kecevi: bindingName = "Kecevi"; isDirBindingName = "NajavaKecevi"; break;
+                    case RowTyps.dvojke: bindingName = "Dvojke"; isDirBindingName = "NajavaDvojke"; break;
+                    case RowTyps.trojke: bindingName = "Trojke"; isDirBindingName = "NajavaTrojke"; break;
+                    case RowTyps.cetvorke: bindingName = "Cetvorke"; isDirBindingName = "NajavaCetvorke"; break;
+                    case RowTyps.petice: bindingName = "Petice"; isDirBindingName = "NajavaPetice"; break;
+                    case RowTyps.sestice: bindingName = "Sestice"; isDirBindingName = "NajavaSestice"; break;
+                    case RowTyps.maksimum: bindingName = "Maksimun"; isDirBindingName = "NajavaMaksimun"; break;
+                    case RowTyps.minimum: bindingName = "Minimum"; isDirBindingName = "NajavaMinimum"; break;
+                    case RowTyps.skala: bindingName = "Skala"; isDirBindingName = "NajavaSkala"; break;
+                    case RowTyps.triling: bindingName = "Triling"; isDirBindingName = "NajavaTriling"; break;
+                    case RowTyps.full: bindingName = "Full"; isDirBindingName = "NajavaFull"; break;
+                    case RowTyps.poker: bindingName = "Poker"; isDirBindingName = "NajavaPoker"; break;
+                    case RowTyps.jamb: bindingName = "Jamb"; isDirBindingName = "NajavaJamb"; break;
                 }
                 Binding bind = new Binding();
                 bind.Source = column;
@@ -491,7 +492,7 @@ namespace YambDesktop
                 // For Min and Skala the background follows the announcement flag through a
                 // converter. This replaces the skin cell colour set above, and it shows because
                 // the template binds to the button's Background.
-                if (column.Typ == ColumnTyps.Min && BtnClickMethod != null)
+                if (column.Typ == ColumnTyps.Najava && BtnClickMethod != null)
                 {
                     IsNajavaToColor isDirToColor = new IsNajavaToColor();
                     Binding bind1 = new Binding();
@@ -502,7 +503,7 @@ namespace YambDesktop
                     bind1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     BindingOperations.SetBinding(btn, Button.BackgroundProperty, bind1);
                 }
-                else if (column.Typ == ColumnTyps.Skala && BtnClickMethod != null)
+                else if (column.Typ == ColumnTyps.Dirigovana && BtnClickMethod != null)
                 {
                     IsDirigovanaToColor isDirToColor = new IsDirigovanaToColor();
                     Binding bind1 = new Binding();
@@ -524,13 +525,13 @@ namespace YambDesktop
 
         /// <summary>
         /// Sum fields get no click handler and no Tag, so they are display-only. They stay visible
-        /// even in the Labels column.
+        /// even in the Sume column.
         /// </summary>
         static Button GetSumButton(Common.Column column, SumTyps sumTyp, double dimesion)
         {
             Button btn = new Button();
             btn.Margin = new Thickness(PolaRazmaka);
-            if (column.Typ != ColumnTyps.Labels)
+            if (column.Typ != ColumnTyps.Sume)
             {
                 btn.Width = dimesion;
             }
@@ -539,7 +540,7 @@ namespace YambDesktop
                 btn.Width = dimesion * 1.5;
             }
             btn.Height = dimesion;
-            bool ukupno = sumTyp == SumTyps.Ukupno;
+            bool ukupno = sumTyp == SumTyps.UkupnoKolona;
             // Ukupno uses its own colours and the other sums share the Suma colours. Passing true
             // means boldness follows Skin.SumaBold alone.
             PrimijeniSkin(btn,
@@ -551,10 +552,10 @@ namespace YambDesktop
             {
                 // These paths must match property names on Column exactly. An unlisted sum type
                 // leaves an empty path.
-                case SumTyps.BrojevaIgrace: bindingText = "sumaBrojeva"; break;
-                case SumTyps.MaxMinSaSkalom: bindingText = "sumaMaxMin"; break;
-                case SumTyps.BonusPlusKombinacije: bindingText = "sumaSkalaDoJamb"; break;
-                case SumTyps.Ukupno: bindingText = "sumaUkupno"; break;
+                case SumTyps.Brojeva: bindingText = "sumaBrojeva"; break;
+                case SumTyps.MaxMin: bindingText = "sumaMaxMin"; break;
+                case SumTyps.SkalaDoJamb: bindingText = "sumaSkalaDoJamb"; break;
+                case SumTyps.UkupnoKolona: bindingText = "sumaUkupno"; break;
             }
             Binding bind = new Binding();
             bind.Source = column;

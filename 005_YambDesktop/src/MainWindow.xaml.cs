@@ -105,32 +105,32 @@ namespace YambDesktop
 			{
 				switch (e.EventTyp)
 				{
-				case RefreshEventTyp.PoljeVisina:
+				case RefreshEventTyp.GameLocalStatusChenged:
 					pnlMaster.RefreshLocalStatusInGame(sender);
 					break;
-				case RefreshEventTyp.FavoritiLista:
+				case RefreshEventTyp.PlayersPoReduChanged:
 					pnlCreateGame.PlayersPoReduChanged(sender);
 					break;
-				case RefreshEventTyp.ImeIgraTehnickaOdlukaChanged:
+				case RefreshEventTyp.MoveIsPlayed:
 					pnlGame.MoveIsPlayed(sender);
 					break;
-				case RefreshEventTyp.SnimakAbandon:
+				case RefreshEventTyp.PartijaZaostala:
 					pnlGame.UzmiSnimakPartije((int)sender);
 					break;
-				case RefreshEventTyp.ChatGlavnaAddMessage:
+				case RefreshEventTyp.MessageAdded:
 					pnlMaster.MessageAdded(sender);
 					break;
-				case RefreshEventTyp.ChatMessageHidden:
+				case RefreshEventTyp.MessageHidden:
 					pnlMaster.MessageHidden((int)sender);
 					break;
-				case RefreshEventTyp.OdsustvoIgreIgrac:
+				case RefreshEventTyp.AbsenceDeadline:
 					// Sender is object[] { int, int, DateTime? }. A different shape throws
 					// InvalidCastException, which is logged and shown as a general error.
 					object[] odsustvo = (object[])sender;
 					pnlGame.AbsenceDeadlineChanged((int)odsustvo[0], (int)odsustvo[1], (DateTime?)odsustvo[2]);
 					pnlMaster.AbsenceDeadlineChanged((int)odsustvo[0], (int)odsustvo[1], (DateTime?)odsustvo[2]);
 					break;
-				case RefreshEventTyp.BotCheck:
+				case RefreshEventTyp.BotCheckRequired:
 					BotCheckRequired((int)sender);
 					break;
 				case RefreshEventTyp.PredajaPonuda:
@@ -144,18 +144,18 @@ namespace YambDesktop
 					object[] invite2 = (object[])sender;
 					ClubInviteReceived((int)invite2[0], (string)invite2[1], (string)invite2[2]);
 					break;
-				case RefreshEventTyp.ClubMessage:
-				case RefreshEventTyp.ClubMemberLeft:
-				case RefreshEventTyp.ClubRankChanged:
-				case RefreshEventTyp.ClubGameAdded:
-				case RefreshEventTyp.ClubDissolved:
-				case RefreshEventTyp.ClubGloryChanged:
-				case RefreshEventTyp.ClubMemberKicked:
-				case RefreshEventTyp.ClubMemberProfile:
+				case RefreshEventTyp.ClubChanged:
+				case RefreshEventTyp.ClubMemberRemoved:
+				case RefreshEventTyp.ClubRoleChanged:
+				case RefreshEventTyp.ClubPendingChanged:
+				case RefreshEventTyp.ClubDeleted:
+				case RefreshEventTyp.ClubTagChanged:
+				case RefreshEventTyp.ClubRequestResolved:
+				case RefreshEventTyp.ClubMembershipChanged:
 					// Club changes only reload the clubs panel, on the UI thread.
 					Application.Current.Dispatcher.Invoke(() => pnlMaster.pnlClubs.Osvjezi());
 					break;
-				case RefreshEventTyp.UvoznikLogiran:
+				case RefreshEventTyp.SystemNotice:
 					Application.Current.Dispatcher.Invoke(() =>
 					{
 						pnlMaster.SystemNotice((string)sender);
@@ -163,7 +163,7 @@ namespace YambDesktop
 						pnlMaster.OsvjeziReferral();
 					});
 					break;
-				case RefreshEventTyp.UvoznikKlupskaNagrada:
+				case RefreshEventTyp.ClubQuestReward:
 					object[] nagrada = (object[])sender;
 					Application.Current.Dispatcher.Invoke(() =>
 					{
@@ -173,11 +173,11 @@ namespace YambDesktop
 						pnlMaster.pnlClubs.Osvjezi();
 					});
 					break;
-				case RefreshEventTyp.SpectatorDiceRolled:
+				case RefreshEventTyp.DiceRolled:
 					object[] kocke = (object[])sender;
 					pnlGame.DiceRolled((int)kocke[0], (int)kocke[1], (int[])kocke[2], (bool[])kocke[3], (int)kocke[4]);
 					break;
-				case RefreshEventTyp.SpectatorBoardChanged:
+				case RefreshEventTyp.StanjeStolaChanged:
 					pnlGame.StanjeStolaChanged((int)sender);
 					break;
 				case RefreshEventTyp.MoveDeadlineChanged:
@@ -186,7 +186,7 @@ namespace YambDesktop
 					// The same event feeds both the table and the countdown in the status bar.
 					PostaviRokUTraci((int)md[1], (DateTime?)md[2]);
 					break;
-				case RefreshEventTyp.TokenRewardNotice:
+				case RefreshEventTyp.RewardNotice:
 					// Sender is a boxed KeyValuePair<int, string>.
 					var nagradaPoteza = (KeyValuePair<int, string>)sender;
 					pnlGame.RewardNotice(nagradaPoteza.Key, nagradaPoteza.Value);
@@ -231,8 +231,8 @@ namespace YambDesktop
 				int gameId = ld[0];
 				GameStatuses gameStatus = (GameStatuses)ld[1];
 				// Kad je posmatrana partija gotova, posmatrač izlazi iz posmatranja.
-				bool gotova = gameStatus == GameStatuses.Zavrsena || gameStatus == GameStatuses.Otkazana
-					|| gameStatus == GameStatuses.IgracIstekao;
+				bool gotova = gameStatus == GameStatuses.Zavrseno || gameStatus == GameStatuses.Prekinuta
+					|| gameStatus == GameStatuses.Obisana;
 				Game posmatranaPartija = GlobalCache.Instance.SpectatingGame;
 				if (posmatranaPartija != null && posmatranaPartija.GameId == gameId && gotova)
 				{
@@ -252,15 +252,15 @@ namespace YambDesktop
 					_game.Status = gameStatus;
 					switch (gameStatus)
 					{
-					case GameStatuses.Zavrsena:
+					case GameStatuses.Zavrseno:
 						// Finished or cancelled games stay listed only when their display flag is
 						// on. Expired games are always removed.
 						if (!GlobalCache.Instance.EndedGamesDisplay) GlobalCache.Instance.Games.Remove(_game);
 						break;
-					case GameStatuses.Otkazana:
+					case GameStatuses.Prekinuta:
 						if (!GlobalCache.Instance.CanceledGamesDisplay) GlobalCache.Instance.Games.Remove(_game);
 						break;
-					case GameStatuses.IgracIstekao:
+					case GameStatuses.Obisana:
 						GlobalCache.Instance.Games.Remove(_game);
 						break;
 					}
@@ -274,7 +274,7 @@ namespace YambDesktop
 					// looking at the game panel.
 					if (imaOdsustvo && bioNaOdsustvu && pnlGame.Visibility != Visibility.Visible)
 						MessageBox.Show(this,
-							Resource.GetString(gameStatus == GameStatuses.IgracIstekao ? "MsgIgraObrisanaOdsutnost" : "MsgIgraZavrsenaOdsutnost"),
+							Resource.GetString(gameStatus == GameStatuses.Obisana ? "MsgIgraObrisanaOdsutnost" : "MsgIgraZavrsenaOdsutnost"),
 							"Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
 					// A player still showing their own game goes back to the master panel, while a
 					// spectator of this game leaves spectating.
@@ -292,7 +292,7 @@ namespace YambDesktop
 						// Igrač završene partije najprije vidi slavlje pobjede,
 						// pa tek onda odlazi na masku.
 						bool slavlje = false;
-						if (!posmatracIzlaz && gameStatus == GameStatuses.Zavrsena)
+						if (!posmatracIzlaz && gameStatus == GameStatuses.Zavrseno)
 						{
 							// A failed celebration is logged and counted as no celebration, so the
 							// exit still happens.
@@ -324,34 +324,34 @@ namespace YambDesktop
 			{
 				switch (e.InternalTyp)
 				{
-				case InternalEventTyp.GameStatus:
+				case InternalEventTyp.GameStatusChanged:
 					GameStatusChanged(sender);
 					break;
-				case InternalEventTyp.LoginStart:
+				case InternalEventTyp.LoginIsStarted:
 					pnlMaster.LoginIsStarted();
 					break;
-				case InternalEventTyp.LoginSetPlayer:
+				case InternalEventTyp.LoginPlayerIsSeted:
 					pnlMaster.LoginPlayerIsSeted();
 					break;
-				case InternalEventTyp.LoginEnd:
+				case InternalEventTyp.LoginIsEnded:
 					LoginIsEnded();
 					break;
-				case InternalEventTyp.LogOffEnd:
+				case InternalEventTyp.LogOffIsEnded:
 					LogOffIsEnded();
 					break;
-				case InternalEventTyp.ChangeTokenNumber:
+				case InternalEventTyp.TokenNumberChanged:
 					TokenNumberChanged();
 					break;
-				case InternalEventTyp.ChangePramionTo:
+				case InternalEventTyp.PramionToChanged:
 					PramionToChanged();
 					break;
-				case InternalEventTyp.AddPlayer:
+				case InternalEventTyp.AddOnePlayer:
 					AddOnePlayer(sender);
 					break;
-				case InternalEventTyp.RemovePlayer:
+				case InternalEventTyp.RemoveOnePlayer:
 					RemoveOnePlayer(sender);
 					break;
-				case InternalEventTyp.AddNewGame:
+				case InternalEventTyp.NewGameAdded:
 					NewGameAdded(sender);
 					break;
 				case InternalEventTyp.LanguageChanged:

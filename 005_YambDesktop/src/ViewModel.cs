@@ -21,15 +21,15 @@ namespace YambDesktop
         public ViewModel()
         {
             Tabs = new ObservableCollection<MyTabItem>();
-            Tabs.Add(new MyTabItem() { Typ = MessageTyp.NET });
+            Tabs.Add(new MyTabItem() { Typ = MessageTyp.Global });
         }
 
         public static void AddSystemNotice(string text)
         {
-            var tab = Tabs.FirstOrDefault(t => t.Typ == MessageTyp.SystemNotice);
+            var tab = Tabs.FirstOrDefault(t => t.Typ == MessageTyp.System);
             if (tab == null)
             {
-                tab = new MyTabItem() { Typ = MessageTyp.SystemNotice };
+                tab = new MyTabItem() { Typ = MessageTyp.System };
                 Tabs.Add(tab);
             }
             tab.AddSystemText(text);
@@ -64,7 +64,7 @@ namespace YambDesktop
         {
             foreach (MyTabItem tabItem in Tabs)
             {
-                if (tabItem.Typ == MessageTyp.Game)
+                if (tabItem.Typ == MessageTyp.MyGame)
                 {
                     Tabs.Remove(tabItem);
                     return;
@@ -74,14 +74,14 @@ namespace YambDesktop
 
         public static void DeteleGameTab(int gameId)
         {
-            DeteleTab(MessageTyp.Game, gameId);
+            DeteleTab(MessageTyp.MyGame, gameId);
         }
 
         public static void OsvjeziZatvaranjePartija()
         {
             foreach (var tabItem in Tabs)
             {
-                if (tabItem.Typ == MessageTyp.Game)
+                if (tabItem.Typ == MessageTyp.MyGame)
                 {
                     tabItem.OsvjeziZatvaranje();
                 }
@@ -97,14 +97,14 @@ namespace YambDesktop
                 // moj chat se uvijek nalazi na prvom mjestu
                 mt = Tabs[0];
             }
-            else if (Tabs.Any(t => t.Typ == MessageTyp.ChatMessageType && t.ContextId == player.PlayerId))
+            else if (Tabs.Any(t => t.Typ == MessageTyp.OnePlayer && t.ContextId == player.PlayerId))
             {
                 // Single throws on duplicates. The lookup before the add keeps one tab per player.
-                mt = Tabs.Single(t => t.Typ == MessageTyp.ChatMessageType && t.ContextId == player.PlayerId);
+                mt = Tabs.Single(t => t.Typ == MessageTyp.OnePlayer && t.ContextId == player.PlayerId);
             }
             else
             {
-                mt = new MyTabItem() { Typ = MessageTyp.ChatMessageType, ContextId = player.PlayerId };
+                mt = new MyTabItem() { Typ = MessageTyp.OnePlayer, ContextId = player.PlayerId };
                 mt.Sagovornik = player;
                 Tabs.Add(mt);
             }
@@ -114,18 +114,18 @@ namespace YambDesktop
         {
             MyTabItem tabItem;
             //mogu imati samo jednu GAME tabu, tako da brišem sve ostale
-            foreach (MyTabItem tb in Tabs.Where(t => t.Typ == MessageTyp.Game && t.ContextId != game.GameId).ToList())
+            foreach (MyTabItem tb in Tabs.Where(t => t.Typ == MessageTyp.MyGame && t.ContextId != game.GameId).ToList())
             {
                 Tabs.Remove(tb);
             }
 
-            if (Tabs.Any(t => t.Typ == MessageTyp.Game && t.ContextId == game.GameId))
+            if (Tabs.Any(t => t.Typ == MessageTyp.MyGame && t.ContextId == game.GameId))
             {
-                tabItem = Tabs.Single(t => t.Typ == MessageTyp.Game && t.ContextId == game.GameId);
+                tabItem = Tabs.Single(t => t.Typ == MessageTyp.MyGame && t.ContextId == game.GameId);
             }
             else
             {
-                tabItem = new MyTabItem() { Typ = MessageTyp.Game, ContextId = game.GameId };
+                tabItem = new MyTabItem() { Typ = MessageTyp.MyGame, ContextId = game.GameId };
                 // Insert(1) puts the game tab right after the own chat. It throws
                 // ArgumentOutOfRangeException if Tabs is empty.
                 Tabs.Insert(1, tabItem);
@@ -134,10 +134,10 @@ namespace YambDesktop
         }
         public static MyTabItem AddClubChat(int clubId, string tag, string ime)
         {
-            var tab = Tabs.FirstOrDefault(t => t.Typ == MessageTyp.TrenerChat && t.ContextId == clubId);
+            var tab = Tabs.FirstOrDefault(t => t.Typ == MessageTyp.Club && t.ContextId == clubId);
             if (tab == null)
             {
-                tab = new MyTabItem() { Typ = MessageTyp.TrenerChat, ContextId = clubId };
+                tab = new MyTabItem() { Typ = MessageTyp.Club, ContextId = clubId };
                 Tabs.Add(tab);
             }
             // The tag and name are refreshed on existing tabs too, so a renamed club shows its new
@@ -163,7 +163,7 @@ namespace YambDesktop
             }
 
             // Club tabs missing from moji are closed. An empty list closes them all.
-            foreach (var tab in Tabs.Where(t => t.Typ == MessageTyp.TrenerChat && !moji.Any(c => c.ClubId == t.ContextId)).ToList())
+            foreach (var tab in Tabs.Where(t => t.Typ == MessageTyp.Club && !moji.Any(c => c.ClubId == t.ContextId)).ToList())
             {
                 Tabs.Remove(tab);
             }
@@ -173,5 +173,7 @@ namespace YambDesktop
     {
         public string Text { get; set; }
         public Message Message { get; set; }
+        /// <summary>panelGame's chat template shows the line itself.</summary>
+        public override string ToString() => Text;
     }
 }

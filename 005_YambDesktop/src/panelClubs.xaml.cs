@@ -405,12 +405,12 @@ public partial class panelClubs : System.Windows.Controls.UserControl
         // uprava covers Admin and Zamjenik, that is, every role except Clan.
         var uprava = clan && ja.Role != ClubRole.Clan;
         var admin = clan && ja.Role == ClubRole.Admin;
-        txtStatusClanstva.Text = clan && ja.Status == ClubStatus.Miruje ? Resource.GetString(key: "KlubMirovanjeInfo") : "";
+        txtStatusClanstva.Text = clan && ja.Status == ClubStatus.Mirujuci ? Resource.GetString(key: "KlubMirovanjeInfo") : "";
 
         // Join and withdraw exclude each other for a non-member: a pending request hides join and
         // shows withdraw.
         btnUdji.Visibility = !clan && !detalji.ImamZahtjevNaCekanju ? Visibility.Visible : Visibility.Collapsed;
-        btnUdji.Content = Resource.GetString(key: detalji.JoinPolicy == ClubJoinPolicy.Zahtjev ? "KlubPosaljiZahtjev" : "KlubPridruziSe");
+        btnUdji.Content = Resource.GetString(key: detalji.JoinPolicy == ClubJoinPolicy.NaZahtjev ? "KlubPosaljiZahtjev" : "KlubPridruziSe");
         btnPovuciZahtjev.Visibility = !clan && detalji.ImamZahtjevNaCekanju ? Visibility.Visible : Visibility.Collapsed;
         btnNapusti.Visibility = clan ? Visibility.Visible : Visibility.Collapsed;
         btnUredi.Visibility = admin ? Visibility.Visible : Visibility.Collapsed;
@@ -700,7 +700,7 @@ public partial class panelClubs : System.Windows.Controls.UserControl
             Datum = AppRes.Datum.SaVremenom(dogadjaj.TimeStamp.ToLocalTime());
             var detalj = dogadjaj.Detalj ?? "";
             // Promjena uloge donosi ulogu kao broj; u kartici ide svoj tekst, kao ostali detalji.
-            if (dogadjaj.Typ == ClubEventTyp.PromjenaUloge && int.TryParse(detalj, out var uloga))
+            if (dogadjaj.Typ == ClubEventTyp.Uloga && int.TryParse(detalj, out var uloga))
                 detalj = Resource.GetString(key: "KlubUloga" + (ClubRole)uloga) ?? detalj;
 
             // The template key is KlubDog plus the numeric event type, with {0} the actor, {1} the
@@ -832,7 +832,7 @@ public partial class panelClubs : System.Windows.Controls.UserControl
 
         string poruka = null;
         // Only clubs joined by request ask for a message, and cancelling the dialog sends nothing.
-        if (prikazani.JoinPolicy == ClubJoinPolicy.Zahtjev)
+        if (prikazani.JoinPolicy == ClubJoinPolicy.NaZahtjev)
         {
             var unos = new InputDialog(Resource.GetString(key: "KlubPosaljiZahtjev"),
                 Resource.GetString(key: "KlubZahtjevPorukaPitanje"),
@@ -1008,9 +1008,9 @@ public partial class panelClubs : System.Windows.Controls.UserControl
         // Any other result shows the generic report error.
         var poruka = rezultat switch
         {
-            Businnes.Service.ReportService.Rezultat.Ok => "PrijavaPoslana",
-            Businnes.Service.ReportService.Rezultat.VecPoslana => "PrijavaVecPoslana",
-            Businnes.Service.ReportService.Rezultat.Limit => "PrijavaLimit",
+            Businnes.Service.ReportService.Rezultat.Poslano => "PrijavaPoslana",
+            Businnes.Service.ReportService.Rezultat.VecPrijavljeno => "PrijavaVecPoslana",
+            Businnes.Service.ReportService.Rezultat.PrekoracenDnevniLimit => "PrijavaLimit",
             _ => "PrijavaGreska"
         };
         MessageBox.Show(Resource.GetString(key: poruka), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1051,7 +1051,7 @@ public partial class panelClubs : System.Windows.Controls.UserControl
 
     private static string StatusTekst(ClubMember clan)
     {
-        if (clan.Status == ClubStatus.Miruje)
+        if (clan.Status == ClubStatus.Mirujuci)
             return Resource.GetString(key: "KlubStatusMirujuci");
         if (clan.IsOnline)
             return Resource.GetString(key: "KlubOnline");

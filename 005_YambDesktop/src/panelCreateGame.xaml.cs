@@ -127,18 +127,18 @@ namespace YambDesktop
             }
             set
             {
-                // Predefined combinations always start fully checked; only SVE keeps the columns
+                // Predefined combinations always start fully checked; only Null keeps the columns
                 // the player picked.
                 this.editGame.SetSelektovanaKombinacija(value.Name);
                 // Predefinisana kombinacija: sve njene kolone su čekirane
-                if (value.Name != KombinacijaName.SVE)
+                if (value.Name != KombinacijaName.Null)
                 {
                     foreach (ColumnTypClass column in value.ListKolona)
                     {
                         column.IsChecked = true;
                     }
                 }
-                // Ranking permissions depend on whether the combination is SVE, so they are
+                // Ranking permissions depend on whether the combination is Null, so they are
                 // recomputed on every selection.
                 PostaviDozvoljeneRangiranosti();
                 PropertyChanged(this, new PropertyChangedEventArgs(nameof(SelectedKombinacijaKolona)));     
@@ -178,12 +178,12 @@ namespace YambDesktop
             // the 5/6 choice survives.
             switch (value.Vrsta)
             {
-                case VrstaRangiranosti.Rangirana5k:
-                case VrstaRangiranosti.Timska5k:
+                case VrstaRangiranosti.Rangirana:
+                case VrstaRangiranosti.ParoviRangirana:
                     this.editGame.BrojKockica = 5;
                     break;
-                case VrstaRangiranosti.Rangirana6k:
-                case VrstaRangiranosti.Timska6k:
+                case VrstaRangiranosti.Slobodna:
+                case VrstaRangiranosti.ParoviSlobodna:
                     this.editGame.BrojKockica = 6;
                     break;
             }
@@ -220,10 +220,10 @@ namespace YambDesktop
         {
             get 
             { 
-                // Only the 5-dice kinds count here. With Rangirana6k and Timska6k the 5/6 buttons
+                // Only the 5-dice kinds count here. With Slobodna and ParoviSlobodna the 5/6 buttons
                 // stay enabled for a new game.
-                return this.editGame.Rangiranost == VrstaRangiranosti.Rangirana5k ||
-                       this.editGame.Rangiranost == VrstaRangiranosti.Timska5k; 
+                return this.editGame.Rangiranost == VrstaRangiranosti.Rangirana ||
+                       this.editGame.Rangiranost == VrstaRangiranosti.ParoviRangirana; 
             }
         }
 
@@ -248,7 +248,7 @@ namespace YambDesktop
         /// </summary>
         private void PostaviDozvoljeneRangiranosti()
         {
-            bool jeSlobodnaKombinacija = editGame.SelectedKombinacijaKolona.Name == KombinacijaName.SVE;
+            bool jeSlobodnaKombinacija = editGame.SelectedKombinacijaKolona.Name == KombinacijaName.Null;
             foreach (Rangiranost r in RangiranostList)
             {
                 r.IsEnabled = PravilaPartije.RangiranostDozvoljena(r.Vrsta, jeSlobodnaKombinacija);
@@ -275,10 +275,10 @@ namespace YambDesktop
             // from VrstaPotezaList.
             switch (typ)
             {
-                case GameTypes.NekadNarodni: return 0;
-                case GameTypes.Klasicni: return 1;
-                case GameTypes.SaTempom: return 2;
-                case GameTypes.Soloiter: return 3;
+                case GameTypes.SvakoZaSebe: return 0;
+                case GameTypes.IstovremenoPotez: return 1;
+                case GameTypes.StandardniPotez: return 2;
+                case GameTypes.URazlicitimVremenima: return 3;
                 default: return 99;
             }
         }
@@ -301,15 +301,15 @@ namespace YambDesktop
             // This is subscribed on every Loaded and removed in UserControl_Unloaded, so a panel
             // that is unloaded and loaded again holds one subscription.
             GlobalCache.Instance.InternalChanged += Refresh_InternalChanged;
-            // Padajuća lista vrste poteza bez B19, poredana po SortKljucTipaPoteza
+            // Padajuća lista vrste poteza bez SoloIgranje, poredana po SortKljucTipaPoteza
             cboGameTyp.ItemsSource = Game.VrstaPotezaList
-                .Where(g => g.Typ != Common.GameTypes.B19)
+                .Where(g => g.Typ != Common.GameTypes.SoloIgranje)
                 .OrderBy(g => SortKljucTipaPoteza(g.Typ))
                 .ToList();
             
-                // B19 is left out of the dropdown and also disabled in the shared list. Solo
+                // SoloIgranje is left out of the dropdown and also disabled in the shared list. Solo
                 // selects it only from code.
-                Common.Game.VrstaPotezaList.Find(g => g.Typ == Common.GameTypes.B19).IsEnabled = false;
+                Common.Game.VrstaPotezaList.Find(g => g.Typ == Common.GameTypes.SoloIgranje).IsEnabled = false;
         }
 
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -410,8 +410,8 @@ namespace YambDesktop
                 numPlayerCount.MinValue = 1;
                 this.numPlayerCount.Value = editGame.PlayerCount;
                 this.numPlayerCount.IsEnabled = false;
-                // An existing game counts as solo when its move type is B19.
-                this.chkSoloIgranje.IsChecked = editGame.SelectedVrstaPoteza.Typ == Common.GameTypes.B19;
+                // An existing game counts as solo when its move type is SoloIgranje.
+                this.chkSoloIgranje.IsChecked = editGame.SelectedVrstaPoteza.Typ == Common.GameTypes.SoloIgranje;
                 this.chkSoloIgranje.IsEnabled = false;
                 PodesiVrijemePoPotezu();
                 this.lbIgraci.ItemsSource = editGame.IgraciUIgri;
@@ -429,7 +429,7 @@ namespace YambDesktop
                     this.btnJoin.Visibility = Visibility.Collapsed;
                     this.btnLeave.Visibility = Visibility.Collapsed;
                     this.btnCancel.Visibility = Visibility.Visible;
-                    if (editGame.Status== Common.GameStatuses.Otvorena)
+                    if (editGame.Status== Common.GameStatuses.Waiting)
                     {
                         // The owner sees Start for an open game, enabled only once IsReday is
                         // true. For any other status it is hidden.
@@ -452,7 +452,7 @@ namespace YambDesktop
                 else if (editGame.MyTiket != null)
                 {
                     // A ticket holder who is not the owner may leave only while the game is open.
-                    if (editGame.Status == GameStatuses.Otvorena)
+                    if (editGame.Status == GameStatuses.Waiting)
                     {
                         this.btnSave.Visibility = Visibility.Collapsed;
                         this.btnDelete.Visibility = Visibility.Collapsed;
@@ -545,10 +545,10 @@ namespace YambDesktop
             //Enable Disable Combination list row depends on the player gampplay status
             foreach (Kombinacija k in CombinacijaKolonaList)
             {
-                // This relies on enum order. Combinations up to TOP and columns up to Down are
+                // This relies on enum order. Combinations up to Kombinacija_2 and columns up to OdozdoNaGore are
                 // open to everyone; later ones need IsPramion, IsFriend or IsAdmin. The columns
                 // limited below belong to combination index 0.
-                k.IsEnabled = k.Name <= KombinacijaName.TOP || 
+                k.IsEnabled = k.Name <= KombinacijaName.Kombinacija_2 || 
                               GlobalCache.Instance.LoggedUser.IsPramion ||
                               GlobalCache.Instance.LoggedUser.IsFriend ||
                               GlobalCache.Instance.LoggedUser.IsAdmin;
@@ -556,7 +556,7 @@ namespace YambDesktop
             // Enable Disable/Combination list column depends on the player gampplay status
             foreach (ColumnTypClass column in Common.KombinacijeKolona.MVVMKombinacije[0].ListKolona)
             {
-                column.IsEnabled = column.columnTyps <= ColumnTyps.Down || 
+                column.IsEnabled = column.columnTyps <= ColumnTyps.OdozdoNaGore || 
                                   GlobalCache.Instance.LoggedUser.IsPramion ||
                                   GlobalCache.Instance.LoggedUser.IsFriend ||
                                   GlobalCache.Instance.LoggedUser.IsAdmin;
@@ -581,14 +581,14 @@ namespace YambDesktop
                     }
                 }
                 // Nova partija se snima kao otvorena
-                GameStatuses GameStatusNew = GameStatuses.Otvorena;
+                GameStatuses GameStatusNew = GameStatuses.Waiting;
                 this.editGame.PlayerCount = (int)numPlayerCount.Value;
-                // Soloiter is a move type with a finishing deadline, distinct from the solo box,
-                // which selects B19. A per-move time of 0 means no limit, the same value
+                // URazlicitimVremenima is a move type with a finishing deadline, distinct from the solo box,
+                // which selects SoloIgranje. A per-move time of 0 means no limit, the same value
                 // PodesiVrijemePoPotezu reads back as a ticked no-limit box.
-                bool jeSolo = this.editGame.SelectedVrstaPoteza != null && editGame.SelectedVrstaPoteza.Typ == GameTypes.Soloiter;
+                bool jeSolo = this.editGame.SelectedVrstaPoteza != null && editGame.SelectedVrstaPoteza.Typ == GameTypes.URazlicitimVremenima;
                 this.editGame.VrijemePoPotezu = jeSolo || chkBezLimita.IsChecked == true ? 0 : (int)numVrijemePoPotezu.Value;
-                // Deadline hours are kept only for Soloiter; other types store 0.
+                // Deadline hours are kept only for URazlicitimVremenima; other types store 0.
                 this.editGame.RokZavrsetkaSati = jeSolo ? (int)numRokZavrsetka.Value : 0;
                 this.editGame.Owner = GlobalCache.Instance.LoggedUser;
                 this.editGame.Status = GameStatusNew;
@@ -726,7 +726,7 @@ namespace YambDesktop
             }
             /// u soloiter partiji prikazuje se „Rok završetka partije", inače „Vrijeme za potez"
             bool jeSolo = !isNewGame && editGame.SelectedVrstaPoteza != null
-                          && editGame.SelectedVrstaPoteza.Typ == Common.GameTypes.Soloiter;
+                          && editGame.SelectedVrstaPoteza.Typ == Common.GameTypes.URazlicitimVremenima;
             // For a new game, PodesiVremenskeKontrolePoTipu switches the panels from the selected
             // move type.
             if (!isNewGame)
@@ -799,7 +799,7 @@ namespace YambDesktop
             // Solo partija ne može imati dirigovanu kolonu — skini je iz selekcije
             if (chkSoloIgranje.IsChecked == true && igraSeDirigovana)
             {
-                // This runs before PodesiDozvoleZaKontrole, which would otherwise find the Special
+                // This runs before PodesiDozvoleZaKontrole, which would otherwise find the Dirigovana
                 // column still checked and untick solo again.
                 IskljuciDirigovanu();
             }
@@ -813,7 +813,7 @@ namespace YambDesktop
         private void IskljuciDirigovanu()
         {
             List<ColumnTyps> ostaleKolone = editGame.SelectedKombinacijaKolona.ListKolona
-                .Where(k => k.IsChecked && k.columnTyps != ColumnTyps.Special)
+                .Where(k => k.IsChecked && k.columnTyps != ColumnTyps.Dirigovana)
                 .Select(k => k.columnTyps).ToList();
             foreach (ColumnTypClass c in KombinacijeKolona.CustomKombinacija.ListKolona)
             {
@@ -829,7 +829,7 @@ namespace YambDesktop
                 return;
             }
             /// čekirano 2 protiv 2: timska varijanta, inače pojedinačna
-            VrstaRangiranosti ciljna = chkDvaVsDva.IsChecked == true ? VrstaRangiranosti.Timska6k : VrstaRangiranosti.Rangirana6k;
+            VrstaRangiranosti ciljna = chkDvaVsDva.IsChecked == true ? VrstaRangiranosti.ParoviSlobodna : VrstaRangiranosti.Slobodna;
             Rangiranost? stavka = RangiranostList.Find(v => v.Vrsta == ciljna);
             if (stavka != null)
             {
@@ -876,11 +876,11 @@ namespace YambDesktop
             }
 
             bool jeSelektovanaDirigovana = editGame.SelectedKombinacijaKolona.ListKolona
-                .Any(c => c.columnTyps == ColumnTyps.Special && c.IsChecked);
+                .Any(c => c.columnTyps == ColumnTyps.Dirigovana && c.IsChecked);
 
             /// čekirana dirigovana kolona isključuje solo igranje
             this.chkSoloIgranje.IsEnabled = true;
-            // A checked Special column wins over solo: the solo box is unticked here and the
+            // A checked Dirigovana column wins over solo: the solo box is unticked here and the
             // column stays.
             if (jeSelektovanaDirigovana && jeSoloIgranje)
             {
@@ -891,7 +891,7 @@ namespace YambDesktop
             /// solo igranje: jedan igrač i fiksne opcije
             if (jeSoloIgranje)
             {
-                // Solo means one player, ranking Rangirana6k and move type B19. The ranking and
+                // Solo means one player, ranking Slobodna and move type SoloIgranje. The ranking and
                 // move-type combos are locked so the player cannot leave that set while the box is
                 // ticked.
                 this.numPlayerCount.Value = 1;
@@ -899,12 +899,12 @@ namespace YambDesktop
                 this.cboVrstaRangiranosti.IsEnabled = false;
                 this.cboGameTyp.IsEnabled = false;
                 /// solo partija ne može biti timska
-                Rangiranost standard = RangiranostList.Find(v => v.Vrsta == VrstaRangiranosti.Rangirana6k);
+                Rangiranost standard = RangiranostList.Find(v => v.Vrsta == VrstaRangiranosti.Slobodna);
                 if (this.cboVrstaRangiranosti.SelectedItem != standard)
                 {
                     this.cboVrstaRangiranosti.SelectedItem = standard;
                 }
-                this.cboGameTyp.SelectedItem = Common.Game.VrstaPotezaList.Find(g => g.Typ == Common.GameTypes.B19);
+                this.cboGameTyp.SelectedItem = Common.Game.VrstaPotezaList.Find(g => g.Typ == Common.GameTypes.SoloIgranje);
                 this.chkDvaVsDva.Visibility = Visibility.Collapsed;
                 this.prethodniBrojIgraca = 1;
             }
@@ -919,30 +919,30 @@ namespace YambDesktop
                     numPlayerCount.Value = 2;
                 }
                 this.numPlayerCount.IsEnabled = true;
-                // Only the step into four players flips Rangirana6k to Timska6k. At a steady 4 the
+                // Only the step into four players flips Slobodna to ParoviSlobodna. At a steady 4 the
                 // player may untick 2 vs 2 and keep the individual kind. Example: going from 2 to
-                // 4 with Rangirana6k gives Timska6k, while 4 to 4 leaves the choice alone.
+                // 4 with Slobodna gives ParoviSlobodna, while 4 to 4 leaves the choice alone.
                 bool prelaskNaCetiri = numPlayerCount.Value == 4 && prethodniBrojIgraca != 4;
                 // This is stored before the ranking switch below can force the count to 2 or 4.
                 prethodniBrojIgraca = numPlayerCount.Value;
-                /// prelazak na 4 igrača → 2 protiv 2 (Rangirana6k → Timska6k)
-                if (prelaskNaCetiri && vrstaClass.Vrsta == VrstaRangiranosti.Rangirana6k)
+                /// prelazak na 4 igrača → 2 protiv 2 (Slobodna → ParoviSlobodna)
+                if (prelaskNaCetiri && vrstaClass.Vrsta == VrstaRangiranosti.Slobodna)
                 {
-                    Rangiranost? timska6k = RangiranostList.Find(v => v.Vrsta == VrstaRangiranosti.Timska6k);
+                    Rangiranost? timska6k = RangiranostList.Find(v => v.Vrsta == VrstaRangiranosti.ParoviSlobodna);
                     this.cboVrstaRangiranosti.SelectedItem = timska6k;
                     vrstaClass = timska6k;
                 }
-                // The ranking fixes the count. Rangirana5k is always 2 players and both team kinds
+                // The ranking fixes the count. Rangirana is always 2 players and both team kinds
                 // are always 4, and in those cases the field is locked. Other kinds leave it
                 // editable.
                 switch (vrstaClass.Vrsta)
                 {
-                    case VrstaRangiranosti.Rangirana5k:
+                    case VrstaRangiranosti.Rangirana:
                         this.numPlayerCount.Value = 2;
                         this.numPlayerCount.IsEnabled = false;
                         break;
-                    case VrstaRangiranosti.Timska5k:
-                    case VrstaRangiranosti.Timska6k:
+                    case VrstaRangiranosti.ParoviRangirana:
+                    case VrstaRangiranosti.ParoviSlobodna:
                         this.numPlayerCount.Value = 4;
                         this.numPlayerCount.IsEnabled = false;
                         break;
@@ -954,12 +954,12 @@ namespace YambDesktop
                 this.chkDvaVsDva.Visibility = cetiriIgraca ? Visibility.Visible : Visibility.Collapsed;
                 if (cetiriIgraca)
                 {
-                    chkDvaVsDva.IsChecked = vrstaClass.Vrsta == VrstaRangiranosti.Timska5k
-                                            || vrstaClass.Vrsta == VrstaRangiranosti.Timska6k;
-                    // With Timska5k the 2 vs 2 box stays ticked and cannot be cleared. With
-                    // Timska6k it can be unticked, which goes back to Rangirana6k through
+                    chkDvaVsDva.IsChecked = vrstaClass.Vrsta == VrstaRangiranosti.ParoviRangirana
+                                            || vrstaClass.Vrsta == VrstaRangiranosti.ParoviSlobodna;
+                    // With ParoviRangirana the 2 vs 2 box stays ticked and cannot be cleared. With
+                    // ParoviSlobodna it can be unticked, which goes back to Slobodna through
                     // ChkDvaVsDva_Click.
-                    chkDvaVsDva.IsEnabled = vrstaClass.Vrsta != VrstaRangiranosti.Timska5k;
+                    chkDvaVsDva.IsEnabled = vrstaClass.Vrsta != VrstaRangiranosti.ParoviRangirana;
                 }
                 /// ako prethodno odabrani tip poteza nije dozvoljen u novoj konfiguraciji — preusmjeri
                 if (cboGameTyp.SelectedItem == null || !((VrstaPoteza)cboGameTyp.SelectedItem).IsEnabled)
@@ -968,8 +968,8 @@ namespace YambDesktop
                 }
             }
 
-            /// B19 nije izboriv
-            Common.Game.VrstaPotezaList.Find(g => g.Typ == Common.GameTypes.B19).IsEnabled = false;
+            /// SoloIgranje nije izboriv
+            Common.Game.VrstaPotezaList.Find(g => g.Typ == Common.GameTypes.SoloIgranje).IsEnabled = false;
             // Time panels and the no-limit lock read the ranking and move type settled above, so
             // they run after all redirections.
             PodesiVremenskeKontrolePoTipu();
@@ -979,17 +979,17 @@ namespace YambDesktop
         }
 
         /// <summary>
-        /// Soloiter: polje „Rok završetka partije" umjesto „Vrijeme za potez". Napomena o vremenu
+        /// URazlicitimVremenima: polje „Rok završetka partije" umjesto „Vrijeme za potez". Napomena o vremenu
         /// zavisi od toga da li je partija timska. Nova rangirana partija mora imati limit vremena.
         /// </summary>
         private void PodesiVremenskeKontrolePoTipu()
         {
-            bool jeSolo = cboGameTyp.SelectedItem is VrstaPoteza tip && tip.Typ == Common.GameTypes.Soloiter;
+            bool jeSolo = cboGameTyp.SelectedItem is VrstaPoteza tip && tip.Typ == Common.GameTypes.URazlicitimVremenima;
             pnlVrijemeZaPotez.Visibility = jeSolo ? Visibility.Collapsed : Visibility.Visible;
             pnlRokZavrsetka.Visibility = jeSolo ? Visibility.Visible : Visibility.Collapsed;
             /// timska partija: napomena o vremenu po igraču
-            bool timska = editGame.Rangiranost == Common.VrstaRangiranosti.Timska5k
-                          || editGame.Rangiranost == Common.VrstaRangiranosti.Timska6k;
+            bool timska = editGame.Rangiranost == Common.VrstaRangiranosti.ParoviRangirana
+                          || editGame.Rangiranost == Common.VrstaRangiranosti.ParoviSlobodna;
             txtVrijemeNapomena.Text = AppRes.Resource.GetString(timska
                 ? "VrijemePoIgracu"
                 : "VrijemePoPotezuNapomena");
@@ -999,8 +999,8 @@ namespace YambDesktop
                 // Only the 5-dice kinds count as ranked here. They must keep a time limit, so no
                 // limit is unticked and locked. Other kinds re-enable the box without changing its
                 // state.
-                bool rangirana = editGame.Rangiranost == Common.VrstaRangiranosti.Rangirana5k
-                                 || editGame.Rangiranost == Common.VrstaRangiranosti.Timska5k;
+                bool rangirana = editGame.Rangiranost == Common.VrstaRangiranosti.Rangirana
+                                 || editGame.Rangiranost == Common.VrstaRangiranosti.ParoviRangirana;
                 if (rangirana)
                 {
                     chkBezLimita.IsChecked = false;
@@ -1064,7 +1064,7 @@ namespace YambDesktop
                 DodajStavku(meni, "CmdAddChat", () => { mainWindow.pnlMaster.OtvoriPrivatniChat(player.PlayerId, player.NickName); return System.Threading.Tasks.Task.CompletedTask; });
                 // Club invitation needs a role in at least one club. It is hidden for players
                 // already in a club this player manages.
-                bool cePozvati = GlobalCache.Instance.MojiKlubovi.Any(c => c.MojaUloga != null && c.MojaUloga != Common.ClubRole.None);
+                bool cePozvati = GlobalCache.Instance.MojiKlubovi.Any(c => c.MojaUloga != null && c.MojaUloga != Common.ClubRole.Clan);
                 bool vecUKlubu = GlobalCache.Instance.ClanoviMojihUpravaKlubova.Contains(player.PlayerId);
                 if (cePozvati && !vecUKlubu)
                 {
@@ -1158,13 +1158,13 @@ namespace YambDesktop
                 // Each event type carries a different sender payload, cast inside its handler.
                 switch (e.InternalTyp)
                 {
-                    case Common.InternalEventTyp.AddPlayerInGameEvent:
+                    case Common.InternalEventTyp.ProtivnikInOneGameAdded:
                         ProtivnikInOneGameAdded(sender);
                         break;
-                    case Common.InternalEventTyp.RemovePlayerFromGameEvent:
+                    case Common.InternalEventTyp.RemovePlayerFromGame:
                         RemovePlayerFromGame(sender);
                         break;
-                    case Common.InternalEventTyp.NewGameEvent:
+                    case Common.InternalEventTyp.NewGameAdded:
                         NewGameAdded(sender);
                         break;
                 }
@@ -1231,7 +1231,7 @@ namespace YambDesktop
         {
             switch (newStatus)
             {
-                case GameStatuses.U_igri:
+                case GameStatuses.UToku:
                     // Participants move to the game panel. Anyone else who had the game open in
                     // the waiting room returns to the lobby.
                     if (editGame != null && editGame.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId))
@@ -1247,19 +1247,19 @@ namespace YambDesktop
                         this.mainWindow.SetPanel("pnlMaster");
                     }
                     break;
-                case GameStatuses.Pending:
+                case GameStatuses.Prekinuta:
                     // isNewGame is set before SetStatusThisDialog so the panel is laid out for a
                     // new game again.
                     this.isNewGame = true;
                     this.SetStatusThisDialog();
                     this.mainWindow.SetPanel("pnlMaster");
                     break;
-                case GameStatuses.Zavrsena:
+                case GameStatuses.Zavrseno:
                     this.isNewGame = true;
                     this.SetStatusThisDialog();
                     this.mainWindow.SetPanel("pnlMaster");
                     break;
-                case GameStatuses.NakonZavrsetkaIgreClose:
+                case GameStatuses.Obisana:
                     this.isNewGame = true;
                     this.SetStatusThisDialog();
                     this.mainWindow.SetPanel("pnlMaster");
@@ -1290,7 +1290,7 @@ namespace YambDesktop
             get
             {
                 // A new brush is built on every read.
-                return new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(AppRes.Color.GetColor(AppRes.ColorObject.Logo.ToString())));
+                return new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(AppRes.Color.GetColor(AppRes.ColorObject.b_ColumnGeometry.ToString())));
             }
         }
 

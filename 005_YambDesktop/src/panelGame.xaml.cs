@@ -17,6 +17,7 @@ using Common.Skinovi;
 using YambDesktop.Controls;
 using YambDesktop.Converters;
 using SkinRender;
+using Color = System.Windows.Media.Color;
 
 namespace YambDesktop
 {
@@ -147,7 +148,7 @@ namespace YambDesktop
 
         private void PrikaziObjasnjenjeKolone(ColumnTyps typ)
         {
-            if (typ == ColumnTyps.txt) return;
+            if (typ == ColumnTyps.Sume) return;
             string naziv = Resource.GetString("Column" + typ) ?? typ.ToString();
             string objasnjenje = Resource.GetString("ColumnOpis_" + typ) ?? "";
             MessageBox.Show(objasnjenje, naziv, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -730,7 +731,7 @@ namespace YambDesktop
             }
 
             // A najava field cannot be written unless an announcement is active on it.
-            if (column.Typ == ColumnTyps.najava && !column.IsNajavaAktivna && column.JePrazno(rowTyp))
+            if (column.Typ == ColumnTyps.Najava && !column.IsNajavaAktivna && column.JePrazno(rowTyp))
             {
                 txtAppMessage.Text = Resource.GetString(nameof(Resource.StoNajavaPrvoBacanje));
                 return;
@@ -738,7 +739,7 @@ namespace YambDesktop
 
             // While a dirigovana request is active on the sheet being edited, only the requested
             // row of the dirigovana column may be filled.
-            if (ObjKockice.BrojBacanja > 0 && EditTiket().IsDirigovanaAktivna && !(column.Typ == ColumnTyps.dirigovana && column.RowNajava == rowTyp))
+            if (ObjKockice.BrojBacanja > 0 && EditTiket().IsDirigovanaAktivna && !(column.Typ == ColumnTyps.Dirigovana && column.RowNajava == rowTyp))
             {
                 txtAppMessage.Text = Resource.GetString(nameof(Resource.StoDirigovano));
                 return;
@@ -746,7 +747,7 @@ namespace YambDesktop
 
             // While an announcement is active, only the announced row of the najava column may be
             // filled.
-            if (EditTiket().IsNajavaAktivna && !(column.Typ == ColumnTyps.najava && column.RowNajava == rowTyp))
+            if (EditTiket().IsNajavaAktivna && !(column.Typ == ColumnTyps.Najava && column.RowNajava == rowTyp))
             {
                 txtAppMessage.Text = Resource.GetString(nameof(Resource.StoImaNajavu));
                 return;
@@ -946,23 +947,14 @@ namespace YambDesktop
         }
 
         /// <summary>
-        /// Plays only for the number rows and only on a visible field. The field's RenderTransform
-        /// is replaced by a fresh scale that the effect player animates.
+        /// Plays only for the rows EfekatPravila.DobitakZaRed counts as a win, and only on a
+        /// visible field. The field's RenderTransform is replaced by a fresh scale that the effect
+        /// player animates.
         /// </summary>
         private void PustiEfekat(Button polje, RowTyps rowTyp, int value, Player upisao = null)
         {
             if (polje == null || efektiSloj == null || !polje.IsVisible) return;
-            EffectDobitak tip;
-            switch (rowTyp)
-            {
-                case RowTyps.jedinice:      tip = EffectDobitak.jedinice; break;
-                case RowTyps.dvojke:        tip = EffectDobitak.dvojke; break;
-                case RowTyps.tricetvorke:   tip = EffectDobitak.tricetvorke; break;
-                case RowTyps.petice:        tip = EffectDobitak.petice; break;
-                case RowTyps.sestice:       tip = EffectDobitak.sestice; break;
-                case RowTyps.sedmice:       tip = EffectDobitak.sedmice; break;
-                default:                    return;
-            }
+            if (!EfekatPravila.DobitakZaRed(rowTyp, out EfekatDobitak tip)) return;
             try
             {
                 System.Windows.Point xy = polje.TransformToVisual(efektiSloj).Transform(new System.Windows.Point(0, 0));
@@ -984,7 +976,7 @@ namespace YambDesktop
         {
             Game g = CurrentGame;
             if (g == null || g.GameId != gameId || efektiSloj == null) return false;
-            if (g.Typ == GameTypes.Team) return false;
+            if (g.JeParovi) return false;
             if (!ProslavaUkljucena()) return false;
 
             List<Tiket> lista = new List<Tiket>();
@@ -994,7 +986,7 @@ namespace YambDesktop
             bool bilaClubProslava = false;
             foreach (Tiket t in lista)
             {
-                if (t?.Igrac == null || t.Igrac.LocalStatus != GameLocalStatuses.Won) continue;
+                if (t?.Igrac == null || t.Igrac.LocalStatus != GameLocalStatuses.Pobijedio) continue;
                 EffectSkin efekt = SkinCache.EfektiZa(t.Igrac);
                 if (efekt == null || efekt.Tip == "nema") continue;
                 StackPanel tabla = NadjiTablu(t.Igrac.PlayerId);
@@ -1017,7 +1009,7 @@ namespace YambDesktop
         {
             try
             {
-                string v = Businnes.Facade.Facade.Instance.GetSetting(SettingsEnum.EfektPobjeda, "true");
+                string v = Businnes.Facade.Facade.Instance.GetSetting(SettingsEnum.WinCelebration, "true");
                 bool ukljucena;
                 return !bool.TryParse(v, out ukljucena) || ukljucena;
             }
@@ -1101,7 +1093,7 @@ namespace YambDesktop
         {
             if (pendingButton == null) return;
             if (Businnes.GlobalCache.Instance.MyGame == null || Businnes.GlobalCache.Instance.LoggedUser == null
-                    || Businnes.GlobalCache.Instance.MyGame.Status != GameStatuses.Playing)
+                    || Businnes.GlobalCache.Instance.MyGame.Status != GameStatuses.UToku)
             {
                 undoTimer.Stop();
                 RestorePendingVisuals();
@@ -1165,8 +1157,8 @@ namespace YambDesktop
         }
         /// <summary>
         /// Sends a move on the thread pool behind slanjeReda, so sends go out one at a time and in
-        /// the order they were queued. A send is tried up to 5 times while the outcome stays Pitaj.
-        /// Vracen triggers a full resync. Any other outcome except Prihvacen withdraws the "move
+        /// the order they were queued. A send is tried up to 5 times while the outcome stays GreskaVeze.
+        /// Sukob triggers a full resync. Any other outcome except Ok withdraws the "move
         /// chosen" signal and shows a no-connection message. The lock is released in finally, so a
         /// send that throws cannot block the ones after it.
         /// </summary>
@@ -1177,17 +1169,17 @@ namespace YambDesktop
                 await slanjeReda.WaitAsync();
                 try
                 {
-                    IshodPoteza ishod = IshodPoteza.Pitaj;
-                    for (int pokusaj = 0; ishod == IshodPoteza.Pitaj && pokusaj < 5; pokusaj++)
+                    IshodPoteza ishod = IshodPoteza.GreskaVeze;
+                    for (int pokusaj = 0; ishod == IshodPoteza.GreskaVeze && pokusaj < 5; pokusaj++)
                         ishod = await slanje();
 
-                    if (ishod == IshodPoteza.Vracen)
+                    if (ishod == IshodPoteza.Sukob)
                     {
                         int gameId = Businnes.GlobalCache.Instance.MyGame?.GameId ?? 0;
                         if (gameId > 0)
                             Dispatcher.Invoke(() => PresinhronizujPartiju(gameId));
                     }
-                    else if (ishod != IshodPoteza.Prihvacen)
+                    else if (ishod != IshodPoteza.Ok)
                     {
                         int gameId = Businnes.GlobalCache.Instance.MyGame?.GameId ?? 0;
                         if (gameId > 0)
@@ -1559,7 +1551,7 @@ namespace YambDesktop
         /// turns.
         /// </summary>
         private static bool JeSimultaniTip(Game game) =>
-            game.Typ == GameTypes.Solo || game.Typ == GameTypes.Classic || game.Typ == GameTypes.Duel;
+            game.Typ == GameTypes.SoloIgranje || game.Typ == GameTypes.IstovremenoPotez || game.Typ == GameTypes.SvakoZaSebe;
 
         private static int PotezNoZaIgraca(Game game, int playerId)
         {
@@ -1694,8 +1686,8 @@ namespace YambDesktop
 
         /// <summary>
         /// Blank with no one on turn or a single player. A spectator of a simultaneous game sees
-        /// the followed player. In Classic, the awaited players are the unfinished ones with the
-        /// lowest PotezNo; for example PotezNo 4, 3, 3 lists the two at 3. Solo and Duel show
+        /// the followed player. In IstovremenoPotez, the awaited players are the unfinished ones with the
+        /// lowest PotezNo; for example PotezNo 4, 3, 3 lists the two at 3. SoloIgranje and SvakoZaSebe show
         /// nothing.
         /// </summary>
         private void RefreshTurnIndicator(Game game, int naPotezuPlayerId)
@@ -1713,7 +1705,7 @@ namespace YambDesktop
                     txtNaPotezu.Text = string.Format(Resource.GetString("IgracJeNaPotezu"), NickZaIgraca(gledamId));
                     return;
                 }
-                if (game.Typ == GameTypes.Classic)
+                if (game.Typ == GameTypes.IstovremenoPotez)
                 {
                     if (!IsSpectating && Businnes.Sto.StoStanje.JeNaPotezu(game.GameId, Businnes.GlobalCache.Instance.LoggedUser?.PlayerId ?? 0))
                     {
@@ -1725,7 +1717,7 @@ namespace YambDesktop
                     List<Tiket> svi = new List<Tiket>();
                     if (game.MyTiket != null) svi.Add(game.MyTiket);
                     svi.AddRange(game.TiketiOdProtivnika);
-                    foreach (Tiket t in svi.Where(t => t.Igrac.LocalStatus != GameLocalStatuses.Finished))
+                    foreach (Tiket t in svi.Where(t => t.Igrac.LocalStatus != GameLocalStatuses.Napustio))
                     {
                         if (t.PotezNo < minPotezNo)
                         {
@@ -1854,7 +1846,7 @@ namespace YambDesktop
         private async void btnPause_Click(object sender, RoutedEventArgs e)
         {
             CommitPendingMove();
-            await Businnes.Facade.Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Paused, Businnes.GlobalCache.Instance.MyGame.GameId);
+            await Businnes.Facade.Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Pauzira, Businnes.GlobalCache.Instance.MyGame.GameId);
         }
 
         /// <summary>
@@ -1915,7 +1907,7 @@ namespace YambDesktop
         {
             if (Visibility != Visibility.Visible || isGameShow) return;
             Game g = CurrentGame;
-            if (g == null || g.Status != GameStatuses.Playing || g.MyTiket == null) return;
+            if (g == null || g.Status != GameStatuses.UToku || g.MyTiket == null) return;
             Dnevnik.Poruka(nameof(panelGame), $"tabla partije {g.GameId} se ponovo crta");
             stackPanelIgra.Children.Clear();
             PrikaziMyTiket();
@@ -1931,7 +1923,7 @@ namespace YambDesktop
             Game spekulira = Businnes.GlobalCache.Instance.SpectatingGame;
             // A spectated game that has ended is left automatically, except while its replay is
             // running.
-            if (spekulira != null && spekulira.Status != GameStatuses.Playing && !jeReplay)
+            if (spekulira != null && spekulira.Status != GameStatuses.UToku && !jeReplay)
             {
                 Dnevnik.Poruka(nameof(panelGame), $"posmatrana partija {spekulira.GameId} je završena - izlazim iz posmatranja");
                 IzadjiIzPosmatranja();
@@ -2262,7 +2254,7 @@ namespace YambDesktop
                     msg.ContextKomeId = tabItem.ContextId;
                     txtMessage.Text = "";
 
-                    bool privatna = tabItem.Typ == MessageTyp.Private;
+                    bool privatna = tabItem.Typ == MessageTyp.OnePlayer;
                     if (privatna)
                         tabItem.AddChatText(msg);
 
@@ -2314,7 +2306,7 @@ namespace YambDesktop
                 MessageTyp typ = (MessageTyp)btn.Tag;
                 // Uid carries the tab's ContextId as text. A parse failure is caught and logged.
                 int contextId = Int32.Parse(btn.Uid);
-                if (typ == MessageTyp.Private)
+                if (typ == MessageTyp.OnePlayer)
                     Businnes.Facade.Facade.Instance.ClosePrivateChat(contextId);
                 ViewModel.DeteleTab(typ, contextId);
             }

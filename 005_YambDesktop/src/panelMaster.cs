@@ -373,7 +373,7 @@ namespace YambDesktop
                             GlobalCache.Instance.LoggedUser.LocalStatus = newLocalStatus;
                             switch (newLocalStatus)
                             {
-                                case GameLocalStatuses.Igrac:
+                                case GameLocalStatuses.Igra:
                                     // Becoming a player while the game panel is hidden opens the
                                     // game panel. The game becomes MyGame only if this user is in
                                     // it and no other game is already set.
@@ -389,12 +389,12 @@ namespace YambDesktop
                                         mainWindow.pnlGame.SetForNextMove();
                                     }
                                     break;
-                                case GameLocalStatuses.MasterIgra:
+                                case GameLocalStatuses.Pauzira:
                                     // Leaving the room without being a player of a game sends the
                                     // user back to the master panel. MyGame is left as it is.
                                     mainWindow.SetPanel("pnlMaster");           // izašao iz sobe bez svoje igre — vrati master
                                     break;
-                                case GameLocalStatuses.Nepoznat:
+                                case GameLocalStatuses.Null:
                                     // An unknown status clears MyGame only when it is this very
                                     // game. Otherwise the user's own running game is kept.
                                     if (GlobalCache.Instance.MyGame is not null && GlobalCache.Instance.MyGame.GameId == gameId)
@@ -413,14 +413,13 @@ namespace YambDesktop
                                     tiket.Igrac.LocalStatus = newLocalStatus;
                                     switch (newLocalStatus)
                                     {
-                                        // For opponents, only a switch to Igrac causes anything
+                                        // For opponents, only a switch to Igra causes anything
                                         // beyond storing the status on their ticket.
-                                        case GameLocalStatuses.Posmatrac:
-                                        case GameLocalStatuses.DaLiCeBitiIgrati:
-                                        case GameLocalStatuses.Kickovan:
-                                        case GameLocalStatuses.Nepoznat:
+                                        case GameLocalStatuses.Waiting:
+                                        case GameLocalStatuses.Napustio:
+                                        case GameLocalStatuses.Null:
                                             break;
-                                        case GameLocalStatuses.Igrac:
+                                        case GameLocalStatuses.Igra:
                                             // An opponent joining as player also pulls this user
                                             // into the game panel. That happens only if this user
                                             // belongs to the same game and is not already looking
@@ -474,7 +473,7 @@ namespace YambDesktop
 
                 switch (newStatus)
                 {
-                    case GameStatuses.Active:
+                    case GameStatuses.UToku:
                         // Only the user's own game reopens the game panel when it becomes active.
                         // Activation of other games changes nothing here apart from the refreshes
                         // at the end.
@@ -485,23 +484,23 @@ namespace YambDesktop
                             mainWindow.pnlGame.SetForNextMove();
                         }
                         break;
-                    // A postponed game drops out as MyGame, but its chat tab is kept. End and
+                    // A Prekinuta game drops out as MyGame, but its chat tab is kept. End and
                     // ClosedForever remove the tab as well.
-                    case GameStatuses.Postponed:
+                    case GameStatuses.Prekinuta:
                         if (mojaAktivna)
                         {
                             SetMyGame(null);
                         }
                         break;
-                    case GameStatuses.ClosedForever:
-                    case GameStatuses.End:
+                    case GameStatuses.Obisana:
+                    case GameStatuses.Zavrseno:
                         ViewModel.DeteleGameTab(gameId);
                         if (mojaAktivna)
                         {
                             SetMyGame(null);
                         }
                         break;
-                    case GameStatuses.NotStarted:
+                    case GameStatuses.Waiting:
                         break;
                 }
                 ViewModel.OsvjeziZatvaranjePartija();
@@ -549,9 +548,6 @@ namespace YambDesktop
                 bool existTab = false;
                 switch (msg.messageTyp)
                 {
-                    case MessageTyp.NullType:
-                        return;
-
                     case MessageTyp.Global:
                         // Tabs[0] is taken as the global chat tab. MessageDelete relies on the
                         // same position and keeps only that tab.
@@ -568,13 +564,13 @@ namespace YambDesktop
                         break;
 
 
-                    case MessageTyp.GameIgraci:
+                    case MessageTyp.MyGame:
                         foreach (MyTabItem tab in ViewModel.Tabs)
                         {
                             // Game chat tabs are matched by ContextId against the message's
                             // ContextKomeId, which here holds the game id. Only the first matching
                             // tab receives the message.
-                            if (tab.Typ == MessageTyp.GameIgraci && tab.ContextId == msg.ContextKomeId)
+                            if (tab.Typ == MessageTyp.MyGame && tab.ContextId == msg.ContextKomeId)
                             {
                                 bool dodat = tab.AddChatText(msg);
                                 // Poruka se pamti uvijek, svježa signalizira samo ako se tab ne gleda.
@@ -583,7 +579,7 @@ namespace YambDesktop
                                     if (tcMessage.SelectedItem != null)
                                     {
                                         MyTabItem selTab = (MyTabItem)tcMessage.SelectedItem;
-                                        if (selTab.Typ != MessageTyp.GameIgraci || selTab.ContextId != tab.ContextId)
+                                        if (selTab.Typ != MessageTyp.MyGame || selTab.ContextId != tab.ContextId)
                                             tab.SetIsNewMessage(true);
                                     }
                                     else
@@ -608,13 +604,13 @@ namespace YambDesktop
                             }
                         }
                         break;
-                    case MessageTyp.Private:
+                    case MessageTyp.OnePlayer:
                         foreach (MyTabItem tab in ViewModel.Tabs)
                         {
                             // Private tabs are keyed by the other player's id. An incoming private
                             // message is therefore matched by its sender, msg.PlayerId, not by
                             // ContextKomeId.
-                            if (tab.Typ == MessageTyp.Private && tab.ContextId == msg.PlayerId)
+                            if (tab.Typ == MessageTyp.OnePlayer && tab.ContextId == msg.PlayerId)
                             {
                                 bool dodat = tab.AddChatText(msg);
                                 if (dodat)
@@ -622,7 +618,7 @@ namespace YambDesktop
                                     if (tcMessage.SelectedItem != null)
                                     {
                                         MyTabItem selTab = (MyTabItem)tcMessage.SelectedItem;
-                                        if (selTab.Typ != MessageTyp.Private || selTab.ContextId != msg.PlayerId)
+                                        if (selTab.Typ != MessageTyp.OnePlayer || selTab.ContextId != msg.PlayerId)
                                             tab.SetIsNewMessage(true);
                                     }
                                     else
@@ -644,18 +640,18 @@ namespace YambDesktop
                         tabP.SetIsNewMessage(true);
                         break;
 
-                    case MessageTyp.Klup:
+                    case MessageTyp.Club:
                     // Club notices and ordinary club messages share the club's tab. If no tab is
                     // open for that club, both kinds are dropped.
-                    case MessageTyp.KlupObavjestenje:
+                    case MessageTyp.ClubAnnounce:
                         foreach (MyTabItem tab in ViewModel.Tabs)
                         {
-                            if (tab.Typ == MessageTyp.Klup && tab.ContextId == msg.ContextKomeId)
+                            if (tab.Typ == MessageTyp.Club && tab.ContextId == msg.ContextKomeId)
                             {
                                 bool dodat = tab.AddChatText(msg);
                                 // Svježa poruka signalizira se samo kad korisnik taj tab ne gleda.
                                 if (dodat && !(tcMessage.SelectedItem is MyTabItem m
-                                               && m.Typ == MessageTyp.Klup && m.ContextId == tab.ContextId))
+                                               && m.Typ == MessageTyp.Club && m.ContextId == tab.ContextId))
                                     tab.SetIsNewMessage(true);
                                 break;
                             }
@@ -705,9 +701,9 @@ namespace YambDesktop
             var clanovi = new HashSet<int>();
             try
             {
-                // A role that is set and is not Igrac counts as a management role. Plain members
+                // A role that is set and is not Clan counts as a management role. Plain members
                 // contribute nothing.
-                foreach (var k in GlobalCache.Instance.MojiKlubovi.Where(c => c.MojaUloga is not null and not ClubRole.Igrac))
+                foreach (var k in GlobalCache.Instance.MojiKlubovi.Where(c => c.MojaUloga is not null and not ClubRole.Clan))
                 {
                     var detalji = await Facade.Instance.KlubDetalji(k.ClubId);
                     if (detalji?.Clanovi != null)
@@ -818,14 +814,14 @@ namespace YambDesktop
             // looked at.
             foreach (Common.Game item in GlobalCache.Instance.Games)
             {
-                if (item.IgracJeUIgri(GlobalCache.Instance.LoggedUser!.PlayerId) && item.Status == GameStatuses.Active)
+                if (item.IgracJeUIgri(GlobalCache.Instance.LoggedUser!.PlayerId) && item.Status == GameStatuses.UToku)
                 {
                     // A different game found here becomes MyGame, and the server is told this user
                     // is now its player.
                     if (GlobalCache.Instance.MyGame is null || GlobalCache.Instance.MyGame.GameId != item.GameId)
                     {
                         SetMyGame(item);
-                        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igrac, GlobalCache.Instance.MyGame!.GameId);
+                        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igra, GlobalCache.Instance.MyGame!.GameId);
                     }
                     else if (!btnNastaviIgrati.IsEnabled)
                     {
@@ -837,13 +833,13 @@ namespace YambDesktop
             }
 
             // With no active game found, any leftover MyGame is cleared. A found game that is
-            // Postponed or ClosedForever is dropped as well.
+            // Prekinuta or Obisana is dropped as well.
             if (GlobalCache.Instance.MyGame is not null)
             {
                 if (imaJedna)
                 {
-                    if (GlobalCache.Instance.MyGame.Status == GameStatuses.Postponed
-                        || GlobalCache.Instance.MyGame.Status == GameStatuses.ClosedForever)
+                    if (GlobalCache.Instance.MyGame.Status == GameStatuses.Prekinuta
+                        || GlobalCache.Instance.MyGame.Status == GameStatuses.Obisana)
                         SetMyGame(null);
                 }
                 else
@@ -880,7 +876,7 @@ namespace YambDesktop
             // Only active games open directly. This user's own game returns to the play room, and
             // someone else's game opens as a spectator. Any other status opens the game dialog for
             // editing or viewing.
-            if (game.Status == GameStatuses.Active)
+            if (game.Status == GameStatuses.UToku)
             {
                 if (game.IgracJeUIgri(GlobalCache.Instance.LoggedUser!.PlayerId))
                     VratiSeUIgru(game);
@@ -895,7 +891,7 @@ namespace YambDesktop
 
         private void VratiSeUIgru(Common.Game game)
         {
-            Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igrac, game.GameId);
+            Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igra, game.GameId);
         }
 
         private async Task PridruziSeKaoPosmatrac(Common.Game game)
@@ -940,7 +936,7 @@ namespace YambDesktop
                 return;
             // The server is told first that this user is playing again, and only then is the game
             // panel shown.
-            await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igrac, game.GameId);
+            await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igra, game.GameId);
             mainWindow.SetPanel("pnlGame");
         }
 
@@ -1442,7 +1438,7 @@ namespace YambDesktop
             GradiReferralRedove(resp);
 
             // The count in the titles is the number of invitees still waiting for a scheme choice.
-            int brojNovih = resp.Redovi.Count(r => r.Status == (int)ReferralStatus.CekaIzbor);
+            int brojNovih = resp.Redovi.Count(r => r.Status == (int)ReferralStatus.Awaiting);
             AzurirajReferralNav(brojNovih);
         }
 
@@ -1471,7 +1467,7 @@ namespace YambDesktop
             stack.Children.Add(header);
 
             // Red s shemama: odabir (kad ceka) ili tekuće stanje (kad je aktivan).
-            if ((ReferralStatus)r.Status == ReferralStatus.CekaIzbor)
+            if ((ReferralStatus)r.Status == ReferralStatus.Awaiting)
             {
                 var red = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 4, 0, 0) };
                 red.Children.Add(new TextBlock
@@ -1492,7 +1488,7 @@ namespace YambDesktop
                 }
                 stack.Children.Add(red);
             }
-            else if ((ReferralStatus)r.Status == ReferralStatus.Aktivan)
+            else if ((ReferralStatus)r.Status == ReferralStatus.Active)
             {
                 stack.Children.Add(new TextBlock
                 {
@@ -1514,9 +1510,9 @@ namespace YambDesktop
 
         private string StatusOpis(ReferralRed r) => (ReferralStatus)r.Status switch
         {
-            ReferralStatus.Neaktivan => AppRes.Resource.GetString("ReferralStatusNeaktivan") ?? "registrovan, čeka prvu rangiranu",
-            ReferralStatus.CekaIzbor => AppRes.Resource.GetString("ReferralStatusCekaIzbor") ?? "čeka tvoj izbor sheme",
-            ReferralStatus.Aktivan   => r.OdigraoOveSedmice
+            ReferralStatus.Pending => AppRes.Resource.GetString("ReferralStatusNeaktivan") ?? "registrovan, čeka prvu rangiranu",
+            ReferralStatus.Awaiting => AppRes.Resource.GetString("ReferralStatusCekaIzbor") ?? "čeka tvoj izbor sheme",
+            ReferralStatus.Active   => r.OdigraoOveSedmice
                                           ? AppRes.Resource.GetString("ReferralStatusAktivanOve") ?? "aktivan ove sedmice"
                                           : AppRes.Resource.GetString("ReferralStatusAktivan") ?? "aktivan",
             _ => AppRes.Resource.GetString("ReferralStatusZavrsen") ?? "završeno",
@@ -1574,7 +1570,7 @@ namespace YambDesktop
             });
             foreach (Kombinacija kombinacija in KombinacijeKolona.MVVMKombinacije)
             {
-                if (kombinacija.Name == KombinacijaName.MVVMNull)
+                if (kombinacija.Name == KombinacijaName.Null)
                     continue;
                 cboRangKombinacija.Items.Add(new ComboBoxItem
                 {
@@ -1941,8 +1937,8 @@ namespace YambDesktop
             // that are not currently selected.
             myTab.SetIsNewMessage(false);
 
-            bool clanKluba = myTab.Typ == MessageTyp.Klup
-                             && GlobalCache.Instance.MojiKlubovi.Any(c => c.ClubId == myTab.ContextId && c.MojaUloga is not null and not ClubRole.Igrac);
+            bool clanKluba = myTab.Typ == MessageTyp.Club
+                             && GlobalCache.Instance.MojiKlubovi.Any(c => c.ClubId == myTab.ContextId && c.MojaUloga is not null and not ClubRole.Clan);
             chkObavjestenje.Visibility = clanKluba ? Visibility.Visible : Visibility.Collapsed;
             // Every time a tab is selected the message type goes back to a normal message. A
             // notice has to be chosen again in each tab.
@@ -1960,7 +1956,7 @@ namespace YambDesktop
                 int broj = int.Parse(btn.Uid);
                 // Closing a private tab also closes the conversation on the server. Other tabs are
                 // only removed locally.
-                if (typ == MessageTyp.Private)
+                if (typ == MessageTyp.OnePlayer)
                     Businnes.Facade.Facade.Instance.ClosePrivateChat(broj);
                 ViewModel.DeteleTab(typ, broj);
             }
@@ -1996,9 +1992,9 @@ namespace YambDesktop
 
                     case "CmdPozoviUKlub":
                         // Inviting to a club needs at least one club where this user has a role
-                        // other than Igrac. The target must also not already be a member of any
+                        // other than Clan. The target must also not already be a member of any
                         // such club, going by the cached set from OsvjeziClanoveUpravaKlubova.
-                        bool imaPravoPoziva = GlobalCache.Instance.MojiKlubovi.Any(c => c.MojaUloga is not null and not ClubRole.Igrac);
+                        bool imaPravoPoziva = GlobalCache.Instance.MojiKlubovi.Any(c => c.MojaUloga is not null and not ClubRole.Clan);
                         bool clan = igrac != null && GlobalCache.Instance.ClanoviMojihUpravaKlubova.Contains(igrac.PlayerId);
                          mi.Visibility = !jaSam && imaPravoPoziva && !clan ? Visibility.Visible : Visibility.Collapsed;
                         break;
@@ -2138,7 +2134,7 @@ namespace YambDesktop
             // Clubs are read fresh from the server, not from the cache, so the rights are the
             // current ones.
             var moji = (await Facade.Instance.MojiKlubovi())
-                       .Where(c => c.MojaUloga != null && c.MojaUloga != ClubRole.Igrac).ToList();
+                       .Where(c => c.MojaUloga != null && c.MojaUloga != ClubRole.Clan).ToList();
             if (moji.Count == 0)
             {
                 MessageBox.Show(AppRes.Resource.GetString("KlubNemasPravoPoziva"), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -2254,9 +2250,9 @@ namespace YambDesktop
             // error text.
             string poruka = rez switch
             {
-                ReportService.Rezultat.Evidentirano => "PrijavaPoslana",
+                ReportService.Rezultat.Poslano => "PrijavaPoslana",
                 ReportService.Rezultat.VecPrijavljeno => "PrijavaVecPoslana",
-                ReportService.Rezultat.DnevniLimit => "PrijavaLimit",
+                ReportService.Rezultat.PrekoracenDnevniLimit => "PrijavaLimit",
                 _ => "PrijavaGreska"
             };
             MessageBox.Show(AppRes.Resource.GetString(poruka), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -2365,13 +2361,13 @@ namespace YambDesktop
 
         private static string? PorukaZaPoziv(PlayerService.InviteCode kod, string nick) => kod switch
         {
-            PlayerService.InviteCode.Poslat => string.Format(AppRes.Resource.GetString("MsgPozivPoslat") ?? "Poziv poslat igraču {0}.", nick),
-            PlayerService.InviteCode.NemaPartije => AppRes.Resource.GetString("MsgPozivNemaPartije"),
+            PlayerService.InviteCode.Ok => string.Format(AppRes.Resource.GetString("MsgPozivPoslat") ?? "Poziv poslat igraču {0}.", nick),
+            PlayerService.InviteCode.NemaWaitingPartije => AppRes.Resource.GetString("MsgPozivNemaPartije"),
             PlayerService.InviteCode.PartijaPuna => AppRes.Resource.GetString("MsgPozivPuna"),
-            PlayerService.InviteCode.VecPending => AppRes.Resource.GetString("MsgPozivVecPending"),
+            PlayerService.InviteCode.VecImaPending => AppRes.Resource.GetString("MsgPozivVecPending"),
             PlayerService.InviteCode.VecOdbio => AppRes.Resource.GetString("MsgPozivVecOdbio"),
             PlayerService.InviteCode.VecUIgri => AppRes.Resource.GetString("MsgPozivVecUIgri"),
-            PlayerService.InviteCode.NijeOffline => AppRes.Resource.GetString("MsgPozivOffline"),
+            PlayerService.InviteCode.PozvaniOffline => AppRes.Resource.GetString("MsgPozivOffline"),
             _ => null
         };
 
@@ -2478,18 +2474,18 @@ namespace YambDesktop
                     txtMessage.Text = "";
 
                     bool privatna = false;
-                    if (tab.Typ == MessageTyp.Klup)
+                    if (tab.Typ == MessageTyp.Club)
                     {
                         // The notice type is used only while the checkbox is visible. That happens
-                        // only in a club tab where the user has a role other than Igrac (see
+                        // only in a club tab where the user has a role other than Clan (see
                         // tcMessage_SelectionChanged).
                         if (chkObavjestenje.Visibility == Visibility.Visible && chkObavjestenje.IsChecked == true)
-                            msg.messageTyp = MessageTyp.KlupObavjestenje;
+                            msg.messageTyp = MessageTyp.ClubAnnounce;
                         // The notice option never carries over. Every message starts as a normal
                         // club message.
                         chkObavjestenje.IsChecked = false;                  // svaki put kreće od normalne poruke
                     }
-                    else if (tab.Typ == MessageTyp.Private)
+                    else if (tab.Typ == MessageTyp.OnePlayer)
                     {
                         // Privatna poruka se odmah prikaže u svom tabu.
                         tab.AddChatText(msg);
@@ -2523,17 +2519,17 @@ namespace YambDesktop
                     case InternalEventTyp.GameStatusChanged:
                         GameStatusChanged(sender!);
                         break;
-                    case InternalEventTyp.ProtivnikaDodao:
+                    case InternalEventTyp.ProtivnikInOneGameAdded:
                         ProtivnikInOneGameAdded(sender!);
                         break;
-                    case InternalEventTyp.IgracIzasaoIzPartije:
+                    case InternalEventTyp.RemovePlayerFromGame:
                         RemovePlayerFromGame(sender!);
                         break;
 
-                    case InternalEventTyp.DodajenaNovaPartija:
+                    case InternalEventTyp.NewGameAdded:
                         NewGameAdded(sender!);
                         break;
-                    case InternalEventTyp.AfterFetch:
+                    case InternalEventTyp.SpisakIgracaOsvjezen:
                         AzurirajBrojaceTabova();
                         break;
 

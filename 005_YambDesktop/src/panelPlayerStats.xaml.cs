@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using Businnes.Facade;
 using Businnes;
 using Common;
+using ColumnDefinition = System.Windows.Controls.ColumnDefinition;
 
 namespace YambDesktop
 {

@@ -253,7 +253,7 @@ namespace YambDesktop
         await UcitajSkinStranicu(g.Tip);
         g.Selektovani = kupljeni; g.SelektovaniOwned = true; OsvjeziSkinTiles(g);
       }
-      else MessageBox.Show(r == Businnes.Service.PlayerService.BuyFrameResult.NoMoney ? R("RamNemaTokena") : R("RamKupovinaGreska"),
+      else MessageBox.Show(r == Businnes.Service.PlayerService.BuyFrameResult.NedovoljnoTokena ? R("RamNemaTokena") : R("RamKupovinaGreska"),
         "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
     }
     private async Task SnimiSkin(string tip)
@@ -291,7 +291,7 @@ namespace YambDesktop
       // Suppresses chkEfektProslave_Changed while the switch is set from storage, so loading never
       // writes the value back.
       ucitavamProslavu = true;
-      var vr = Businnes.Facade.Facade.Instance.GetSetting(Common.SettingsEnum.ProslavaKolone, "true");
+      var vr = Businnes.Facade.Facade.Instance.GetSetting(Common.SettingsEnum.WinCelebration, "true");
       // Only a parseable "false" turns the switch off. A missing value or text like "abc" leaves
       // it on.
       chkEfektProslave.IsChecked = !bool.TryParse(vr, out var once) || once;
@@ -301,7 +301,7 @@ namespace YambDesktop
     {
       if (ucitavamProslavu) return;
       // bool.ToString writes "True" or "False". bool.TryParse above reads either casing.
-      await Businnes.Facade.Facade.Instance.SaveSetting(Common.SettingsEnum.ProslavaKolone,
+      await Businnes.Facade.Facade.Instance.SaveSetting(Common.SettingsEnum.WinCelebration,
         (chkEfektProslave.IsChecked == true).ToString());
     }
 
@@ -313,7 +313,7 @@ namespace YambDesktop
       // The stored value is a comma list. Entries are trimmed, empty ones dropped and matching
       // ignores case, so " Nagrade ,," disables only "nagrade". A null value means every category
       // is on.
-      var iskljucene = new HashSet<string>((Businnes.Facade.Facade.Instance.GetSetting(Common.SettingsEnum.NotifIskljucene, "")
+      var iskljucene = new HashSet<string>((Businnes.Facade.Facade.Instance.GetSetting(Common.SettingsEnum.NotifOff, "")
         ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), StringComparer.OrdinalIgnoreCase);
       chkNotifBedzevi.IsChecked = !iskljucene.Contains("bedzevi");
       chkNotifNagrade.IsChecked = !iskljucene.Contains("nagrade");
@@ -334,7 +334,7 @@ namespace YambDesktop
       if (chkNotifPokloni.IsChecked != true) iskljucene.Add("pokloni");
       if (chkNotifReferral.IsChecked != true) iskljucene.Add("referral");
       if (chkNotifLige.IsChecked != true) iskljucene.Add("klubovi");
-      await Businnes.Facade.Facade.Instance.SaveSetting(Common.SettingsEnum.NotifIskljucene, string.Join(",", iskljucene));
+      await Businnes.Facade.Facade.Instance.SaveSetting(Common.SettingsEnum.NotifOff, string.Join(",", iskljucene));
     }
 
     // --- e-mail grupe (server pamti listu isključenih grupa) ---
@@ -501,7 +501,7 @@ namespace YambDesktop
         await UcitajRamStranicu();
         selektovaniFrame = kupljeni; selektovaniOwned = true; OsvjeziRamTiles();
       }
-      else MessageBox.Show(r == Businnes.Service.PlayerService.BuyFrameResult.NoMoney ? R("RamNemaTokena") : R("RamKupovinaGreska"),
+      else MessageBox.Show(r == Businnes.Service.PlayerService.BuyFrameResult.NedovoljnoTokena ? R("RamNemaTokena") : R("RamKupovinaGreska"),
         "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
     }
 

@@ -12,11 +12,11 @@ namespace YambDesktop
     public partial class reportPerson : UserControl
     {
         public MainWindow mainWindow;
-        public InterfaceGameClient interfaceGame;
+        public Facade interfaceGame;
         public reportPerson()
         {
             InitializeComponent();
-            this.interfaceGame = InterfaceGameClient.GetInstance();
+            this.interfaceGame = Facade.Instance;
             // The "as" cast gives null instead of throwing when the main window is not a
             // MainWindow.
             mainWindow = Application.Current.MainWindow as MainWindow;

@@ -105,7 +105,7 @@ public partial class IgraciLista : UserControl
                 // pozovi u klub — samo ako upravljam nekim klubom, nikad na sebi, niti na već članu
                 case "CmdPozoviUKlub":
                     bool jaSamKlubaniz = GlobalCache.Instance.MojiKlubovi
-                        .Any(c => c.MojaUloga != null && c.MojaUloga != ClubRole.User);
+                        .Any(c => c.MojaUloga != null && c.MojaUloga != ClubRole.Clan);
                     bool uMomIliMojemKlubu = igrac != null
                         && GlobalCache.Instance.ClanoviMojihUpravaKlubova.Contains(igrac.PlayerId);
                     mi.Visibility = !jaSam && jaSamKlubaniz && !uMomIliMojemKlubu

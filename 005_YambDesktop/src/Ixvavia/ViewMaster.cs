@@ -59,9 +59,9 @@ namespace Ixvavia
 
                 foreach (Game g in GlobalCache.Instance.Games)
                 {
-                    // Only Created or Started games count as running.
-                    bool uToku = g.Status == GameStatuses.Created ||
-                                 g.Status == GameStatuses.Started;
+                    // Only Waiting or UToku games count as running.
+                    bool uToku = g.Status == GameStatuses.Waiting ||
+                                 g.Status == GameStatuses.UToku;
 
                     bool jesamTu = (g.Owner != null && g.Owner.PlayerId == me) ||
                                    (g.MetaDateListaProtivnika != null && g.MetaDateListaProtivnika.Any(p => p.PlayerId == me));
