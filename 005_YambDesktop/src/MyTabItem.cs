@@ -91,7 +91,12 @@ namespace YambDesktop
             if (message.MessageId != 0 && Chats.Any(c => c.Message != null && c.Message.MessageId == message.MessageId))
                 return false;
             if (string.IsNullOrEmpty(message.Nick) && message.PlayerId > 0)
-                message.Nick = Facade.Instance.GetPlayer(message.PlayerId)?.NickName;
+            {
+                Player ja = GlobalCache.Instance.LoggedUser;
+                message.Nick = ja != null && ja.PlayerId == message.PlayerId
+                    ? ja.NickName
+                    : Facade.Instance.GetPlayer(message.PlayerId)?.NickName;
+            }
             Chats.Add(new ChatLine { Text = message.Nick + ": " + message.Msg, Message = message });
             return true;
         }
