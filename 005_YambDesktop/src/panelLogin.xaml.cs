@@ -47,7 +47,7 @@ namespace YambDesktop
                 if (txtNickName.Text.Length < 4)
                 {
                     MessageBox.Show(
-                    Resource.GetString("NickKraciOdMinimuma"),
+                    string.Format(Resource.GetString("NickKraciOdMinimuma"), 4),
                     Resource.GetString("LoginTitle"),
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
@@ -57,7 +57,7 @@ namespace YambDesktop
                 if (password.Password.Length < 4)
                 {
                     MessageBox.Show(
-                    Resource.GetString("PassKraciOdMinimuma"),
+                    string.Format(Resource.GetString("PassKraciOdMinimuma"), 4),
                     Resource.GetString("LoginTitle"),
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
