@@ -13,6 +13,12 @@ public partial class Store
         lock (gate) return klubovi.Values.ToList();
     }
 
+    /// <summary>The ids of a club's members (none for an unknown club): who hears the club's chat and notices.</summary>
+    public List<int> ClubMemberIds(int clubId)
+    {
+        lock (gate) return klubovi.TryGetValue(clubId, out var k) ? k.Clanovi.Select(c => c.PlayerId).ToList() : new();
+    }
+
     /// <summary>C5: the player's clubs, each a copy carrying the player's own role.</summary>
     public List<Club> MyClubs(int playerId)
     {
