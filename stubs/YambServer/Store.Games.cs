@@ -240,9 +240,11 @@ public partial class Store
             g.OdigranoPoteza = 0;
             g.UkupnoPoteza = p.Kolone.Count(k => k != ColumnTyps.Sume) * 13 * listica;
             p.Pozvani.Clear();
+            foreach (var m in g.MetaDateListaProtivnika) m.LocalStatus = GameLocalStatuses.Igra;
         }
-        foreach (int id in Igraci(g)) await PostaviLokalniStatus(gameId, id, GameLocalStatuses.Igra);
+        // The status first, so each client's game is UToku when its players turn Igra.
         await PostaviStatus(g, GameStatuses.UToku);
+        foreach (int id in Igraci(g)) await PostaviLokalniStatus(gameId, id, GameLocalStatuses.Igra);
         ZapocetaPartija(g);
         await LobiNapredak(g);
         return 200;
