@@ -121,7 +121,7 @@ public partial class Store
         }
     }
 
-    /// <summary>A1. A sign-in replaces the player's earlier tokens; it is refused while another one still holds a live hub connection.</summary>
+    /// <summary>A1. A sign-in replaces the player's earlier tokens and cancels a deletion of the account; it is refused while another one still holds a live hub connection.</summary>
     public (Prijava, string Token, Player Player) Login(string nick, string pass)
     {
         lock (gate)
@@ -131,6 +131,7 @@ public partial class Store
             if (IsBanned(a)) return (Prijava.Blokiran, null, null);
             if (!a.Player.IsEmailVerified) return (Prijava.NijeVerifikovan, null, null);
             if (a.Player.IsOnline) return (Prijava.VecPrijavljen, null, null);
+            ProfilOd(a.Player.PlayerId).BrisanjeOd = null;
             foreach (var t in tokens.Where(t => t.Value == a.Player.PlayerId).ToList()) tokens.Remove(t.Key);
             string token = Code(32);
             tokens[token] = a.Player.PlayerId;

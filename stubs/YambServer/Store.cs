@@ -23,6 +23,7 @@ public partial class Store
         public int InvitedBy;
         public int Tokens;
         public DateTime? PremiumTo;
+        public DateTime CreatedUtc = DateTime.UtcNow;
     }
 
     readonly object gate = new();
