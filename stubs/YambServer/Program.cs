@@ -36,6 +36,7 @@ public static class YambServerApp
         app.MapGames();
         app.MapClubs();
         app.MapMessages();
+        app.MapReports();
         app.MapSettings();
         return app;
     }

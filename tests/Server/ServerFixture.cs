@@ -29,6 +29,8 @@ public class ServerFixture : IAsyncLifetime
     readonly BlockingCollection<Action> red = new();
     Thread dispatcher;
     TaskCompletionSource prijavaGotova = new();
+    /// <summary>The messages the last sign-in got as missed (panelMaster puts them in their tabs).</summary>
+    public List<Message> Propustene;
     int odjave;
 
     public async Task InitializeAsync()
@@ -74,7 +76,7 @@ public class ServerFixture : IAsyncLifetime
         try
         {
             await Facade.Instance.MojiKlubovi();
-            await Facade.Instance.GetPendingMessages();
+            Propustene = await Facade.Instance.GetPendingMessages();
             await Facade.Instance.GetPrivateHistory();
             prijavaGotova.TrySetResult();
         }
