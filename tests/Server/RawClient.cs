@@ -46,6 +46,14 @@ public sealed class RawClient : IAsyncDisposable
         return dosao.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
+    /// <summary>The arguments of the next call of this hub method to this client, read as the given types.</summary>
+    public Task<object[]> Next(string method, params Type[] types)
+    {
+        var dosao = new TaskCompletionSource<object[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Hub.On(method, types, (args, _) => { dosao.TrySetResult(args); return Task.CompletedTask; }, null);
+        return dosao.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
     public async ValueTask DisposeAsync()
     {
         await Hub.DisposeAsync();

@@ -1,0 +1,206 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using AppRes;
+using Businnes;
+using Businnes.Facade;
+using Businnes.Service;
+using Common;
+using Microsoft.AspNetCore.SignalR.Client;
+
+namespace Tests.Server;
+
+/// <summary>The lobby and a game's life up to its start: the calls panelMaster, panelCreateGame and MainWindow make.</summary>
+[Collection("Server")]
+public class GamesTests
+{
+    static readonly Type[] E2 = { typeof(int), typeof(int) }, E5 = { typeof(int), typeof(int), typeof(int), typeof(int) };
+    readonly ServerFixture f;
+
+    public GamesTests(ServerFixture f) => this.f = f;
+
+    static Game Partija(int gameId) => GlobalCache.Instance.SnimakPartija().FirstOrDefault(g => g.GameId == gameId);
+
+    static async Task Cekaj(Func<bool> uslov)
+    {
+        for (int i = 0; i < 200 && !uslov(); i++) await Task.Delay(50);
+        Assert.True(uslov());
+    }
+
+    /// <summary>A second player, signed in and on the hub.</summary>
+    async Task<(RawClient Klijent, int Id)> Igrac(string nick)
+    {
+        await f.NewAccount(nick, "sifra1");
+        var klijent = new RawClient(f.Url);
+        await klijent.Login(nick, "sifra1");
+        return (klijent, await klijent.Connect());
+    }
+
+    async Task<int> Ja(string nick)
+    {
+        await f.NewAccount(nick, "sifra1");
+        await f.SignIn(nick, "sifra1");
+        return GlobalCache.Instance.LoggedUser.PlayerId;
+    }
+
+    static async Task<int> Kreiraj(RawClient k, int igraca)
+    {
+        var odgovor = await k.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = igraca, ownerId = 0, rangiranost = 1,
+            kombinacija = 1, brojKockica = 5, vrijemePoPotezu = 60, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
+        odgovor.EnsureSuccessStatusCode();
+        return (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();
+    }
+
+    static Task<HttpResponseMessage> Posalji(RawClient k, int gameId, string sta, int playerId = 0) =>
+        k.Http.PostAsJsonAsync($"api/games/{gameId}/{sta}", new { playerId });
+
+    [Fact]
+    public async Task Lobi_UlazakSpremanStart()
+    {
+        var (vlasnik, vlasnikId) = await Igrac("lobi-vlasnik");
+        await using var _ = vlasnik;
+        int ja = await Ja("lobi-gost");
+        await Facade.Instance.LobiPrisustvo(true);
+        int gameId = await Kreiraj(vlasnik, 2);
+        await Cekaj(() => Partija(gameId)?.Owner?.PlayerId == vlasnikId);
+
+        var dodat = vlasnik.Next("ProtivnikInOneGameAdded", typeof(int), typeof(int), typeof(int), typeof(GameHasPlayer));
+        await Facade.Instance.AddPlayerInGame(gameId);
+        Assert.Equal(new object[] { gameId, ja, 2 }, (await dodat)[..3]);
+        await Cekaj(() => Partija(gameId).MyTiket?.PoReduIgrac == 2);
+
+        var spreman = vlasnik.Next("LocalStatusChenged", E5);
+        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Waiting, gameId);
+        Assert.Equal(new object[] { gameId, ja, (int)GameLocalStatuses.Waiting }, (await spreman)[..3]);
+
+        (await Posalji(vlasnik, gameId, "start")).EnsureSuccessStatusCode();
+        await Cekaj(() => GlobalCache.Instance.MyGame?.GameId == gameId && GlobalCache.Instance.MyGame.SviNaPotezu().SequenceEqual(new[] { vlasnikId }));
+        Assert.Equal(3 * 13 * 2, Partija(gameId).UkupnoPoteza);
+        await f.SignOut();
+    }
+
+    [Fact]
+    public async Task Kreiranje_SjedistaIzbacivanjeBrisanje()
+    {
+        var (a, aId) = await Igrac("sjed-a");
+        var (b, bId) = await Igrac("sjed-b");
+        await using var _ = a;
+        await using var __ = b;
+        int ja = await Ja("sjed-vlasnik");
+        await a.Hub.InvokeAsync("UdjiULobi");
+        var vidi = a.Next<Game>("NewGameAdded");
+
+        // panelCreateGame.btnSave_Click
+        var game = new Game { Owner = GlobalCache.Instance.LoggedUser, PlayerCount = 3, Rangiranost = VrstaRangiranosti.Slobodna };
+        game.SetSelektovanaKombinacija(KombinacijaName.Kombinacija_1);
+        await Facade.Instance.SaveGame(game);
+        Assert.Null(GlobalCache.Instance.ErrorMessagegge);
+        Assert.Equal(ja, (await vidi).MetaDateListaProtivnika.Single().PlayerId);
+
+        (await Posalji(a, game.GameId, "join")).EnsureSuccessStatusCode();
+        (await Posalji(b, game.GameId, "join")).EnsureSuccessStatusCode();
+        await Cekaj(() => Partija(game.GameId).TiketiOdProtivnika.Count == 2);
+        var redoslijed = a.Next("PlayersPoReduChanged", typeof(int), typeof(List<GameHasPlayer>));
+        await Facade.Instance.PomjeriZaJedanGore(game.GameId, bId);
+        var sjedista = (List<GameHasPlayer>)(await redoslijed)[1];
+        Assert.Equal(new[] { ja, bId, aId }, sjedista.OrderBy(m => m.PoReduIgrac).Select(m => m.PlayerId));
+
+        var izbacen = a.Next("RemovePlayerFromGame", E2);
+        await Facade.Instance.RemovePlayerFromGame(game.GameId, aId);
+        Assert.Equal(new object[] { game.GameId, aId }, await izbacen);
+
+        var obrisana = b.Next("GameStatusChanged", E2);
+        await Facade.Instance.GameDelete(game.GameId);
+        Assert.Equal(new object[] { game.GameId, (int)GameStatuses.Obisana }, await obrisana);
+        await Facade.Instance.RefreshGames();
+        await Cekaj(() => Partija(game.GameId) == null);
+        await f.SignOut();
+    }
+
+    [Fact]
+    public async Task Pravila_StartIBrisanjeSamoVlasnik_PunaPartija_NapustanjePocete()
+    {
+        var (a, aId) = await Igrac("prav-vlasnik");
+        var (b, _) = await Igrac("prav-b");
+        await using var _a = a;
+        await using var _b = b;
+        int ja = await Ja("prav-ja");
+        int gameId = await Kreiraj(a, 2);
+        await Facade.Instance.RefreshGames();
+        await Facade.Instance.AddPlayerInGame(gameId);
+
+        await Facade.Instance.StartGame(gameId);
+        await Assert.ThrowsAsync<HttpRequestException>(() => Facade.Instance.GameDelete(gameId));
+        Assert.Equal(GameStatuses.Waiting, f.Store.FindGame(gameId).Status);
+
+        var izasao = a.Next("RemovePlayerFromGame", E2);
+        await Facade.Instance.RemovePlayerFromGame(gameId);
+        Assert.Equal(new object[] { gameId, ja }, await izasao);
+        await Cekaj(() => Partija(gameId).MyTiket == null);
+
+        (await Posalji(b, gameId, "join")).EnsureSuccessStatusCode();
+        await Facade.Instance.AddPlayerInGame(gameId);
+        Assert.Equal(Resource.GetString("MsgJoinOdbijen"), GlobalCache.Instance.ErrorMessagegge);
+
+        (await Posalji(a, gameId, "start")).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.Conflict, (await Posalji(b, gameId, "leave", f.Store.FindAccount("prav-b").Player.PlayerId)).StatusCode);
+        Assert.Equal(f.Store.Igraci(f.Store.FindGame(gameId)), new[] { aId, f.Store.FindAccount("prav-b").Player.PlayerId });
+        await f.SignOut();
+    }
+
+    [Fact]
+    public async Task Pozivnica_PrimljenaPrihvacena_PoslataOdbijena_Offline()
+    {
+        var (a, aId) = await Igrac("poz-a");
+        var (b, _) = await Igrac("poz-b");
+        await using var _a = a;
+        await using var _b = b;
+        await f.NewAccount("poz-offline", "sifra1");
+        int ja = await Ja("poz-ja");
+        int gameId = await Kreiraj(a, 3);
+
+        // MainWindow.GameInviteReceived, answered Yes.
+        var primljen = new TaskCompletionSource<object[]>();
+        GlobalCache.MyEventHandler poziv = (s, e) => { if (e.EventTyp == RefreshEventTyp.GameInvite) primljen.TrySetResult((object[])s); };
+        GlobalCache.Instance.SomethingChanged += poziv;
+        Assert.Equal(0, (await a.Http.PostAsJsonAsync("api/invite", new { inviterId = aId, inviteeId = ja }))
+            .Content.ReadFromJsonAsync<JsonElement>().Result.GetProperty("code").GetInt32());
+        var p = await primljen.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        GlobalCache.Instance.SomethingChanged -= poziv;
+        Assert.Equal(new object[] { aId, "poz-a", gameId }, p);
+        await Facade.Instance.RespondInvite((int)p[0], (int)p[2], true);
+        await Facade.Instance.AddPlayerInGame((int)p[2]);
+        Assert.Contains(ja, f.Store.Igraci(f.Store.FindGame(gameId)));
+
+        // panelMaster.PozoviUPartiju, into the waiting game this player sits in.
+        int bId = f.Store.FindAccount("poz-b").Player.PlayerId;
+        var stigao = b.Next("GameInvite", typeof(int), typeof(string), typeof(int));
+        Assert.Equal((PlayerService.InviteCode.Ok, gameId), await Facade.Instance.InviteToGame(bId));
+        Assert.Equal(new object[] { ja, "poz-ja", gameId }, await stigao);
+        Assert.Equal(PlayerService.InviteCode.VecImaPending, (await Facade.Instance.InviteToGame(bId)).code);
+        await b.Http.PostAsJsonAsync("api/invite/respond", new { inviterId = ja, inviteeId = bId, gameId, accepted = false });
+        Assert.Equal(PlayerService.InviteCode.VecOdbio, (await Facade.Instance.InviteToGame(bId)).code);
+        Assert.Equal(PlayerService.InviteCode.PozvaniOffline, (await Facade.Instance.InviteToGame(f.Store.FindAccount("poz-offline").Player.PlayerId)).code);
+        await f.SignOut();
+    }
+
+    [Fact]
+    public async Task H2H_ZavrsenePartijeDvojice()
+    {
+        var (a, aId) = await Igrac("h2h-on");
+        await using var _ = a;
+        int ja = await Ja("h2h-ja");
+        int gameId = await Kreiraj(a, 2);
+        await f.Store.Pridruzi(gameId, ja);
+        await f.Store.Zapocni(gameId, aId);
+        // The end of a game is play's part: here the record is given its scores and status directly.
+        var game = f.Store.FindGame(gameId);
+        game.MetaDateListaProtivnika.ForEach(m => m.Score = m.PlayerId == ja ? 300 : 250);
+        await f.Store.PostaviStatus(game, GameStatuses.Zavrseno);
+
+        var h = await Facade.Instance.GetH2H(aId);
+        Assert.Equal((1, 1, 0, "h2h-on"), (h.Odigrano, h.MojePobjede, h.NjegovePobjede, h.ProtivnikNick));
+        Assert.Equal((300, 250, 1), (h.Mecevi[0].MojRezultat, h.Mecevi[0].NjegovRezultat, h.Mecevi[0].Ishod));
+        await f.SignOut();
+    }
+}
