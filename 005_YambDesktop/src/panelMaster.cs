@@ -161,6 +161,8 @@ namespace YambDesktop
             _ = OsvjeziTokenPonudu();
             lbPeremium.ItemsSource = TokenManager.pramionPaket;
             this.DataContext = new ViewModel();
+            // The XAML's x:Static read ViewModel.Tabs before the line above made it.
+            tcMessage.ItemsSource = ViewModel.Tabs;
         }
 
         /// <summary>
