@@ -88,13 +88,16 @@ public partial class Store
     bool JePremium(int playerId) => accounts[playerId].PremiumTo > DateTime.UtcNow;
 
     /// <summary>Sends to the game's players and spectators, and to everyone in the lobby, each once.</summary>
-    public Task NotifyGame(int gameId, string method, params object[] args)
+    public Task NotifyGame(int gameId, string method, params object[] args) => NotifyGame(gameId, 0, method, args);
+
+    /// <summary>The same, and to one more player (one who has just left the game).</summary>
+    Task NotifyGame(int gameId, int jos, string method, params object[] args)
     {
         List<string> ids;
         lock (gate)
         {
             var ljudi = games.TryGetValue(gameId, out var p)
-                ? p.Game.MetaDateListaProtivnika.Select(m => m.PlayerId).Concat(p.Posmatraci).ToHashSet() : new HashSet<int>();
+                ? p.Game.MetaDateListaProtivnika.Select(m => m.PlayerId).Concat(p.Posmatraci).Append(jos).ToHashSet() : new HashSet<int> { jos };
             ids = connections.Where(c => ljudi.Contains(c.Value.PlayerId)).Select(c => c.Key).ToList();
         }
         return Task.WhenAll(hub.Clients.Clients(ids).SendCoreAsync(method, args),
@@ -144,6 +147,8 @@ public partial class Store
             ucesnik = Sjediste(ucesnik);
         }
         await NotifyGame(gameId, "ProtivnikInOneGameAdded", gameId, playerId, ucesnik.PoReduIgrac, ucesnik);
+        // His status is told too: an open waiting-room dialog redraws on it (Leave for him, Start for the owner).
+        await PostaviLokalniStatus(gameId, playerId, GameLocalStatuses.Waiting);
         return 200;
     }
 
@@ -154,6 +159,7 @@ public partial class Store
     public async Task<int> Napusti(int gameId, int callerId, int playerId)
     {
         List<GameHasPlayer> sjedista;
+        int verzija;
         lock (gate)
         {
             if (!games.TryGetValue(gameId, out var p)) return 404;
@@ -165,9 +171,12 @@ public partial class Store
             g.MetaDateListaProtivnika.Remove(m);
             foreach (var ostali in g.MetaDateListaProtivnika.Where(x => x.PoReduIgrac > m.PoReduIgrac)) ostali.PoReduIgrac--;
             sjedista = g.MetaDateListaProtivnika.Select(Sjediste).ToList();
+            verzija = ++g.Verzija;
         }
-        // The one who left is told too: he is no longer in the game, so Notify him by name.
-        await Task.WhenAll(NotifyGame(gameId, "RemovePlayerFromGame", gameId, playerId), Notify(playerId, "RemovePlayerFromGame", gameId, playerId));
+        // The one who left is told by name, being no longer in the game; his status is then none
+        // (Null), which takes him back to the lobby and redraws the others' dialog.
+        await NotifyGame(gameId, playerId, "RemovePlayerFromGame", gameId, playerId);
+        await NotifyGame(gameId, playerId, "LocalStatusChenged", gameId, playerId, (int)GameLocalStatuses.Null, verzija);
         await NotifyGame(gameId, "PlayersPoReduChanged", gameId, sjedista);
         return 200;
     }

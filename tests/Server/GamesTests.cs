@@ -65,13 +65,15 @@ public class GamesTests
         await Cekaj(() => Partija(gameId)?.Owner?.PlayerId == vlasnikId);
 
         var dodat = vlasnik.Next("ProtivnikInOneGameAdded", typeof(int), typeof(int), typeof(int), typeof(GameHasPlayer));
+        var ceka = vlasnik.Next("LocalStatusChenged", E5);
         await Facade.Instance.AddPlayerInGame(gameId);
         Assert.Equal(new object[] { gameId, ja, 2 }, (await dodat)[..3]);
+        Assert.Equal(new object[] { gameId, ja, (int)GameLocalStatuses.Waiting }, (await ceka)[..3]);
         await Cekaj(() => Partija(gameId).MyTiket?.PoReduIgrac == 2);
 
         var spreman = vlasnik.Next("LocalStatusChenged", E5);
-        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Waiting, gameId);
-        Assert.Equal(new object[] { gameId, ja, (int)GameLocalStatuses.Waiting }, (await spreman)[..3]);
+        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Pauzira, gameId);
+        Assert.Equal(new object[] { gameId, ja, (int)GameLocalStatuses.Pauzira }, (await spreman)[..3]);
 
         (await Posalji(vlasnik, gameId, "start")).EnsureSuccessStatusCode();
         await Cekaj(() => GlobalCache.Instance.MyGame?.GameId == gameId && GlobalCache.Instance.MyGame.SviNaPotezu().SequenceEqual(new[] { vlasnikId }));
