@@ -7,7 +7,8 @@
 //   dotnet run --project stubs/YambServer -- --urls http://127.0.0.1:5080
 // and start the client with YAMB_SERVER_URL=http://127.0.0.1:5080.
 // Settings (appsettings.json, command line, environment): "Config" is what api/config answers,
-// "Banned" the nicks that sign-in refuses with 423.
+// "Banned" the nicks that sign-in refuses with 423, "Shop" the shop's offers and catalogues.
+// Static files (skin files, blank placeholder images) are served from wwwroot.
 using System.Text.Json.Serialization.Metadata;
 
 namespace YambServer;
@@ -29,6 +30,7 @@ public static class YambServerApp
             o.PayloadSerializerOptions.TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SamoPodaci } };
         });
         var app = builder.Build();
+        app.UseStaticFiles();
         app.MapHub<YambHub>("/hubs/yamb");
         app.MapAuth();
         app.MapReferral();
@@ -38,6 +40,8 @@ public static class YambServerApp
         app.MapMessages();
         app.MapReports();
         app.MapSettings();
+        app.MapShop();
+        app.MapSkins();
         return app;
     }
 

@@ -23,6 +23,8 @@ public partial class Store
         public int InvitedBy;
         public int Tokens;
         public DateTime? PremiumTo;
+        /// <summary>When the player last went offline (the return bonus, Store.Shop.cs).</summary>
+        public DateTime? OtisaoUtc;
         public DateTime CreatedUtc = DateTime.UtcNow;
     }
 
@@ -82,7 +84,7 @@ public partial class Store
             if (token == null || !tokens.TryGetValue(token, out playerId)) return 0;
             connections[connectionId] = (playerId, token);
             var player = accounts[playerId].Player;
-            if (!player.IsOnline) cameOnline = player;
+            if (!player.IsOnline) { cameOnline = player; Dosao(accounts[playerId]); }
             player.IsOnline = true;
         }
         if (cameOnline != null) await NotifyGroup(GrupaIgraci, "UpdateOnline", cameOnline);
@@ -101,6 +103,7 @@ public partial class Store
                 if (!connections.Values.Any(o => o.PlayerId == c.Value.PlayerId))
                 {
                     accounts[c.Value.PlayerId].Player.IsOnline = false;
+                    accounts[c.Value.PlayerId].OtisaoUtc = DateTime.UtcNow;
                     wentOffline.Add(c.Value.PlayerId);
                 }
             }
