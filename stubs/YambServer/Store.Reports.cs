@@ -31,7 +31,7 @@ public partial class Store
         {
             bool postoji = targetType switch
             {
-                MetaKlub => klubovi.ContainsKey(targetId),
+                MetaKlub => Clubs().Any(c => c.ClubId == targetId),
                 MetaIgrac => accounts.ContainsKey(targetId),
                 MetaPoruka => (poruka = poruke.FirstOrDefault(m => m.MessageId == targetId)) != null,
                 _ => false
