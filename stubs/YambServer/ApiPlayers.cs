@@ -37,7 +37,8 @@ static class ApiPlayers
         app.MapGet("api/players/{id:int}/mydata", (int id, HttpContext ctx) =>
             store.MyAccount(ctx) is { } a ? Results.Ok(new MyData(a.Tokens, a.PremiumTo, a.Player.LicniRezultati, a.Email)) : Results.Unauthorized());
         app.MapGet("api/players/{id:int}/stats", (int id, HttpContext ctx) =>
-            store.Me(ctx) is { } me ? Results.Json(store.Stats(id, me.PlayerId)) : Results.Unauthorized());
+            store.Me(ctx) is not { } me ? Results.Unauthorized()
+                : store.Stats(id, me.PlayerId) is { } s ? Results.Ok(s) : Results.Content("null", "application/json"));
         app.MapGet("api/players/{id:int}", (int id) => store.FindAccount(id) is { } a ? Results.Ok(a.Player) : Results.NotFound());
         app.MapGet("api/players/search", (string q, HttpContext ctx) =>
         {

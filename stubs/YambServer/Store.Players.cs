@@ -264,7 +264,7 @@ public partial class Store
         {
             if (!accounts.TryGetValue(playerId, out a) || ProfilOd(playerId).BrisanjeOd != null) return null;
             profil = ProfilOd(playerId);
-            klubovi = this.klubovi.Values.Where(k => k.Clanovi.Any(c => c.PlayerId == playerId))
+            klubovi = Clubs().Where(k => k.Clanovi.Any(c => c.PlayerId == playerId))
                 .Select(k => new ClubBrief { ClubId = k.ClubId, Name = k.Name, Tag = k.Tag, Slug = k.Slug, TagColor = k.TagColor, TagTextColor = k.TagTextColor }).ToList();
             redniBroj = a.Player.IsEmailVerified ? accounts.Values.Count(x => x.Player.IsEmailVerified && x.Player.PlayerId <= playerId) : 0;
             dovedeni = accounts.Values.Count(x => x.InvitedBy == playerId);
