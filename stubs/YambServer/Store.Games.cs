@@ -253,7 +253,11 @@ public partial class Store
         }
         // The status first, so each client's game is UToku when its players turn Igra.
         await PostaviStatus(g, GameStatuses.UToku);
-        foreach (int id in Igraci(g)) await PostaviLokalniStatus(gameId, id, GameLocalStatuses.Igra);
+        foreach (int id in Igraci(g))
+        {
+            await PostaviLokalniStatus(gameId, id, GameLocalStatuses.Igra);
+            await SetPlaying(id, true);
+        }
         ZapocetaPartija(g);
         await LobiNapredak(g);
         return 200;
