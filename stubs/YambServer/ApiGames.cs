@@ -29,9 +29,10 @@ static class ApiGames
             return status == 200 ? Results.Ok(new { GameId = id }) : Results.StatusCode(status);
         });
 
-        // G15: a game that is no more answers null, which the bot reads as ended.
+        // G15: a game that is no more answers the JSON null, which the bot reads as ended.
         app.MapGet("api/games/{gameId:int}", (HttpContext ctx, int gameId) =>
-            store.Me(ctx) is null ? Results.Unauthorized() : Results.Json(store.Games().FirstOrDefault(g => g.GameId == gameId)));
+            store.Me(ctx) is null ? Results.Unauthorized()
+            : store.Games().FirstOrDefault(g => g.GameId == gameId) is { } game ? Results.Ok(game) : Results.Text("null", "application/json"));
 
         // G3
         app.MapPost("api/games/{gameId:int}/join", async (HttpContext ctx, int gameId) =>
