@@ -37,6 +37,7 @@ public static class YambServerApp
         app.MapReferral();
         app.MapPlayers();
         app.MapGames();
+        app.MapPlay();
         app.MapClubs();
         app.MapMessages();
         app.MapReports();

@@ -212,6 +212,8 @@ public partial class Store
             verzija = ++games[gameId].Game.Verzija;
         }
         await NotifyGame(gameId, "LocalStatusChenged", gameId, playerId, (int)status, verzija);
+        // Play's part: a pause or a return in a running game (Store.Play.cs).
+        await StatusUPartiji(gameId, playerId, status);
         return true;
     }
 
