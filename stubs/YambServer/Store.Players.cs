@@ -240,16 +240,11 @@ public partial class Store
         return nick != null && config.GetSection("Botovi").Get<string[]>()?.Contains(nick, StringComparer.OrdinalIgnoreCase) == true;
     }
 
-    /// <summary>The finished games the player sat in, each with his seat.</summary>
+    /// <summary>The finished games the player sat in, each with his seat: its final Score and Pobijedio, Izgubio or Napustio (Store.Play.cs).</summary>
     List<(Game Game, GameHasPlayer Ja)> ZavrsenePartije(int playerId) =>
         Games().Where(g => g.Status == GameStatuses.Zavrseno)
             .Select(g => (g, g.MetaDateListaProtivnika.FirstOrDefault(m => m.PlayerId == playerId))).Where(x => x.Item2 != null).ToList();
 
-    /// <summary>A win: the seat marked Pobijedio, or, in a game no seat of which is marked, the only highest score.</summary>
-    static bool Pobjeda(Game g, GameHasPlayer ja) =>
-        ja.LocalStatus == GameLocalStatuses.Pobijedio
-        || g.PlayerCount > 1 && !g.MetaDateListaProtivnika.Any(m => m.LocalStatus is GameLocalStatuses.Pobijedio or GameLocalStatuses.Izgubio)
-           && g.MetaDateListaProtivnika.All(m => m == ja || m.Score < ja.Score);
 
     static int Procenat(int dio, int od) => od == 0 ? 0 : (int)Math.Round(dio * 100.0 / od);
 
@@ -271,7 +266,7 @@ public partial class Store
         }
         var p = a.Player;
         var partije = ZavrsenePartije(playerId);
-        int pobjede = partije.Count(x => Pobjeda(x.Game, x.Ja)), napustio = partije.Count(x => x.Ja.LocalStatus == GameLocalStatuses.Napustio);
+        int pobjede = partije.Count(x => x.Ja.LocalStatus == GameLocalStatuses.Pobijedio), napustio = partije.Count(x => x.Ja.LocalStatus == GameLocalStatuses.Napustio);
         var s = new PlayerStatsResponse
         {
             PlayerId = playerId, NickName = p.NickName, AvatarRef = p.AvatarRef, AvatarKind = p.AvatarKind, AvatarFrame = p.AvatarFrame,
@@ -290,7 +285,7 @@ public partial class Store
                 {
                     Kombinacija = v.Key.Item1, BrojKockica = v.Key.BrojKockica, JeParovi = v.Key.JeParovi, JeSolo = v.Key.Item4, Partije = v.Count(),
                     Rangirano = v.Count(x => x.Game.Rangiranost is VrstaRangiranosti.Rangirana or VrstaRangiranosti.ParoviRangirana),
-                    Pobjede = v.Count(x => Pobjeda(x.Game, x.Ja)), Najbolji = najbolja.Ja.Score, Prosjek = (int)Math.Round(v.Average(x => x.Ja.Score)),
+                    Pobjede = v.Count(x => x.Ja.LocalStatus == GameLocalStatuses.Pobijedio), Najbolji = najbolja.Ja.Score, Prosjek = (int)Math.Round(v.Average(x => x.Ja.Score)),
                     NajboljiGameId = najbolja.Game.GameId, NajboljiUtc = najbolja.Game.EndTime,
                 };
             }).ToList();
