@@ -70,7 +70,9 @@ static class ApiClubs
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
             var slika = ctx.Request.HasFormContentType ? (await ctx.Request.ReadFormAsync()).Files["file"] : null;
             if (slika == null || slika.Length == 0) return Results.BadRequest();
-            var (r, avatarRef) = await store.UploadClubAvatar(id, me.PlayerId);
+            using var bajtovi = new MemoryStream();
+            await slika.CopyToAsync(bajtovi);
+            var (r, avatarRef) = await store.UploadClubAvatar(id, me.PlayerId, bajtovi.ToArray());
             return r.Ok ? Results.Ok(new { avatarRef }) : Odgovor(r);
         });
         app.MapDelete("api/clubs/{id:int}", (int id, HttpContext ctx) => Kao(ctx, me => store.DeleteClub(id, me)));

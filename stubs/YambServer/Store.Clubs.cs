@@ -474,10 +474,13 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C26: only the Admin, for CijenaUploadAvatara from the kasa; Greska is NemaPrava or NedovoljnoTokena, Detalj the new AvatarRef.</summary>
-    public async Task<(ClubResult R, string AvatarRef)> UploadClubAvatar(int clubId, int playerId)
+    /// <summary>
+    /// C26: only the Admin, for CijenaUploadAvatara from the kasa; the image is kept with the
+    /// players' uploads (avatars/uploads/{ref}.png serves it). Greska is NemaPrava or NedovoljnoTokena.
+    /// </summary>
+    public async Task<(ClubResult R, string AvatarRef)> UploadClubAvatar(int clubId, int playerId, byte[] slika)
     {
-        string novi = Code(12).ToLowerInvariant();
+        string novi = "klub" + clubId + "-" + NewId();
         var r = await Akcija(clubId, playerId, (k, ja, javi) =>
         {
             if (ja?.Role != ClubRole.Admin) return ClubResult.Ne("NemaPrava");
@@ -485,6 +488,7 @@ public partial class Store
             if (k.Club.Treasury < cijena) return ClubResult.Ne("NedovoljnoTokena");
             UKasu(k, KasaSlika, playerId, -cijena);
             (k.Club.AvatarKind, k.Club.AvatarRef) = (AvatarPutanje.KindUpload, novi);
+            uploadi[novi] = slika;
             Zabiljezi(k, ClubEventTyp.Avatar, playerId);
             javi.Add(JaviTag(k.Club));
             javi.Add(JaviPromjenu(k, playerId));

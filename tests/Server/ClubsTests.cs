@@ -248,8 +248,8 @@ public class ClubsTests : IAsyncLifetime
         int klub = await Moj("Grbovi", "GRB");
         var simboli = await Facade.Instance.SimboliGrba();
         Assert.Contains(Grb.PodrazumijevaniSimbol, simboli);
-        using (var http = new HttpClient())
-            Assert.Equal("image/png", (await http.GetAsync($"{f.Url}/avatars/club-symbols/{simboli[1]}.png")).EnsureSuccessStatusCode().Content.Headers.ContentType.MediaType);
+        using var http = new HttpClient();
+        Assert.Equal("image/png", (await http.GetAsync($"{f.Url}/avatars/club-symbols/{simboli[1]}.png")).EnsureSuccessStatusCode().Content.Headers.ContentType.MediaType);
 
         Assert.True((await Facade.Instance.PostaviAvatarKluba(klub, Grb.Kind, "krug/" + simboli[1])).Ok);
         await Cekaj(() => GlobalCache.Instance.ClubTagovi[klub].AvatarRef == "krug/" + simboli[1]);
@@ -263,6 +263,7 @@ public class ClubsTests : IAsyncLifetime
         Assert.Equal(ClubService.UploadResult.Ok, ishod);
         var d = await Facade.Instance.KlubDetalji(klub);
         Assert.Equal((AvatarPutanje.KindUpload, avatarRef, 0), (d.AvatarKind, d.AvatarRef, d.Treasury));
+        Assert.Equal(slika, await http.GetByteArrayAsync(AvatarPutanje.Slika(f.Url, d.AvatarKind, d.AvatarRef)));
     }
 
     [Fact]
