@@ -8,7 +8,8 @@
 // and start the client with YAMB_SERVER_URL=http://127.0.0.1:5080.
 // Settings (appsettings.json, command line, environment): "Config" is what api/config answers,
 // "Banned" the nicks that sign-in refuses with 423, "Shop" the shop's offers and catalogues,
-// "Botovi" the nicks that may run in bot mode.
+// "Botovi" the nicks that may run in bot mode, "KlubSimboli" the club coat-of-arms symbols,
+// "KlubskiZadaci" the club quest bonus tiers.
 // Static files (skin files, blank placeholder images) are served from wwwroot.
 using System.Text.Json.Serialization.Metadata;
 
