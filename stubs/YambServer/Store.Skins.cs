@@ -6,9 +6,7 @@ namespace YambServer;
 
 public partial class Store
 {
-    public record Ponuda(string Id, int Cijena, int Trajanje, int Debljina);
-
-    public static readonly string[] TipoviSkinova = { "kockice", "tabela", "efekti" };
+    public record Ponuda(string Id, int Cijena = 0, int Trajanje = 0, int Debljina = 0);
 
     // (player, "tip/id" or "ram/n") -> owned until (null = for good); uploaded avatars
     readonly Dictionary<(int, string), DateTime?> posjed = new();
