@@ -654,7 +654,8 @@ namespace YambDesktop
       // Returns when no ref is selected or the selection already matches the active avatar.
       if (selektovaniAvatarRef == null || sel == akt) return;
       btnSnimiAvatar.IsEnabled = false;
-      if (await Businnes.Facade.Facade.Instance.SaveAvatar(selektovaniAvatarKind, selektovaniAvatarRef, 0))
+      // Keeps the current frame and changes only the avatar.
+      if (await Businnes.Facade.Facade.Instance.SaveAvatar(selektovaniAvatarKind, selektovaniAvatarRef, Businnes.GlobalCache.Instance.LoggedUser?.AvatarFrame ?? 0))
       {
         aktivniAvatarKind = selektovaniAvatarKind;
         aktivniAvatarRef = selektovaniAvatarRef;
