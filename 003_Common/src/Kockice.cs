@@ -91,7 +91,7 @@ namespace Common
             set { if (Kocka6 != null) { kockaLock6 = value; NotifyPropertyChanged("KockaLock6"); } }
         }
         bool isRucnoBacanje = false;
-        public bool IsRucnoBacanje { get { return isRucnoBacanje; } }
+        public bool IsRucnoBacanje { get { return isRucnoBacanje; } set { isRucnoBacanje = value; } }
         /// <summary>
         /// Defaults to six dice. Below six, Kocka6 is neither rolled nor counted in scoring.
         /// </summary>

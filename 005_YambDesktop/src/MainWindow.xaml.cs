@@ -296,7 +296,7 @@ namespace YambDesktop
 						{
 							// A failed celebration is logged and counted as no celebration, so the
 							// exit still happens.
-							try { slavlje = pnlGame.MozdaProslaviPobjedu(gameId); }
+							try { slavlje = pnlGame.MozdaProslaviPobjedu(gameId, _game); }
 							catch (Exception ex) { Dnevnik.Greska("MainWindow.MozdaProslaviPobjedu", ex); }
 						}
 						if (slavlje)

@@ -696,10 +696,12 @@ namespace YambDesktop
             txtAppMessage.Text = "";
 
             // Announcing is only possible right after the first roll. Clicking the row already
-            // announced at that point withdraws the announcement instead of writing.
+            // announced at that point withdraws the announcement instead of writing; the server
+            // withdraws it when the same row is announced again.
             if (ObjKockice.BrojBacanja == 1 && column.IsNajavaAktivna && column.RowNajava == rowTyp)
             {
                 column.PodesiNajavu_Dirigovanu(false, rowTyp);
+                _ = Businnes.Facade.Facade.Instance.Najavi(Businnes.GlobalCache.Instance.MyGame.GameId, rowTyp);
                 return;
             }
 
@@ -972,9 +974,11 @@ namespace YambDesktop
         /// yet laid out, and the setting being off. Returns whether any call to PustiProslavu
         /// returned true.
         /// </summary>
-        public bool MozdaProslaviPobjedu(int gameId)
+        public bool MozdaProslaviPobjedu(int gameId, Game zavrsena = null)
         {
-            Game g = CurrentGame;
+            // The game that has just ended is no longer MyGame (GlobalCache clears it first), so
+            // MainWindow hands it in.
+            Game g = CurrentGame ?? zavrsena;
             if (g == null || g.GameId != gameId || efektiSloj == null) return false;
             if (g.JeParovi) return false;
             if (!ProslavaUkljucena()) return false;
@@ -1390,10 +1394,14 @@ namespace YambDesktop
 
                 Kockice stiglo = new Kockice();
                 stiglo.PreuzmiStanje(ObjKockice);
-                // Only the local player's own roll carries the roll count. For anyone else the
-                // local count is kept, so another player's throw cannot change it.
+                // Only the local player's own roll carries the roll count, and it was a manual
+                // throw when no die was held. For anyone else the local count is kept, so another
+                // player's throw cannot change it.
                 if (trenutnaIgraMoja)
+                {
                     stiglo.BrojBacanja = brojBacanja;
+                    stiglo.IsRucnoBacanje = locked == null || !locked.Any(l => l);
+                }
                 stiglo.Kocka1 = values[0]; stiglo.Kocka2 = values[1]; stiglo.Kocka3 = values[2];
                 stiglo.Kocka4 = values[3]; stiglo.Kocka5 = values[4]; stiglo.Kocka6 = values[5];
                 // Locks are applied only when all six flags arrived; otherwise the local locks
