@@ -286,10 +286,16 @@ public class ClubsTests : IAsyncLifetime
     [Fact]
     public async Task NapredakKlupskihZadataka()
     {
-        await Ja("klub-zadaci");
+        int ja = await Ja("klub-zadaci");
         int klub = await Moj("Vrijedni", "VRI");
+        // A game the member finished this week, as the store keeps it once play ends.
+        var (_, gameId) = await f.Store.NovaPartija(ja, (GameTypes)3, 2, (VrstaRangiranosti)1, (KombinacijaName)1, 5, 60, 0, new() { (ColumnTyps)0 });
+        var partija = f.Store.FindGame(gameId);
+        (partija.Status, partija.EndTime) = (GameStatuses.Zavrseno, DateTime.UtcNow);
+
         var p = await Facade.Instance.GetClubQuestProgress(klub);
-        Assert.Equal((1, 5, 0, false), (p.BrojClanova, p.Ukupno, p.Rijeseno, p.Kvalifikovan));
+        Assert.Equal((1, 5, 1, false), (p.BrojClanova, p.Ukupno, p.Rijeseno, p.Kvalifikovan));
+        Assert.Equal(1, Assert.Single((await Facade.Instance.KlubDetalji(klub)).Clanovi).QuestZavrseno);
         Assert.Equal(new[] { (50, 3, 3, false), (80, 4, 10, false) }, p.Pragovi.Select(t => (t.Procenat, t.Prag, t.Nagrada, t.Dodijeljen)));
     }
 }
