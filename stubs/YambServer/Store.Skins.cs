@@ -1,7 +1,8 @@
 // Part of the YambServer stand-in (see Program.cs): skins, frames and avatars (S1–S10). The
 // catalogues are settings: Shop:Skinovi:{tip} (id, price in tokens, days; price 0 = free for all)
 // with the skin's own file wwwroot/skins/{tip}/{id}.json, and Shop:Ramovi (frames). What a player
-// bought is owned for the days bought (0 = for good); equipping or saving is told to everyone.
+// bought is owned for the days bought (0 = for good); equipping or saving is told to every
+// signed-in player.
 namespace YambServer;
 
 public partial class Store
@@ -34,7 +35,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>S4: the player now shows this skin, and everyone hears it (UpdateSkin).</summary>
+    /// <summary>S4: the player now shows this skin, and every signed-in player hears it (UpdateSkin).</summary>
     public Task Opremi(int playerId, string tip, string id)
     {
         Common.Player p;
@@ -45,7 +46,7 @@ public partial class Store
             else if (tip == "tabela") p.SkinTabela = id;
             else p.SkinEfekti = id;
         }
-        return NotifyAll("UpdateSkin", playerId, p.SkinKockice, p.SkinTabela, p.SkinEfekti);
+        return NotifySignedIn("UpdateSkin", playerId, p.SkinKockice, p.SkinTabela, p.SkinEfekti);
     }
 
     /// <summary>S7: keeps the image and gives back its ref, after the price is paid; null for too few tokens.</summary>
@@ -72,7 +73,7 @@ public partial class Store
         lock (gate) return uploadi.GetValueOrDefault(avatarRef);
     }
 
-    /// <summary>S10: the player now shows this avatar and frame, and everyone hears it (UpdateAvatar).</summary>
+    /// <summary>S10: the player now shows this avatar and frame, and every signed-in player hears it (UpdateAvatar).</summary>
     public Task SnimiAvatar(int playerId, int kind, string avatarRef, int frame)
     {
         lock (gate)
@@ -82,6 +83,6 @@ public partial class Store
             p.AvatarRef = avatarRef;
             p.AvatarFrame = frame;
         }
-        return NotifyAll("UpdateAvatar", playerId, kind, avatarRef, frame);
+        return NotifySignedIn("UpdateAvatar", playerId, kind, avatarRef, frame);
     }
 }
