@@ -141,6 +141,28 @@ public class ChatTests
     }
 
     [Fact]
+    public async Task KlupskiChatIObavjestenje_StizuClanovima_ObicanClanNeObjavljuje()
+    {
+        var (clan, _) = await Igrac("klch2");
+        await using var _ = clan;
+        await f.NewAccount("klch1", "sifra1", "klch1@example.com");
+        await f.SignIn("klch1", "sifra1");
+        int klub = (await Facade.Instance.KreirajKlub("Chat klub", "CHK", null, null, "", ClubJoinPolicy.Otvoren)).ClubId;
+        (await clan.Http.PostAsJsonAsync($"api/clubs/{klub}/join", new { message = "" })).EnsureSuccessStatusCode();
+
+        var kodMene = Stize<Message>(RefreshEventTyp.MessageAdded, m => m.messageTyp == MessageTyp.Club);
+        await Posalji(clan, MessageTyp.Club, klub, "ima li koga");
+        Assert.Equal(klub, (await kodMene).ContextKomeId);
+
+        var kodClana = clan.Next<Message>("MessageAdded");
+        await Facade.Instance.AddMessage(new Message(GlobalCache.Instance.LoggedUser.PlayerId, "turnir u petak") { messageTyp = MessageTyp.ClubAnnounce, ContextKomeId = klub });
+        Assert.Equal((MessageTyp.ClubAnnounce, klub), ((await kodClana).messageTyp, (await kodClana).ContextKomeId));
+        var odbijena = await clan.Http.PostAsJsonAsync("api/messages", new { playerId = 0, messageTyp = (int)MessageTyp.ClubAnnounce, contextKomeId = klub, msg = "i ja" });
+        Assert.Equal(HttpStatusCode.Forbidden, odbijena.StatusCode);
+        await f.SignOut();
+    }
+
+    [Fact]
     public async Task PrijavljenaPorukaSeSkriva_AutorDobijaObavjestenje()
     {
         var prijavili = new List<RawClient>();
