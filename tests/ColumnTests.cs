@@ -27,6 +27,16 @@ public class ColumnTests
     }
 
     [Fact]
+    public void SlobodnaBiloKojimRedomBezPrepisivanja()
+    {
+        var c = new Column(ColumnTyps.Slobodna);
+        Assert.True(Upis(c, RowTyps.poker));
+        Assert.False(Upis(c, RowTyps.poker));
+        PopuniSve(c, Redovi.Where(r => r != RowTyps.poker).Reverse());
+        Assert.True(c.IsEnd());
+    }
+
+    [Fact]
     public void OdozdoNaGorePocinjeOdJamba()
     {
         var c = new Column(ColumnTyps.OdozdoNaGore);

@@ -14,6 +14,9 @@ public class KockiceTests
 
     [Theory]
     [InlineData(RowTyps.kecevi, 1)]
+    [InlineData(RowTyps.dvojke, 2)]
+    [InlineData(RowTyps.trojke, 0)]
+    [InlineData(RowTyps.cetvorke, 4)]
     [InlineData(RowTyps.petice, 5)]
     [InlineData(RowTyps.sestice, 12)]
     [InlineData(RowTyps.maksimum, 23)]
