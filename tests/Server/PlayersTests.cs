@@ -107,15 +107,27 @@ public class PlayersTests
             Assert.Equal("", await Facade.Instance.PostaviOpis("  Volim jamb "));
             Assert.Equal("predugacko", await Facade.Instance.PostaviOpis(new string('x', 141)));
 
+            // A game the two finished, as the store keeps it once play ends; panelGame pins it on the profile.
+            var (_, gameId) = await f.Store.NovaPartija(ja, GameTypes.StandardniPotez, 2, VrstaRangiranosti.Rangirana, KombinacijaName.Kombinacija_1, 6, 60, 0, new() { ColumnTyps.OdozgoNaDole });
+            await f.Store.Pridruzi(gameId, drugiId);
+            var g = f.Store.FindGame(gameId);
+            (g.Status, g.StartTime, g.EndTime) = (GameStatuses.Zavrseno, DateTime.UtcNow.AddMinutes(-20), DateTime.UtcNow);
+            (g.MetaDateListaProtivnika[0].Score, g.MetaDateListaProtivnika[0].LocalStatus) = (300, GameLocalStatuses.Pobijedio);
+            (g.MetaDateListaProtivnika[1].Score, g.MetaDateListaProtivnika[1].LocalStatus) = (250, GameLocalStatuses.Izgubio);
+            Assert.Equal("", await Facade.Instance.PostaviIstaknutu(gameId, "moja"));
+
             var moj = await Facade.Instance.GetPlayerStats(ja);
-            Assert.Equal(("Volim jamb", "profil1", 0, (int?)0), (moj.Opis, moj.Slug, moj.Partije, moj.Tokeni));
-            var regruter = Assert.Single(moj.Bedzevi, b => b.Grupa == "regruter");
-            Assert.Equal(("regruter-bronze", 1, 4), (regruter.ImageRef, regruter.Broj, regruter.JosDoSljedeceg));
+            Assert.Equal(("Volim jamb", "profil1", (int?)0, 1, 1, 100), (moj.Opis, moj.Slug, moj.Tokeni, moj.Partije, moj.Pobjede, moj.WinRatePercent));
+            var vrsta = Assert.Single(moj.VrsteIgre);
+            Assert.Equal((1, 6, 1, 300, gameId), (vrsta.Kombinacija, vrsta.BrojKockica, vrsta.Rangirano, vrsta.Najbolji, vrsta.NajboljiGameId));
+            Assert.Equal((300, "moja", 20), (moj.Istaknuta.Rezultat, moj.Istaknuta.Komentar, moj.Navike.ProsjekMinuta));
+            var bedzevi = moj.Bedzevi.Where(b => b.Grupa != "pionir").OrderBy(b => b.Grupa).ToList();
+            Assert.Equal(new[] { ("regruter-bronze", 1, 4), ("sampion-bronze", 1, 4) }, bedzevi.Select(b => (b.ImageRef, b.Broj, b.JosDoSljedeceg)));
             using var http = new HttpClient();
-            Assert.Equal("image/png", (await http.GetAsync(f.Url + "/badges/" + regruter.ImageRef + ".png")).Content.Headers.ContentType.MediaType);
+            Assert.Equal("image/png", (await http.GetAsync(f.Url + "/badges/" + bedzevi[0].ImageRef + ".png")).Content.Headers.ContentType.MediaType);
 
             var njegov = await Facade.Instance.GetPlayerStats(drugiId);
-            Assert.Equal(("profil2", true, 0, (int?)null), (njegov.NickName, njegov.IsOnline, njegov.WinRatePercent, njegov.Tokeni));
+            Assert.Equal(("profil2", true, (int?)null, 1, 0), (njegov.NickName, njegov.IsOnline, njegov.Tokeni, njegov.Porazi, njegov.WinRatePercent));
             Assert.Null(njegov.Opis);
             Assert.Null(await Facade.Instance.GetPlayerStats(987654));
         }
