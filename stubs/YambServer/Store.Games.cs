@@ -80,10 +80,19 @@ public partial class Store
         SkinKockice = p.SkinKockice, SkinTabela = p.SkinTabela, SkinEfekti = p.SkinEfekti
     };
 
-    /// <summary>A waiting or running game in which the player holds a seat he has not left.</summary>
-    Partija AktivnaPartija(int playerId) => games.Values.FirstOrDefault(p =>
-        (p.Game.Status == GameStatuses.Waiting || p.Game.Status == GameStatuses.UToku)
-        && p.Game.MetaDateListaProtivnika.Any(m => m.PlayerId == playerId && m.LocalStatus != GameLocalStatuses.Napustio));
+    /// <summary>
+    /// Whether the player's waiting or running games leave no room for one more of this type: one
+    /// online game, and beside it correspondence games (URazlicitimVremenima) up to 1, with premium 3
+    /// (the limits the client's ViewMaster.ImamOtvorenuIgru keeps).
+    /// </summary>
+    bool Zauzet(int playerId, GameTypes typ)
+    {
+        var moje = games.Values.Select(p => p.Game).Where(g => (g.Status == GameStatuses.Waiting || g.Status == GameStatuses.UToku)
+            && g.MetaDateListaProtivnika.Any(m => m.PlayerId == playerId && m.LocalStatus != GameLocalStatuses.Napustio)).ToList();
+        return typ == GameTypes.URazlicitimVremenima
+            ? moje.Count(g => g.JeKorespondentna) >= (JePremium(playerId) ? 3 : 1)
+            : moje.Any(g => !g.JeKorespondentna);
+    }
 
     bool JePremium(int playerId) => accounts[playerId].PremiumTo > DateTime.UtcNow;
 
@@ -104,7 +113,7 @@ public partial class Store
             hub.Clients.GroupExcept(GrupaLobi, ids).SendCoreAsync(method, args));
     }
 
-    /// <summary>G2: 403 a premium combination without premium, 409 already in an active game, 400 invalid settings.</summary>
+    /// <summary>G2: 403 a premium combination without premium, 409 no room for another such game, 400 invalid settings.</summary>
     public async Task<(int Status, int GameId)> NovaPartija(int ownerId, GameTypes typ, int playerCount, VrstaRangiranosti rangiranost,
         KombinacijaName kombinacija, int brojKockica, int vrijemePoPotezu, int rokZavrsetkaSati, List<ColumnTyps> kolone)
     {
@@ -115,7 +124,7 @@ public partial class Store
                 || kolone == null || kolone.Count == 0 || !Enum.IsDefined(typ) || !Enum.IsDefined(kombinacija))
                 return (400, 0);
             if ((kombinacija > KombinacijaName.Kombinacija_2 || kolone.Any(k => k > ColumnTyps.Maksimumi)) && !JePremium(ownerId)) return (403, 0);
-            if (AktivnaPartija(ownerId) != null) return (409, 0);
+            if (Zauzet(ownerId, typ)) return (409, 0);
             var owner = accounts[ownerId].Player;
             var game = new Game
             {
@@ -131,7 +140,7 @@ public partial class Store
         return (200, kopija.GameId);
     }
 
-    /// <summary>G3: 404 no such game, 409 not waiting, full, or the player is in another active game.</summary>
+    /// <summary>G3: 404 no such game, 409 not waiting, full, or no room for another such game.</summary>
     public async Task<int> Pridruzi(int gameId, int playerId)
     {
         GameHasPlayer ucesnik;
@@ -139,7 +148,7 @@ public partial class Store
         {
             if (!games.TryGetValue(gameId, out var p)) return 404;
             var g = p.Game;
-            if (g.Status != GameStatuses.Waiting || g.MetaDateListaProtivnika.Count >= g.PlayerCount || AktivnaPartija(playerId) != null) return 409;
+            if (g.Status != GameStatuses.Waiting || g.MetaDateListaProtivnika.Count >= g.PlayerCount || Zauzet(playerId, g.Typ)) return 409;
             ucesnik = Sjediste(accounts[playerId].Player, g.MetaDateListaProtivnika.Count + 1);
             g.MetaDateListaProtivnika.Add(ucesnik);
             p.Posmatraci.Remove(playerId);
@@ -292,7 +301,7 @@ public partial class Store
             if (p == null || !accounts.TryGetValue(inviteeId, out var pozvani)) return (1, 0);
             var g = p.Game;
             if (g.MetaDateListaProtivnika.Count >= g.PlayerCount) return (2, g.GameId);
-            if (g.MetaDateListaProtivnika.Any(m => m.PlayerId == inviteeId) || AktivnaPartija(inviteeId) != null) return (5, g.GameId);
+            if (g.MetaDateListaProtivnika.Any(m => m.PlayerId == inviteeId) || Zauzet(inviteeId, g.Typ)) return (5, g.GameId);
             if (p.Odbili.Contains(inviteeId)) return (4, g.GameId);
             if (p.Pozvani.Contains(inviteeId)) return (3, g.GameId);
             if (!pozvani.Player.IsOnline) return (6, g.GameId);

@@ -98,6 +98,8 @@ public class GamesTests
         await Facade.Instance.SaveGame(game);
         Assert.Null(GlobalCache.Instance.ErrorMessagegge);
         Assert.Equal(ja, (await vidi).MetaDateListaProtivnika.Single().PlayerId);
+        await Facade.Instance.SaveGame(new Game { Owner = GlobalCache.Instance.LoggedUser });
+        Assert.Equal(Resource.GetString("MsgCreateAktivna"), GlobalCache.Instance.ErrorMessagegge);
 
         (await Posalji(a, game.GameId, "join")).EnsureSuccessStatusCode();
         (await Posalji(b, game.GameId, "join")).EnsureSuccessStatusCode();
@@ -183,6 +185,28 @@ public class GamesTests
         await b.Http.PostAsJsonAsync("api/invite/respond", new { inviterId = ja, inviteeId = bId, gameId, accepted = false });
         Assert.Equal(PlayerService.InviteCode.VecOdbio, (await Facade.Instance.InviteToGame(bId)).code);
         Assert.Equal(PlayerService.InviteCode.PozvaniOffline, (await Facade.Instance.InviteToGame(f.Store.FindAccount("poz-offline").Player.PlayerId)).code);
+        await f.SignOut();
+    }
+
+    [Fact]
+    public async Task Posmatranje_IPrestanak()
+    {
+        var (a, aId) = await Igrac("gled-a");
+        var (b, bId) = await Igrac("gled-b");
+        await using var _a = a;
+        await using var _b = b;
+        int ja = await Ja("gled-ja");
+        int gameId = await Kreiraj(a, 2);
+        (await Posalji(b, gameId, "join")).EnsureSuccessStatusCode();
+        (await Posalji(a, gameId, "start")).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.Conflict, (await Posalji(b, gameId, "watch")).StatusCode);
+
+        var s = await Facade.Instance.SpectateGame(gameId);
+        Assert.Equal(new[] { aId, bId }, s.TiketiOdProtivnika.Prepend(s.MyTiket).Select(t => t.Igrac.PlayerId));
+        Assert.All(s.TiketiOdProtivnika.Prepend(s.MyTiket), t => Assert.Equal(GameLocalStatuses.Igra, t.Igrac.LocalStatus));
+        Assert.Equal(new[] { ja }, f.Store.Posmatraci(gameId));
+        await Facade.Instance.StopSpectateGame(gameId);
+        Assert.Empty(f.Store.Posmatraci(gameId));
         await f.SignOut();
     }
 
