@@ -226,16 +226,22 @@ public partial class Store
         return true;
     }
 
-    /// <summary>Sets the game's status and tells everyone concerned (GameStatusChanged).</summary>
+    /// <summary>
+    /// Sets the game's status and tells everyone concerned (GameStatusChanged); a running game that
+    /// stops lets its players out (UpdatePlaying false).
+    /// </summary>
     public async Task PostaviStatus(Game game, GameStatuses status)
     {
+        List<int> pusteni = new();
         lock (gate)
         {
+            if (game.Status == GameStatuses.UToku && status != GameStatuses.UToku) pusteni = Igraci(game);
             game.Status = status;
             if (status == GameStatuses.UToku) game.StartTime = DateTime.UtcNow;
             else if (status != GameStatuses.Waiting) game.EndTime ??= DateTime.UtcNow;
         }
         await NotifyGame(game.GameId, "GameStatusChanged", game.GameId, (int)status);
+        foreach (int id in pusteni) await SetPlaying(id, false);
     }
 
     /// <summary>The lobby's progress pips for a game (LobiNapredak).</summary>
