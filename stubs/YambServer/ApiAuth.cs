@@ -74,11 +74,14 @@ static class ApiAuth
         app.MapGet("api/config", (IConfiguration config) => Results.Json(Json(config.GetSection("Config"))));
     }
 
-    /// <summary>A configuration section as JSON: numbered children make an array, whole numbers stay numbers.</summary>
+    /// <summary>
+    /// A configuration section as JSON: numbered children make an array, whole numbers stay numbers,
+    /// but for the texts the client reads as strings (RangNagrade's BrojIgraca "2").
+    /// </summary>
     static JsonNode Json(IConfigurationSection s)
     {
         var kids = s.GetChildren().ToList();
-        if (kids.Count == 0) return s.Value == null ? null : long.TryParse(s.Value, out long n) ? JsonValue.Create(n) : JsonValue.Create(s.Value);
+        if (kids.Count == 0) return s.Value == null ? null : s.Key != "BrojIgraca" && long.TryParse(s.Value, out long n) ? JsonValue.Create(n) : JsonValue.Create(s.Value);
         if (kids.All(k => int.TryParse(k.Key, out _))) return new JsonArray(kids.OrderBy(k => int.Parse(k.Key)).Select(Json).ToArray());
         var o = new JsonObject();
         foreach (var k in kids) o[k.Key] = Json(k);

@@ -9,7 +9,8 @@
 // Settings (appsettings.json, command line, environment): "Config" is what api/config answers,
 // "Banned" the nicks that sign-in refuses with 423, "Shop" the shop's offers and catalogues,
 // "Botovi" the nicks that may run in bot mode, "KlubSimboli" the club coat-of-arms symbols,
-// "KlubskiZadaci" the club quest bonus tiers.
+// "KlubskiZadaci" the club quest bonus tiers, "Zadaci" the weekly quests, "Referral" the referral
+// schemes and how long an inviter has to choose one.
 // Static files (skin files, blank placeholder images) are served from wwwroot.
 using System.Text.Json.Serialization.Metadata;
 
@@ -45,6 +46,8 @@ public static class YambServerApp
         app.MapSettings();
         app.MapShop();
         app.MapSkins();
+        app.MapQuests();
+        app.MapRang();
         return app;
     }
 
