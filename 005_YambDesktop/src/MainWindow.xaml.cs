@@ -680,17 +680,21 @@ namespace YambDesktop
 
 		// Provjera protiv botova: igrač rješava zadatak u BotCheckWindow,
 		// a rješenje (ili prazan odgovor) ide serveru.
-		private async void BotCheckRequired(int gameId)
+		private void BotCheckRequired(int gameId)
 		{
-			try
+			// The hub event comes on another thread; the window is made on the UI thread.
+			App.Current.Dispatcher.Invoke(async () =>
 			{
-				BotCheckWindow win = new BotCheckWindow { Owner = this };
-				// Blocks until the check window closes. Closing it without a token sends an empty
-				// string.
-				win.ShowDialog();
-				await Facade.Instance.VerifyBotCheck(gameId, win.Token ?? "");
-			}
-			catch (Exception ex) { Dnevnik.Greska(ex); }
+				try
+				{
+					BotCheckWindow win = new BotCheckWindow { Owner = this };
+					// Blocks until the check window closes. Closing it without a token sends an empty
+					// string.
+					win.ShowDialog();
+					await Facade.Instance.VerifyBotCheck(gameId, win.Token ?? "");
+				}
+				catch (Exception ex) { Dnevnik.Greska(ex); }
+			});
 		}
 
 		// F1 otvara pomoć za trenutno vidljivi panel; PreviewKeyDown hvata taster
