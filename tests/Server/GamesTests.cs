@@ -77,7 +77,7 @@ public class GamesTests
 
         (await Posalji(vlasnik, gameId, "start")).EnsureSuccessStatusCode();
         await Cekaj(() => GlobalCache.Instance.MyGame?.GameId == gameId && GlobalCache.Instance.MyGame.SviNaPotezu().SequenceEqual(new[] { vlasnikId }));
-        Assert.Equal(3 * 13 * 2, Partija(gameId).UkupnoPoteza);
+        await Cekaj(() => Partija(gameId).UkupnoPoteza == 3 * 13 * 2);
         await f.SignOut();
     }
 
