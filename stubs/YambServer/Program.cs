@@ -11,7 +11,7 @@
 // "Botovi" the nicks that may run in bot mode, "KlubSimboli" the club coat-of-arms symbols,
 // "KlubskiZadaci" the club quest bonus tiers, "Zadaci" the weekly quests, "Referral" the referral
 // schemes and how long an inviter has to choose one.
-// Static files (skin files, blank placeholder images) are served from wwwroot.
+// Static files (skin files, blank placeholder images, the help pages) are served from wwwroot.
 using System.Text.Json.Serialization.Metadata;
 
 namespace YambServer;
@@ -46,6 +46,7 @@ public static class YambServerApp
         app.MapSettings();
         app.MapShop();
         app.MapSkins();
+        app.MapHelp();
         app.MapQuests();
         app.MapRang();
         return app;

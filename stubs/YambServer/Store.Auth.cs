@@ -2,7 +2,8 @@
 // real server would send. No mail leaves this server: each one is written to the console and kept
 // in Posta, and its link, opened in a browser (or by a test), does what the mail's link would.
 // - Register with an e-mail: the account is unverified, and a verification link
-//   (/verify?nick=..&code=..) is "mailed"; without an e-mail there is nothing to verify.
+//   (/verify?nick=..&code=..) is "mailed"; without an e-mail, or for a system account (the
+//   setting "Botovi": a bot registers itself with an address no one reads), there is nothing to verify.
 // - Resend verification: a new link for an unverified account with an e-mail.
 // - Password reset: a link (/reset?nick=..&code=..) that sets a new random password and shows it.
 using System.Security.Cryptography;
@@ -66,7 +67,7 @@ public partial class Store
             if (email != null && FindByNickOrEmail(email) != null) return "email-zauzet";
             // An unknown referral code is dropped; the registration screen has already said so.
             var inviter = FindByRefCode(kod);
-            a = new Account { Player = new Player(++lastId, nick) { IsEmailVerified = email == null }, Email = email, RefCode = Code(8), InvitedBy = inviter?.Player.PlayerId ?? 0 };
+            a = new Account { Player = new Player(++lastId, nick) { IsEmailVerified = email == null || IsBotNick(nick) }, Email = email, RefCode = Code(8), InvitedBy = inviter?.Player.PlayerId ?? 0 };
             SetPassword(a, pass);
             accounts[a.Player.PlayerId] = a;
         }

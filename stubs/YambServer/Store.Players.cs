@@ -234,11 +234,10 @@ public partial class Store
     }
 
     /// <summary>P17: only the accounts this server's setting "Botovi" names may run in bot mode.</summary>
-    public bool IsBot(int playerId)
-    {
-        string nick = FindAccount(playerId)?.Player.NickName;
-        return nick != null && config.GetSection("Botovi").Get<string[]>()?.Contains(nick, StringComparer.OrdinalIgnoreCase) == true;
-    }
+    public bool IsBot(int playerId) => IsBotNick(FindAccount(playerId)?.Player.NickName);
+
+    /// <summary>Whether the setting "Botovi" names the nick: a system account (its e-mail needs no verification, Store.Auth.cs).</summary>
+    public bool IsBotNick(string nick) => nick != null && config.GetSection("Botovi").Get<string[]>()?.Contains(nick, StringComparer.OrdinalIgnoreCase) == true;
 
     /// <summary>The finished games the player sat in, each with his seat: its final Score and Pobijedio, Izgubio or Napustio (Store.Play.cs).</summary>
     List<(Game Game, GameHasPlayer Ja)> ZavrsenePartije(int playerId) =>
