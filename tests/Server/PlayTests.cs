@@ -65,11 +65,11 @@ public class PlayTests
         return (a, aId, gameId);
     }
 
-    /// <summary>panelCreateGame.btnSave_Click with the chosen columns, then the start: the signed-in player's solo game.</summary>
-    static async Task<Game> Solo(params ColumnTyps[] kolone)
+    /// <summary>panelCreateGame.btnSave_Click with a combination (or the chosen columns), then the start: the signed-in player's solo game.</summary>
+    static async Task<Game> Solo(KombinacijaName kombinacija, params ColumnTyps[] kolone)
     {
         var nova = new Game { Owner = GlobalCache.Instance.LoggedUser, Typ = GameTypes.SoloIgranje, PlayerCount = 1, Rangiranost = VrstaRangiranosti.Slobodna };
-        nova.SetSelektovanaKombinacija(KombinacijaName.Null);
+        nova.SetSelektovanaKombinacija(kombinacija);
         foreach (var c in KombinacijeKolona.CustomKombinacija.ListKolona) c.IsChecked = kolone.Contains(c.columnTyps);
         await Facade.Instance.SaveGame(nova);
         await Facade.Instance.StartGame(nova.GameId);
@@ -104,7 +104,7 @@ public class PlayTests
     public async Task SoloPartijaDoKraja_RezultatReplayIsticanje()
     {
         int ja = await Ja("solo1");
-        var igra = await Solo(ColumnTyps.Slobodna, ColumnTyps.Najava);
+        var igra = await Solo(KombinacijaName.Kombinacija_2);
         int gameId = igra.GameId;
 
         // Hold two dice; three throws at most, and no announcement after the first.
@@ -118,7 +118,7 @@ public class PlayTests
         await Assert.ThrowsAsync<HubException>(() => Facade.Instance.Najavi(gameId, RowTyps.jamb));
 
         // A field chosen and undone (panelGame.UndoPendingMove) is not written.
-        var slobodna = igra.MyTiket.columns[0];
+        var slobodna = igra.MyTiket.columns[1];
         Assert.True(slobodna.PokusajUpisVrijednosti(RowTyps.jamb, k.GetValues(RowTyps.jamb), false, false));
         await Facade.Instance.SendOdabranPotez(gameId, true);
         slobodna.PonistiUpis(RowTyps.jamb);
@@ -126,13 +126,19 @@ public class PlayTests
 
         var kraj = Kraj(gameId);
         var nagrada = Dogadjaj(RefreshEventTyp.RewardNotice);
+        bool prvi = true;
         foreach (var red in Enum.GetValues<RowTyps>())
         {
-            if (red != RowTyps.kecevi) k = await Baci(gameId);
-            Assert.Equal(IshodPoteza.Ok, await Upisi(igra, ColumnTyps.Slobodna, red, k));
+            // Down, free and up in their orders; then the same row announced in the Najava column.
+            foreach (var (kolona, r) in new[] { (ColumnTyps.OdozgoNaDole, red), (ColumnTyps.Slobodna, red), (ColumnTyps.OdozdoNaGore, (RowTyps)(14 - (int)red)) })
+            {
+                if (!prvi) k = await Baci(gameId);
+                prvi = false;
+                Assert.Equal(IshodPoteza.Ok, await Upisi(igra, kolona, r, k));
+            }
             k = await Baci(gameId);
             await Facade.Instance.Najavi(gameId, red);
-            Assert.True(igra.MyTiket.columns[1].PokusajIzvrsitiNajavu(red));
+            Assert.True(igra.MyTiket.columns[3].PokusajIzvrsitiNajavu(red));
             Assert.Equal(IshodPoteza.Ok, await Upisi(igra, ColumnTyps.Najava, red, k));
         }
 
@@ -147,7 +153,7 @@ public class PlayTests
 
         // pM.PokreniReplay: every move in order, each with its throws; then pinned to the profile.
         var snimak = await Facade.Instance.ReplayGame(gameId);
-        Assert.Equal(Enumerable.Range(1, 26), snimak.Potezi.Select(p => p.MoveNo));
+        Assert.Equal(Enumerable.Range(1, 52), snimak.Potezi.Select(p => p.MoveNo));
         Assert.Equal(3, BacanjaZapis.Procitaj(snimak.Potezi[0].Bacanja).Count);
         Assert.All(snimak.Potezi.Skip(1), p => Assert.Single(BacanjaZapis.Procitaj(p.Bacanja)));
         Assert.Equal("", await Facade.Instance.PostaviIstaknutu(gameId, ""));
@@ -243,7 +249,7 @@ public class PlayTests
         try
         {
             await Ja("bot-ja");
-            var igra = await Solo(ColumnTyps.Slobodna);
+            var igra = await Solo(KombinacijaName.Null, ColumnTyps.Slobodna);
             var k = await Baci(igra.GameId);
             var provjera = Dogadjaj(RefreshEventTyp.BotCheckRequired);
             Assert.Equal(IshodPoteza.Ok, await Upisi(igra, ColumnTyps.Slobodna, RowTyps.jamb, k));
