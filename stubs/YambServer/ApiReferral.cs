@@ -18,6 +18,11 @@ static class ApiReferral
         // F2, asked on the registration screen, before any sign-in.
         app.MapGet("api/referral/resolve", (string code) =>
             store.FindByRefCode(code) is { } a ? new ReferralResolveResponse { Ok = true, InviterNick = a.Player.NickName } : new ReferralResolveResponse());
+        // The invitation link the referral page copies ({ServerUrl}/?ref=code): the code as the
+        // registration screen reads it from the clipboard (YAMB-REF:code).
+        app.MapGet("/", (string @ref = null) => store.FindByRefCode(@ref) is { } a
+            ? Results.Text($"{a.Player.NickName} invites you to Yamb. Copy this line, then register in the program:\nYAMB-REF:{a.RefCode}")
+            : Results.Text("Yamb: start the program and register."));
         app.MapPost("api/referral/{referralId:int}/scheme", async (int referralId, ShemaBody b, HttpContext ctx) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.IzaberiReferralShemu(me.PlayerId, referralId, b.Shema)) : Results.Unauthorized());
     }
