@@ -123,9 +123,8 @@ public partial class Store
             if (playerCount < 1 || playerCount > 4 || brojKockica is < 5 or > 6 || vrijemePoPotezu < 0 || rokZavrsetkaSati < 0
                 || kolone == null || kolone.Count == 0 || !Enum.IsDefined(typ) || !Enum.IsDefined(kombinacija))
                 return (400, 0);
-            // What panelCreateGame.LoginIsEnded opens to everyone: the combinations up to Kombinacija_2, the basic three columns.
-            bool zaPremium = kombinacija == KombinacijaName.Null ? kolone.Any(k => k > ColumnTyps.OdozdoNaGore) : kombinacija > KombinacijaName.Kombinacija_2;
-            if (zaPremium && !JePremium(ownerId)) return (403, 0);
+            // Common.Game.SetIsEnabledOfKombinacije: the combinations up to Kombinacija_2 and the columns up to Maksimumi are everyone's.
+            if ((kombinacija > KombinacijaName.Kombinacija_2 || kolone.Any(k => k > ColumnTyps.Maksimumi)) && !JePremium(ownerId)) return (403, 0);
             if (Zauzet(ownerId, typ)) return (409, 0);
             var owner = accounts[ownerId].Player;
             var game = new Game
