@@ -51,8 +51,10 @@ public partial class Store
 
     static IEnumerable<Tiket> Tiketi(Sto sto) => sto.Pravila.TiketiOdProtivnika.Prepend(sto.Pravila.MyTiket);
 
-    /// <summary>Every sheet still in play is full.</summary>
-    static bool Gotova(Sto sto) => sto.Pravila.MetaDateListaProtivnika.All(m => sto.Pravila.TiketIgraca(m.PlayerId).IsEnd());
+    /// <summary>Every sheet still in play is full (in pairs, the anchors' sheets, which carry the team's moves).</summary>
+    static bool Gotova(Sto sto) => sto.Pravila.MetaDateListaProtivnika
+        .Where(m => !sto.Pravila.JeParovi || sto.Pravila.SidroPlayerIdZa(m.PlayerId) == m.PlayerId)
+        .All(m => sto.Pravila.TiketIgraca(m.PlayerId).IsEnd());
 
     static StanjeStola Stanje(int gameId, Sto sto) => new(gameId)
     {
