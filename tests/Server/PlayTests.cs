@@ -190,12 +190,12 @@ public class PlayTests
         Assert.Equal(k.GetValues(RowTyps.kecevi).ToString(), igra.MyTiket.columns[0].Prikaz(RowTyps.kecevi));
         Assert.Equal(potez.Value.ToString(), igra.TiketiOdProtivnika[0].columns[1].Prikaz(RowTyps.jamb));
 
-        // A pauses and comes back: his absence deadline, then none.
-        var odsutan = Dogadjaj(RefreshEventTyp.AbsenceDeadline, o => (int)((object[])o)[1] == aId);
-        await a.Http.PutAsJsonAsync($"api/games/{gameId}/players/{aId}/local-status", new { status = (int)GameLocalStatuses.Pauzira });
+        // panelGame.btnPause_Click, then pM.btnNastaviIgrati_Click: the deadline to come back by, then none.
+        var odsutan = Dogadjaj(RefreshEventTyp.AbsenceDeadline, o => (int)((object[])o)[1] == ja);
+        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Pauzira, gameId);
         Assert.NotNull(((object[])await odsutan)[2]);
-        var vratio = Dogadjaj(RefreshEventTyp.AbsenceDeadline, o => (int)((object[])o)[1] == aId);
-        await a.Http.PutAsJsonAsync($"api/games/{gameId}/players/{aId}/local-status", new { status = (int)GameLocalStatuses.Igra });
+        var vratio = Dogadjaj(RefreshEventTyp.AbsenceDeadline, o => (int)((object[])o)[1] == ja);
+        await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igra, gameId);
         Assert.Null(((object[])await vratio)[2]);
 
         // A resigns; I am asked whether to play on and end the game instead.
