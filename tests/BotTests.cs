@@ -45,4 +45,22 @@ public class BotTests
         Assert.Equal(ColumnTyps.Najava, zadnje.Kolona.Typ);
         Assert.Equal(RowTyps.poker, zadnje.Red);
     }
+
+    [Fact]
+    public void VarijanteKljucIProvjera()
+    {
+        // Every variant Napravi makes is feasible, and its key (--varijanta) reads back to the same variant.
+        var sve = Varijante.Napravi(new BotParametri());
+        Assert.Contains(sve, v => v.BrojIgraca == 1);
+        foreach (var v in sve)
+        {
+            var iz = Varijante.IzKljuca(v.Kljuc);
+            Assert.Equal((v.Tip, v.BrojIgraca, v.Kombinacija, v.Rangiranost, v.VrijemePoPotezu, v.BrojKockica, v.Prekid, v.BrojKolona, v.TraziPremium),
+                (iz.Tip, iz.BrojIgraca, iz.Kombinacija, iz.Rangiranost, iz.VrijemePoPotezu, iz.BrojKockica, iz.Prekid, iz.BrojKolona, iz.TraziPremium));
+            Assert.Null(Varijante.Provjeri(iz));
+        }
+        Assert.Null(Varijante.IzKljuca("t1-ix"));
+        Assert.Equal("2v2 traži tačno 4 igrača", Varijante.Provjeri(Varijante.IzKljuca("t3-i2-k1-r3-v30-b5-p0")));
+        Assert.Equal("istek roka postoji samo u korespondentnoj partiji", Varijante.Provjeri(Varijante.IzKljuca("t3-i2-k1-r1-v30-b5-p4")));
+    }
 }

@@ -63,7 +63,7 @@ namespace AppRes
 
                     themaDict.Add(ColorObject.b_TopPage.ToString(), "#5DADE2");
                     themaDict.Add(ColorObject.b_ColumnGeometry.ToString(), "#5DADE2");
-                    themaDict.Add(ColorObject.b_SelectPanel.ToString(), "cccccc");
+                    themaDict.Add(ColorObject.b_SelectPanel.ToString(), "#cccccc");
                     themaDict.Add(ColorObject.t_Message.ToString(), "#009900");
                     themaDict.Add(ColorObject.t_DarkLabel.ToString(), "Black");
                     themaDict.Add(ColorObject.t_LightLabel.ToString(), "#616A6B");

@@ -474,9 +474,12 @@ namespace Businnes.Bot
         /// </summary>
         private async Task<bool> OdigrajJedanPotez(IBotSto sto, Game partija)
         {
-            // The first roll of a turn is not made here. When none has happened, the move waits
-            // for the counter to change from its current value.
-            if (sto.Kockice.BrojBacanja == 0 && !await SacekajBacanje(StoStanje.BrojacMojihBacanja))
+            // The server rolls nothing by itself: with no roll yet, the bot makes the turn's first
+            // roll as soon as the table lets it, and waits for the counter to change.
+            int prijePrvog = StoStanje.BrojacMojihBacanja;
+            if (sto.Kockice.BrojBacanja == 0
+                && (!await sto.NaUiNiti(() => { bool moze = sto.MozeBacati; if (moze) sto.Baci(); return moze; })
+                    || !await SacekajBacanje(prijePrvog)))
             {
                 Dnevnik.Dij("Bot." + arg.Nick, "prvo bacanje nije stiglo");
                 return false;
