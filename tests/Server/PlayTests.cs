@@ -198,17 +198,18 @@ public class PlayTests
         await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Igra, gameId);
         Assert.Null(((object[])await vratio)[2]);
 
-        // A resigns; I am asked whether to play on and end the game instead.
-        var ponuda = Dogadjaj(RefreshEventTyp.PredajaPonuda);
-        (await a.Http.PostAsJsonAsync($"api/games/{gameId}/resign", new { playerId = aId })).EnsureSuccessStatusCode();
+        // panelGame.btnPrekini_Click: I resign and am out of the game; A is asked whether to play on, and ends it.
+        var ponuda = a.Next<int>("PredajaPonuda");
+        await Facade.Instance.GameResign(gameId);
         Assert.Equal(gameId, await ponuda);
-        await Cekaj(() => igra.TiketiOdProtivnika.Count == 0);
-        var kraj = Kraj(gameId);
-        await Facade.Instance.PredajaNastavak(gameId, false);
-        await kraj;
+        Assert.Null(GlobalCache.Instance.MyGame);
+        Assert.Null(GlobalCache.Instance.SnimakPartija().Single(g => g.GameId == gameId).MyTiket);
+        var kraj = a.Next("GameStatusChanged", typeof(int), typeof(int));
+        (await a.Http.PostAsJsonAsync($"api/games/{gameId}/predaja-nastavak", new { playerId = aId, nastavlja = false })).EnsureSuccessStatusCode();
+        Assert.Equal(new object[] { gameId, (int)GameStatuses.Zavrseno }, await kraj);
         var sjedista = f.Store.FindGame(gameId).MetaDateListaProtivnika;
-        Assert.Equal(GameLocalStatuses.Pobijedio, sjedista.Single(s => s.PlayerId == ja).LocalStatus);
-        Assert.Equal(GameLocalStatuses.Napustio, sjedista.Single(s => s.PlayerId == aId).LocalStatus);
+        Assert.Equal(GameLocalStatuses.Pobijedio, sjedista.Single(s => s.PlayerId == aId).LocalStatus);
+        Assert.Equal(GameLocalStatuses.Napustio, sjedista.Single(s => s.PlayerId == ja).LocalStatus);
         await f.SignOut();
     }
 
