@@ -337,8 +337,9 @@ public partial class Store
     /// <summary>
     /// G17 (and an absence past its deadline): the player leaves a running game. His seat, marked
     /// Napustio with his score so far, is out of the game's seats until its end; everyone concerned
-    /// and he himself hear RemovePlayerFromGame. The one left alone in a game of several is offered
-    /// to play on (PredajaPonuda); the game ends when nobody is left or all left have finished.
+    /// and he himself hear RemovePlayerFromGame, and he is no longer playing. The one left alone in
+    /// a game of several is offered to play on (PredajaPonuda); the game ends when nobody is left or
+    /// all left have finished.
     /// </summary>
     public async Task<int> Izbaci(int gameId, int playerId)
     {
@@ -373,6 +374,7 @@ public partial class Store
             if (ostalo == 1 && game.PlayerCount > 1) ponuda = game.MetaDateListaProtivnika[0].PlayerId;
         }
         await Task.WhenAll(NotifyGame(gameId, "RemovePlayerFromGame", gameId, playerId), Notify(playerId, "RemovePlayerFromGame", gameId, playerId));
+        await SetPlaying(playerId, false);
         if (bioOdsutan) await NotifyGame(gameId, "AbsenceDeadline", gameId, playerId, (DateTime?)null);
         await NotifyGame(gameId, "StanjeStolaChanged", stanje, verzija);
         await LobiNapredak(game);
