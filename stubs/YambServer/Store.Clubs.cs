@@ -3,7 +3,6 @@
 // Clan), the prices of Config:Klubovi, the club quest bonus (KlubskiZadaci) and the hub events each
 // change sends to the players it concerns. Donations are the players' tokens (Potrosi); a level,
 // a new name and an uploaded image are paid from the kasa.
-using System.Globalization;
 using System.Text.Json;
 using Common;
 
@@ -165,7 +164,7 @@ public partial class Store
         {
             var p = accounts[m.PlayerId].Player;
             (m.NickName, m.Country, m.AvatarKind, m.AvatarRef, m.AvatarFrame, m.IsOnline) = (p.NickName, p.Country, p.AvatarKind, p.AvatarRef, p.AvatarFrame, p.IsOnline);
-            m.QuestZavrseno = ZadatakaSedmice(zavrsene, m.PlayerId);
+            m.QuestZavrseno = ZavrsenihZadataka(m.PlayerId);
             m.Score = zavrsene.Where(g => g.EndTime >= mjesec).SelectMany(g => g.MetaDateListaProtivnika).Where(s => s.PlayerId == m.PlayerId).Sum(s => s.Score);
         }
         c.BrojClanova = c.Clanovi.Count;
@@ -175,17 +174,6 @@ public partial class Store
         c.ZahtjevaNaCekanju = k.Zahtjevi.Count;
         c.ImamZahtjevNaCekanju = k.Zahtjevi.Any(z => z.PlayerId == playerId);
         return c;
-    }
-
-    /// <summary>
-    /// The club quest count of a member this week: until the quests are kept (issue 12), each game
-    /// the member finished this ISO week counts as a quest, at most the five weekly ones.
-    /// </summary>
-    static int ZadatakaSedmice(List<Game> zavrsene, int playerId)
-    {
-        var sad = DateTime.UtcNow;
-        var pocetak = ISOWeek.ToDateTime(ISOWeek.GetYear(sad), ISOWeek.GetWeekOfYear(sad), DayOfWeek.Monday);
-        return Math.Min(5, zavrsene.Count(g => g.EndTime >= pocetak && g.MetaDateListaProtivnika.Any(s => s.PlayerId == playerId)));
     }
 
     /// <summary>C3: clubs whose name or tag holds the text, the biggest first.</summary>
@@ -522,7 +510,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// Q3: the club quest bonus of this week, from the members' quest counts (ZadatakaSedmice):
+    /// Q3: the club quest bonus of this week, from the weekly quests its members finished (ZavrsenihZadataka):
     /// each member has five; a club of at least KlubskiZadaci:MinClanova members earns each tier
     /// (Pragovi: Procenat, PoClanu, Rast per ten members more) into its kasa once a week, and its
     /// members hear ClubQuestReward. Null for an unknown club.
@@ -534,12 +522,11 @@ public partial class Store
         lock (gate)
         {
             if (!klubZapisi.TryGetValue(clubId, out var k)) return null;
-            var zavrsene = Games().Where(g => g.Status == GameStatuses.Zavrseno && g.EndTime != null).ToList();
             int n = k.Club.Clanovi.Count;
             p = new ClubQuestProgress
             {
                 BrojClanova = n, Ukupno = 5 * n, Kvalifikovan = n >= config.GetValue<int>("KlubskiZadaci:MinClanova"),
-                Rijeseno = k.Club.Clanovi.Sum(c => ZadatakaSedmice(zavrsene, c.PlayerId)),
+                Rijeseno = k.Club.Clanovi.Sum(c => ZavrsenihZadataka(c.PlayerId)),
             };
             string sedmica = QuestPeriod.IsoWeekKey(DateTime.UtcNow);
             foreach (var t in config.GetSection("KlubskiZadaci:Pragovi").GetChildren())

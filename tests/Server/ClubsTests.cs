@@ -288,10 +288,14 @@ public class ClubsTests : IAsyncLifetime
     {
         int ja = await Ja("klub-zadaci");
         int klub = await Moj("Vrijedni", "VRI");
-        // A game the member finished this week, as the store keeps it once play ends.
-        var (_, gameId) = await f.Store.NovaPartija(ja, (GameTypes)3, 2, (VrstaRangiranosti)1, (KombinacijaName)1, 5, 60, 0, new() { (ColumnTyps)0 });
-        var partija = f.Store.FindGame(gameId);
-        (partija.Status, partija.EndTime) = (GameStatuses.Zavrseno, DateTime.UtcNow);
+        // Two kinds of game the member finished this week, as the store keeps them once play ends:
+        // the weekly quest "play two kinds of game" is done.
+        foreach (var typ in new[] { GameTypes.StandardniPotez, GameTypes.IstovremenoPotez })
+        {
+            var (_, gameId) = await f.Store.NovaPartija(ja, typ, 2, (VrstaRangiranosti)1, (KombinacijaName)1, 5, 60, 0, new() { (ColumnTyps)0 });
+            var partija = f.Store.FindGame(gameId);
+            (partija.Status, partija.EndTime) = (GameStatuses.Zavrseno, DateTime.UtcNow);
+        }
 
         var p = await Facade.Instance.GetClubQuestProgress(klub);
         Assert.Equal((1, 5, 1, false), (p.BrojClanova, p.Ukupno, p.Rijeseno, p.Kvalifikovan));
