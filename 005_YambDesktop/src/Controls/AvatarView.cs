@@ -7,6 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Businnes;
 using Common;
+using SkinRender;
 
 namespace YambDesktop.Controls;
 
@@ -67,7 +68,7 @@ public class AvatarView : UserControl
             platno.Children.Add(new Path
             {
                 Data = Geometry.Parse(oblik.Putanja),
-                Fill = Cetka(TagColor, Colors.Gray),
+                Fill = SkinColors.Solid(TagColor, Colors.Gray),
                 Stroke = Brushes.Black,
                 StrokeThickness = 1.5
             });
@@ -79,7 +80,7 @@ public class AvatarView : UserControl
                 {
                     Width = 100 - 2 * oblik.Strana,
                     Height = 100 - oblik.Gore - oblik.Dole,
-                    Fill = Cetka(TagTextColor, Colors.White),
+                    Fill = SkinColors.Solid(TagTextColor, Colors.White),
                     OpacityMask = new ImageBrush(znak) { Stretch = Stretch.Uniform }
                 };
                 Canvas.SetLeft(simb, oblik.Strana);
@@ -126,15 +127,5 @@ public class AvatarView : UserControl
                 return null;
             }
         }
-    }
-
-    private static Brush Cetka(string hex, Color rezerva)
-    {
-        if (!string.IsNullOrWhiteSpace(hex))
-        {
-            try { return new SolidColorBrush((Color)ColorConverter.ConvertFromString(hex)); }
-            catch (FormatException) { }
-        }
-        return new SolidColorBrush(rezerva);
     }
 }
