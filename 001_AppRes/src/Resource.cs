@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Resources;
 
 namespace AppRes
 {
@@ -14,16 +13,7 @@ namespace AppRes
 
         /// <summary>The text for the key in the selected culture, or null for a key that isn't held.</summary>
         public static string GetString(string key)
-        {
-            try
-            {
-                return Properties.Resources.ResourceManager.GetString(key, culture);
-            }
-            catch (MissingManifestResourceException)
-            {
-                return null;
-            }
-        }
+            => Properties.Resources.ResourceManager.GetString(key, culture);
 
         /// <summary>Svg path data for a GeometryEnum name; empty for any other name.</summary>
         public static string GetGeometryByName(string name)
