@@ -38,21 +38,10 @@ public partial class Store
         lock (gate) return games.TryGetValue(gameId, out var p) ? p.Game : null;
     }
 
-    public Partija FindPartija(int gameId)
-    {
-        lock (gate) return games.GetValueOrDefault(gameId);
-    }
-
     /// <summary>The seated players' ids in seat order.</summary>
     public List<int> Igraci(Game game)
     {
         lock (gate) return game.MetaDateListaProtivnika.OrderBy(m => m.PoReduIgrac).Select(m => m.PlayerId).ToList();
-    }
-
-    /// <summary>The game's next version, for the events that carry one (LocalStatusChenged, MoveIsPlayed, StanjeStolaChanged).</summary>
-    public int SljedecaVerzija(Game game)
-    {
-        lock (gate) return ++game.Verzija;
     }
 
     /// <summary>A copy safe to serialize outside the lock: its own list of seats.</summary>

@@ -222,15 +222,10 @@ public partial class Store
         }
     }
 
-    /// <summary>P8: the account is hidden from now on; its next sign-in (CancelDeletion) brings it back.</summary>
+    /// <summary>P8: the account is hidden from now on; its next sign-in (Login) brings it back.</summary>
     public void DeleteAccount(int playerId)
     {
         lock (gate) ProfilOd(playerId).BrisanjeOd = DateTime.UtcNow;
-    }
-
-    public void CancelDeletion(int playerId)
-    {
-        lock (gate) ProfilOd(playerId).BrisanjeOd = null;
     }
 
     /// <summary>P17: only the accounts this server's setting "Botovi" names may run in bot mode.</summary>
