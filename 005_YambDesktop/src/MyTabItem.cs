@@ -38,8 +38,6 @@ namespace YambDesktop
             set { tag = value; OsvjeziNaslov(); }
         }
 
-        public bool IsNewMessage => isNewMessage;
-
         public ObservableCollection<ChatLine> Chats { get; } = new ObservableCollection<ChatLine>();
         public ObservableCollection<ChatLine> Messages => Chats;
 
@@ -112,7 +110,6 @@ namespace YambDesktop
         {
             if (isNewMessage == isNew) return;
             isNewMessage = isNew;
-            Javi(nameof(IsNewMessage));
             OsvjeziNaslov();
         }
 
