@@ -30,8 +30,7 @@ public partial class Store
     /// <summary>Kasa entry types (ClubKasaRed.Typ; the client's texts KlubStavka1..5).</summary>
     public const int KasaDonacija = 1, KasaNivo = 2, KasaIme = 3, KasaSlika = 4, KasaZadaci = 5;
 
-    /// <summary>The clubs that clients see, by id (other areas read them), and what the server keeps beside each.</summary>
-    readonly Dictionary<int, Club> klubovi = new();
+    /// <summary>The clubs by id, each the Club that clients see (other areas read them, Clubs()) and what the server keeps beside it.</summary>
     readonly Dictionary<int, Klub> klubZapisi = new();
 
     int Klubovi(string ime) => config.GetValue<int>("Config:Klubovi:" + ime);
@@ -235,7 +234,6 @@ public partial class Store
             if (!string.IsNullOrWhiteSpace(tagTextColor)) c.TagTextColor = tagTextColor;
             var k = new Klub { Club = c };
             klubZapisi[c.ClubId] = k;
-            klubovi[c.ClubId] = c;
             Primi(k, playerId, ClubRole.Admin, ClubEventTyp.Osnovan);
         }
         await JaviTag(c)();
@@ -491,7 +489,6 @@ public partial class Store
         if (ja?.Role != ClubRole.Admin) return ClubResult.Ne("NemaPrava");
         if (k.Club.Clanovi.Count > 1) return ClubResult.Ne("ImaClanova");
         klubZapisi.Remove(clubId);
-        klubovi.Remove(clubId);
         PostaviClubId(playerId);
         javi.Add(Javi(k.Club.Clanovi.Select(c => c.PlayerId), "ClubDeleted", clubId));
         javi.Add(() => NotifyGroup(GrupaKlub(clubId), "ClubDeleted", clubId));
