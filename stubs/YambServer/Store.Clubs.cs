@@ -78,7 +78,7 @@ public partial class Store
 
     /// <summary>The player is in as many clubs as the account allows (MaxKlubovaPremium with Premium, else MaxKlubovaObican).</summary>
     bool PunoKlubova(int playerId) =>
-        KluboviIgraca(playerId).Count() >= Klubovi(accounts[playerId].PremiumTo > DateTime.UtcNow ? "MaxKlubovaPremium" : "MaxKlubovaObican");
+        KluboviIgraca(playerId).Count() >= Klubovi(JePremium(playerId) ? "MaxKlubovaPremium" : "MaxKlubovaObican");
 
     /// <summary>The player's club tag, the one of the first club in the player's order.</summary>
     void PostaviClubId(int playerId) => accounts[playerId].Player.ClubId = KluboviIgraca(playerId).FirstOrDefault()?.Club.ClubId ?? 0;
