@@ -59,7 +59,7 @@ static class ApiShop
         IResult Primalac(HttpContext ctx, int toPlayerId) =>
             store.Me(ctx) is not { } me ? Results.Unauthorized()
             : toPlayerId == me.PlayerId ? Results.BadRequest()
-            : !store.Postoji(toPlayerId) ? Results.NotFound()
+            : store.FindAccount(toPlayerId) is null ? Results.NotFound()
             : null;
     }
 }

@@ -25,11 +25,6 @@ public partial class Store
 
     static DateOnly Danas => DateOnly.FromDateTime(DateTime.UtcNow);
 
-    public bool Postoji(int playerId)
-    {
-        lock (gate) return accounts.ContainsKey(playerId);
-    }
-
     /// <summary>
     /// The payment provider's word that the player paid for this many tokens. No client can say
     /// so: only a test calls this.
