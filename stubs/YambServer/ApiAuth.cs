@@ -13,7 +13,8 @@ static class ApiAuth
     record PassBody(string Pass);
     record ResetBody(string LoginOrEmail);
 
-    static string BaseUrl(HttpContext ctx) => $"{ctx.Request.Scheme}://{ctx.Request.Host}";
+    /// <summary>This server's own address as the request reached it, for the links its mails carry.</summary>
+    internal static string BaseUrl(HttpContext ctx) => $"{ctx.Request.Scheme}://{ctx.Request.Host}";
 
     static IResult Refused(Store.Prijava r) => Results.StatusCode(r switch
     {

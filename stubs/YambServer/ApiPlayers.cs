@@ -62,7 +62,7 @@ static class ApiPlayers
         app.MapPost("api/players/country", async (CountryBody b, HttpContext ctx) =>
             store.Me(ctx) is not { } me ? Results.Unauthorized() : await store.SetCountry(me.PlayerId, b.Country) ? Results.Ok() : Results.BadRequest());
         app.MapPut("api/players/{id:int}/email", (int id, EmailBody b, HttpContext ctx) =>
-            store.Me(ctx) is { } me ? Results.StatusCode(store.ChangeEmail(me.PlayerId, b.Email, $"{ctx.Request.Scheme}://{ctx.Request.Host}")) : Results.Unauthorized());
+            store.Me(ctx) is { } me ? Results.StatusCode(store.ChangeEmail(me.PlayerId, b.Email, ApiAuth.BaseUrl(ctx))) : Results.Unauthorized());
         app.MapGet("confirm-email", (string nick, string code) =>
             store.ConfirmEmail(nick, code) ? Results.Text($"The new e-mail of {nick} is confirmed.") : Results.NotFound("This link is wrong or used."));
         app.MapPost("api/players/delete", (HttpContext ctx) =>
