@@ -51,7 +51,7 @@ public partial class Store
     {
         od = DateTime.MinValue;
         if (period == "mjesec") od = new DateTime(sad.Year, sad.Month, 1, 0, 0, 0, DateTimeKind.Utc);
-        if (period == "sedmica") od = QuestPeriod.IsoWeekStart(QuestPeriod.IsoWeekKey(sad));
+        if (period == "sedmica") od = PocetakSedmice(sad);
         return period switch { "mjesec" => $"{sad:yyyy-MM}", "sedmica" => QuestPeriod.IsoWeekKey(sad), _ => "global" };
     }
 
