@@ -4,7 +4,6 @@ using AppRes;
 using Businnes;
 using Businnes.Facade;
 using Common;
-using Microsoft.AspNetCore.SignalR.Client;
 
 namespace Tests.Server;
 
@@ -182,12 +181,11 @@ public class PlayersTests
 
             await f.Store.Dodaj(ja, 600);
             Assert.Equal("nick-zauzet", (await Facade.Instance.ChangeNick("NADIMAK2")).Greska);
-            var cujeDrugi = new TaskCompletionSource<string>();
-            drugi.Hub.On<int, string>("UpdateNick", (id, nick) => cujeDrugi.TrySetResult(id + " " + nick));
+            var cujeDrugi = drugi.Next("UpdateNick", typeof(int), typeof(string));
             var rez = await Facade.Instance.ChangeNick("nadimak3");
             Assert.True(rez.Ok);
             Assert.Equal(100, rez.Tokens);
-            Assert.Equal(ja + " nadimak3", await cujeDrugi.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.Equal(new object[] { ja, "nadimak3" }, await cujeDrugi);
             await Cekaj(() => GlobalCache.Instance.LoggedUser.NickName == "nadimak3" && GlobalCache.Instance.LoggedUser.TokenCount == 100);
 
             await f.Store.Dodaj(ja, 500);
