@@ -22,13 +22,7 @@ public class ChatTests
     public ChatTests(ServerFixture f) => this.f = f;
 
     /// <summary>A confirmed account signed in on a raw client with its hub; the player's id is Id.</summary>
-    async Task<(RawClient Klijent, int Id)> Igrac(string nick)
-    {
-        await f.NewAccount(nick, "sifra1", nick + "@example.com");
-        var k = new RawClient(f.Url);
-        await k.Login(nick, "sifra1");
-        return (k, await k.Connect());
-    }
+    Task<(RawClient Klijent, int Id)> Igrac(string nick) => f.Igrac(nick, nick + "@example.com");
 
     /// <summary>The payload of the next event of this kind that GlobalCache raises (MainWindow.Refresh_SomethingChanged).</summary>
     static Task<T> Stize<T>(RefreshEventTyp typ, Func<T, bool> uslov)

@@ -34,11 +34,9 @@ public class ClubsTests : IAsyncLifetime
     /// <summary>Another player, signed in and on the hub.</summary>
     async Task<(RawClient K, int Id)> Igrac(string nick)
     {
-        await f.NewAccount(nick, "sifra1");
-        var k = new RawClient(f.Url);
-        drugi.Add(k);
-        await k.Login(nick, "sifra1");
-        return (k, await k.Connect());
+        var igrac = await f.Igrac(nick);
+        drugi.Add(igrac.Klijent);
+        return igrac;
     }
 
     static async Task<JsonElement> Post(RawClient k, string put, object tijelo = null) =>

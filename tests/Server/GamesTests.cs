@@ -27,15 +27,6 @@ public class GamesTests
         Assert.True(uslov());
     }
 
-    /// <summary>A second player, signed in and on the hub.</summary>
-    async Task<(RawClient Klijent, int Id)> Igrac(string nick)
-    {
-        await f.NewAccount(nick, "sifra1");
-        var klijent = new RawClient(f.Url);
-        await klijent.Login(nick, "sifra1");
-        return (klijent, await klijent.Connect());
-    }
-
     async Task<int> Ja(string nick)
     {
         await f.NewAccount(nick, "sifra1");
@@ -57,7 +48,7 @@ public class GamesTests
     [Fact]
     public async Task Lobi_UlazakSpremanStart()
     {
-        var (vlasnik, vlasnikId) = await Igrac("lobi-vlasnik");
+        var (vlasnik, vlasnikId) = await f.Igrac("lobi-vlasnik");
         await using var _ = vlasnik;
         int ja = await Ja("lobi-gost");
         await Facade.Instance.LobiPrisustvo(true);
@@ -84,8 +75,8 @@ public class GamesTests
     [Fact]
     public async Task Kreiranje_SjedistaIzbacivanjeBrisanje()
     {
-        var (a, aId) = await Igrac("sjed-a");
-        var (b, bId) = await Igrac("sjed-b");
+        var (a, aId) = await f.Igrac("sjed-a");
+        var (b, bId) = await f.Igrac("sjed-b");
         await using var _ = a;
         await using var __ = b;
         int ja = await Ja("sjed-vlasnik");
@@ -124,8 +115,8 @@ public class GamesTests
     [Fact]
     public async Task Pravila_StartIBrisanjeSamoVlasnik_PunaPartija_NapustanjePocete()
     {
-        var (a, aId) = await Igrac("prav-vlasnik");
-        var (b, _) = await Igrac("prav-b");
+        var (a, aId) = await f.Igrac("prav-vlasnik");
+        var (b, _) = await f.Igrac("prav-b");
         await using var _a = a;
         await using var _b = b;
         int ja = await Ja("prav-ja");
@@ -155,8 +146,8 @@ public class GamesTests
     [Fact]
     public async Task Pozivnica_PrimljenaPrihvacena_PoslataOdbijena_Offline()
     {
-        var (a, aId) = await Igrac("poz-a");
-        var (b, _) = await Igrac("poz-b");
+        var (a, aId) = await f.Igrac("poz-a");
+        var (b, _) = await f.Igrac("poz-b");
         await using var _a = a;
         await using var _b = b;
         await f.NewAccount("poz-offline", "sifra1");
@@ -191,8 +182,8 @@ public class GamesTests
     [Fact]
     public async Task Posmatranje_IPrestanak()
     {
-        var (a, aId) = await Igrac("gled-a");
-        var (b, bId) = await Igrac("gled-b");
+        var (a, aId) = await f.Igrac("gled-a");
+        var (b, bId) = await f.Igrac("gled-b");
         await using var _a = a;
         await using var _b = b;
         int ja = await Ja("gled-ja");
@@ -213,7 +204,7 @@ public class GamesTests
     [Fact]
     public async Task H2H_ZavrsenePartijeDvojice()
     {
-        var (a, aId) = await Igrac("h2h-on");
+        var (a, aId) = await f.Igrac("h2h-on");
         await using var _ = a;
         int ja = await Ja("h2h-ja");
         int gameId = await Kreiraj(a, 2);

@@ -51,10 +51,7 @@ public class PlayTests
     /// <summary>A second player, signed in and on the hub, owner of a waiting two-player game in turns (Kombinacija_1) that the signed-in client joins.</summary>
     async Task<(RawClient A, int AId, int GameId)> Protivnik(string nick, int sekundi)
     {
-        await f.NewAccount(nick, "sifra1");
-        var a = new RawClient(f.Url);
-        await a.Login(nick, "sifra1");
-        int aId = await a.Connect();
+        var (a, aId) = await f.Igrac(nick);
         var odgovor = await a.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = 2, ownerId = aId, rangiranost = 1,
             kombinacija = 1, brojKockica = 5, vrijemePoPotezu = sekundi, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
         int gameId = (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();

@@ -25,21 +25,13 @@ public class PlayersTests
         Assert.True(uslov());
     }
 
-    /// <summary>Another player, signed in with a live hub connection; his id.</summary>
-    async Task<int> Drugi(RawClient klijent, string nick, string email = null)
-    {
-        await f.NewAccount(nick, "sifra1", email);
-        await klijent.Login(nick, "sifra1");
-        return await klijent.Connect();
-    }
-
     static Player UListi(int playerId) => GlobalCache.Instance.SnimakIgraca().FirstOrDefault(p => p.PlayerId == playerId);
 
     [Fact]
     public async Task SpisakOnlineIFavoriti()
     {
-        await using var drugi = new RawClient(f.Url);
-        int drugiId = await Drugi(drugi, "online2");
+        var (drugi, drugiId) = await f.Igrac("online2");
+        await using var _ = drugi;
         await f.NewAccount("online1", "sifra1");
         await f.SignIn("online1", "sifra1");
         try
@@ -94,8 +86,8 @@ public class PlayersTests
     [Fact]
     public async Task ProfilIStatistika()
     {
-        await using var drugi = new RawClient(f.Url);
-        int drugiId = await Drugi(drugi, "profil2");
+        var (drugi, drugiId) = await f.Igrac("profil2");
+        await using var _ = drugi;
         await f.NewAccount("profil1", "sifra1");
         Assert.Equal("ok-bezmejla", await Facade.Instance.SavePlayer(new Player(0, "profil3", null), "sifra1", f.Store.FindAccount("profil1").RefCode));
         await f.SignIn("profil1", "sifra1");
@@ -136,8 +128,8 @@ public class PlayersTests
     [Fact]
     public async Task PodesavanjaProfila_JavnaStranicaGrupeIstaknutaZastava()
     {
-        await using var drugi = new RawClient(f.Url);
-        int drugiId = await Drugi(drugi, "zastava2");
+        var (drugi, drugiId) = await f.Igrac("zastava2");
+        await using var _ = drugi;
         await f.NewAccount("zastava1", "sifra1");
         await f.SignIn("zastava1", "sifra1");
         try
@@ -168,8 +160,8 @@ public class PlayersTests
     [Fact]
     public async Task PromjenaNadimka_CijenaZauzetICooldown()
     {
-        await using var drugi = new RawClient(f.Url);
-        await Drugi(drugi, "nadimak2");
+        var (drugi, _) = await f.Igrac("nadimak2");
+        await using var _ = drugi;
         await f.NewAccount("nadimak1", "sifra1");
         await f.SignIn("nadimak1", "sifra1");
         try
@@ -200,8 +192,8 @@ public class PlayersTests
     [Fact]
     public async Task PromjenaEmaila_PoLinkuIZauzet()
     {
-        await using var drugi = new RawClient(f.Url);
-        await Drugi(drugi, "mejl2", "mejl2@example.com");
+        var (drugi, _) = await f.Igrac("mejl2", "mejl2@example.com");
+        await using var _ = drugi;
         await f.NewAccount("mejl1", "sifra1", "mejl1@example.com");
         await f.SignIn("mejl1", "sifra1");
         try
@@ -236,8 +228,8 @@ public class PlayersTests
     [Fact]
     public async Task ZiveIzmjene_AvatarSkinPremium()
     {
-        await using var drugi = new RawClient(f.Url);
-        int drugiId = await Drugi(drugi, "izgled2");
+        var (drugi, drugiId) = await f.Igrac("izgled2");
+        await using var _ = drugi;
         await f.NewAccount("izgled1", "sifra1");
         await f.SignIn("izgled1", "sifra1");
         try

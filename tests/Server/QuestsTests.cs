@@ -45,11 +45,8 @@ public class QuestsTests : IAsyncLifetime
     /// <summary>A ranked one-on-one game (Kombinacija_1) another player opens and I join, played to its end: he resigns, I don't play on.</summary>
     async Task<int> Odigrana(string protivnik)
     {
-        await f.NewAccount(protivnik, "sifra1");
-        var a = new RawClient(f.Url);
+        var (a, _) = await f.Igrac(protivnik);
         drugi.Add(a);
-        await a.Login(protivnik, "sifra1");
-        await a.Connect();
         var odgovor = await a.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = 2, rangiranost = 0,
             kombinacija = 1, brojKockica = 5, vrijemePoPotezu = 60, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
         int gameId = (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();

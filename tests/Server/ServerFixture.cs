@@ -111,6 +111,15 @@ public class ServerFixture : IAsyncLifetime
         return nick;
     }
 
+    /// <summary>Another player (RawClient): a new account, signed in with its hub; his id.</summary>
+    public async Task<(RawClient Klijent, int Id)> Igrac(string nick, string email = null)
+    {
+        await NewAccount(nick, "sifra1", email);
+        var klijent = new RawClient(Url);
+        await klijent.Login(nick, "sifra1");
+        return (klijent, await klijent.Connect());
+    }
+
     /// <summary>Opens the link of the last mail to the address, as its reader would.</summary>
     public async Task<string> OpenLink(string email)
     {

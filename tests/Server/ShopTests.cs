@@ -40,14 +40,6 @@ public class ShopTests : IAsyncLifetime
         await f.SignIn(nick, "sifra1");
     }
 
-    /// <summary>Another signed-in player, who sees what everyone is told; his id.</summary>
-    async Task<int> Drugi(RawClient klijent, string nick)
-    {
-        await f.NewAccount(nick, "sifra1");
-        await klijent.Login(nick, "sifra1");
-        return await klijent.Connect();
-    }
-
     /// <summary>The payment provider confirms a payment (the test's own call), then the desktop's direct purchase; the balance shows it.</summary>
     async Task Uplati(int tokena)
     {
@@ -111,8 +103,8 @@ public class ShopTests : IAsyncLifetime
     [Fact]
     public async Task PokloniTokeneIPremium()
     {
-        await using var drugi = new RawClient(f.Url);
-        int drugiId = await Drugi(drugi, "primalac1");
+        var (drugi, drugiId) = await f.Igrac("primalac1");
+        await using var _ = drugi;
         await Prijavi("darodavac1");
         Assert.True((await Facade.Instance.PokloniTokene(drugiId, 30)).NemaDovoljno);
         Assert.True((await Facade.Instance.PokloniPremium(drugiId)).NemaDovoljno);
@@ -139,8 +131,8 @@ public class ShopTests : IAsyncLifetime
     [Fact]
     public async Task Skinovi_ListaFajloviKupovinaIOpremanje()
     {
-        await using var drugi = new RawClient(f.Url);
-        await Drugi(drugi, "gledalac1");
+        var (drugi, _) = await f.Igrac("gledalac1");
+        await using var _ = drugi;
         await Prijavi("skiner1");
         // panelSettings.UcitajSkinStranicu: each skin's file reads as its class, as SkinCache reads it.
         foreach (string tip in new[] { "kockice", "tabela", "efekti" })
@@ -170,8 +162,8 @@ public class ShopTests : IAsyncLifetime
     [Fact]
     public async Task RamoviIAvatari()
     {
-        await using var drugi = new RawClient(f.Url);
-        int drugiId = await Drugi(drugi, "gledalac2");
+        var (drugi, drugiId) = await f.Igrac("gledalac2");
+        await using var _ = drugi;
         await Prijavi("ramovi1");
         // AfterLogin loaded the frames' thickness.
         Assert.Equal(1.45, GlobalCache.Instance.FrameDebljinaFor(1));
