@@ -4,6 +4,7 @@ using Businnes;
 using Businnes.Facade;
 using Businnes.Service;
 using Common;
+using static Tests.Server.ServerFixture;
 
 namespace Tests.Server;
 
@@ -58,12 +59,6 @@ public class ClubsTests : IAsyncLifetime
         h = (s, e) => { if (e.EventTyp == typ) { GlobalCache.Instance.SomethingChanged -= h; dosao.TrySetResult(s); } };
         GlobalCache.Instance.SomethingChanged += h;
         return dosao.Task.WaitAsync(TimeSpan.FromSeconds(10));
-    }
-
-    static async Task Cekaj(Func<bool> uslov)
-    {
-        for (int i = 0; i < 200 && !uslov(); i++) await Task.Delay(50);
-        Assert.True(uslov());
     }
 
     [Fact]

@@ -7,6 +7,7 @@ using Businnes.Facade;
 using Businnes.Service;
 using Common;
 using Microsoft.AspNetCore.SignalR.Client;
+using static Tests.Server.ServerFixture;
 
 namespace Tests.Server;
 
@@ -20,12 +21,6 @@ public class GamesTests
     public GamesTests(ServerFixture f) => this.f = f;
 
     static Game Partija(int gameId) => GlobalCache.Instance.SnimakPartija().FirstOrDefault(g => g.GameId == gameId);
-
-    static async Task Cekaj(Func<bool> uslov)
-    {
-        for (int i = 0; i < 200 && !uslov(); i++) await Task.Delay(50);
-        Assert.True(uslov());
-    }
 
     async Task<int> Ja(string nick)
     {

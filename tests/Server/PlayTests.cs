@@ -6,6 +6,7 @@ using Businnes.Sto;
 using Common;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
+using static Tests.Server.ServerFixture;
 
 namespace Tests.Server;
 
@@ -16,12 +17,6 @@ public class PlayTests
     readonly ServerFixture f;
 
     public PlayTests(ServerFixture f) => this.f = f;
-
-    static async Task Cekaj(Func<bool> uslov)
-    {
-        for (int i = 0; i < 200 && !uslov(); i++) await Task.Delay(50);
-        Assert.True(uslov());
-    }
 
     /// <summary>The payload of the next hub event of this kind that GlobalCache hands on to MainWindow.</summary>
     static Task<object> Dogadjaj(RefreshEventTyp typ, Func<object, bool> uslov = null)

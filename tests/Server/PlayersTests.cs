@@ -19,11 +19,7 @@ public class PlayersTests
 
     public PlayersTests(ServerFixture f) => this.f = f;
 
-    static async Task Cekaj(Func<bool> uslov)
-    {
-        for (int i = 0; i < 100 && !uslov(); i++) await Task.Delay(50);
-        Assert.True(uslov());
-    }
+    static Task Cekaj(Func<bool> uslov) => ServerFixture.Cekaj(uslov, 100);
 
     static Player UListi(int playerId) => GlobalCache.Instance.SnimakIgraca().FirstOrDefault(p => p.PlayerId == playerId);
 

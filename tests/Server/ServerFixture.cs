@@ -111,6 +111,13 @@ public class ServerFixture : IAsyncLifetime
         return nick;
     }
 
+    /// <summary>Waits until the condition holds, looking every 50 ms, at most puta times (200: ten seconds); then asserts it.</summary>
+    public static async Task Cekaj(Func<bool> uslov, int puta = 200)
+    {
+        for (int i = 0; i < puta && !uslov(); i++) await Task.Delay(50);
+        Assert.True(uslov());
+    }
+
     /// <summary>Another player (RawClient): a new account, signed in with its hub; his id.</summary>
     public async Task<(RawClient Klijent, int Id)> Igrac(string nick, string email = null)
     {

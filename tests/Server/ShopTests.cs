@@ -28,11 +28,7 @@ public class ShopTests : IAsyncLifetime
 
     static Player Ja => GlobalCache.Instance.LoggedUser;
 
-    static async Task Cekaj(Func<bool> uslov)
-    {
-        for (int i = 0; i < 100 && !uslov(); i++) await Task.Delay(50);
-        Assert.True(uslov());
-    }
+    static Task Cekaj(Func<bool> uslov) => ServerFixture.Cekaj(uslov, 100);
 
     async Task Prijavi(string nick)
     {
