@@ -25,19 +25,7 @@ public class ChatTests
     Task<(RawClient Klijent, int Id)> Igrac(string nick) => f.Igrac(nick, nick + "@example.com");
 
     /// <summary>The payload of the next event of this kind that GlobalCache raises (MainWindow.Refresh_SomethingChanged).</summary>
-    static Task<T> Stize<T>(RefreshEventTyp typ, Func<T, bool> uslov)
-    {
-        var stigao = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        GlobalCache.MyEventHandler h = null;
-        h = (s, e) =>
-        {
-            if (e.EventTyp != typ || s is not T t || !uslov(t)) return;
-            GlobalCache.Instance.SomethingChanged -= h;
-            stigao.TrySetResult(t);
-        };
-        GlobalCache.Instance.SomethingChanged += h;
-        return stigao.Task.WaitAsync(TimeSpan.FromSeconds(10));
-    }
+    static async Task<T> Stize<T>(RefreshEventTyp typ, Func<T, bool> uslov) => (T)await ServerFixture.Dogadjaj(typ, s => s is T t && uslov(t));
 
     static async Task<int> Posalji(RawClient k, MessageTyp typ, int komeId, string tekst)
     {

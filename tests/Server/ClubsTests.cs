@@ -51,16 +51,6 @@ public class ClubsTests : IAsyncLifetime
     static async Task<int> Moj(string ime, string tag, ClubJoinPolicy ulazak = ClubJoinPolicy.Otvoren) =>
         (await Facade.Instance.KreirajKlub(ime, tag, "#FF1E90FF", "#FFFFFFFF", "", ulazak)).ClubId;
 
-    /// <summary>What the next hub event of this kind hands MainWindow through GlobalCache.</summary>
-    static Task<object> Dogadjaj(RefreshEventTyp typ)
-    {
-        var dosao = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-        GlobalCache.MyEventHandler h = null;
-        h = (s, e) => { if (e.EventTyp == typ) { GlobalCache.Instance.SomethingChanged -= h; dosao.TrySetResult(s); } };
-        GlobalCache.Instance.SomethingChanged += h;
-        return dosao.Task.WaitAsync(TimeSpan.FromSeconds(10));
-    }
-
     [Fact]
     public async Task Osnivanje_MojiKluboviDetaljiDogadjajiSpisak()
     {

@@ -150,13 +150,10 @@ public class GamesTests
         int gameId = await Kreiraj(a, 3);
 
         // MainWindow.GameInviteReceived, answered Yes.
-        var primljen = new TaskCompletionSource<object[]>();
-        GlobalCache.MyEventHandler poziv = (s, e) => { if (e.EventTyp == RefreshEventTyp.GameInvite) primljen.TrySetResult((object[])s); };
-        GlobalCache.Instance.SomethingChanged += poziv;
+        var primljen = Dogadjaj(RefreshEventTyp.GameInvite);
         Assert.Equal(0, (await a.Http.PostAsJsonAsync("api/invite", new { inviterId = aId, inviteeId = ja }))
             .Content.ReadFromJsonAsync<JsonElement>().Result.GetProperty("code").GetInt32());
-        var p = await primljen.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        GlobalCache.Instance.SomethingChanged -= poziv;
+        var p = (object[])await primljen;
         Assert.Equal(new object[] { aId, "poz-a", gameId }, p);
         await Facade.Instance.RespondInvite((int)p[0], (int)p[2], true);
         await Facade.Instance.AddPlayerInGame((int)p[2]);

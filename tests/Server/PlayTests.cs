@@ -18,21 +18,6 @@ public class PlayTests
 
     public PlayTests(ServerFixture f) => this.f = f;
 
-    /// <summary>The payload of the next hub event of this kind that GlobalCache hands on to MainWindow.</summary>
-    static Task<object> Dogadjaj(RefreshEventTyp typ, Func<object, bool> uslov = null)
-    {
-        var dosao = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-        GlobalCache.MyEventHandler h = null;
-        h = (s, e) =>
-        {
-            if (e.EventTyp != typ || uslov != null && !uslov(s)) return;
-            GlobalCache.Instance.SomethingChanged -= h;
-            dosao.TrySetResult(s);
-        };
-        GlobalCache.Instance.SomethingChanged += h;
-        return dosao.Task.WaitAsync(TimeSpan.FromSeconds(10));
-    }
-
     static Task<object> Kraj(int gameId) =>
         Dogadjaj(RefreshEventTyp.GameStatusChenged, o => ((List<int>)o)[0] == gameId && ((List<int>)o)[1] == (int)GameStatuses.Zavrseno);
 

@@ -118,6 +118,21 @@ public class ServerFixture : IAsyncLifetime
         Assert.True(uslov());
     }
 
+    /// <summary>The payload of the next hub event of this kind (that meets the condition) that GlobalCache hands on to MainWindow.</summary>
+    public static Task<object> Dogadjaj(RefreshEventTyp typ, Func<object, bool> uslov = null)
+    {
+        var dosao = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+        GlobalCache.MyEventHandler h = null;
+        h = (s, e) =>
+        {
+            if (e.EventTyp != typ || uslov != null && !uslov(s)) return;
+            GlobalCache.Instance.SomethingChanged -= h;
+            dosao.TrySetResult(s);
+        };
+        GlobalCache.Instance.SomethingChanged += h;
+        return dosao.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
     /// <summary>Another player (RawClient): a new account, signed in with its hub; his id.</summary>
     public async Task<(RawClient Klijent, int Id)> Igrac(string nick, string email = null)
     {
