@@ -29,14 +29,6 @@ public class GamesTests
         return GlobalCache.Instance.LoggedUser.PlayerId;
     }
 
-    static async Task<int> Kreiraj(RawClient k, int igraca)
-    {
-        var odgovor = await k.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = igraca, ownerId = 0, rangiranost = 1,
-            kombinacija = 1, brojKockica = 5, vrijemePoPotezu = 60, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
-        odgovor.EnsureSuccessStatusCode();
-        return (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();
-    }
-
     static Task<HttpResponseMessage> Posalji(RawClient k, int gameId, string sta, int playerId = 0) =>
         k.Http.PostAsJsonAsync($"api/games/{gameId}/{sta}", new { playerId });
 
@@ -47,7 +39,7 @@ public class GamesTests
         await using var _ = vlasnik;
         int ja = await Ja("lobi-gost");
         await Facade.Instance.LobiPrisustvo(true);
-        int gameId = await Kreiraj(vlasnik, 2);
+        int gameId = await vlasnik.Kreiraj(2);
         await Cekaj(() => Partija(gameId)?.Owner?.PlayerId == vlasnikId);
 
         var dodat = vlasnik.Next("ProtivnikInOneGameAdded", typeof(int), typeof(int), typeof(int), typeof(GameHasPlayer));
@@ -115,7 +107,7 @@ public class GamesTests
         await using var _a = a;
         await using var _b = b;
         int ja = await Ja("prav-ja");
-        int gameId = await Kreiraj(a, 2);
+        int gameId = await a.Kreiraj(2);
         await Facade.Instance.RefreshGames();
         await Facade.Instance.AddPlayerInGame(gameId);
 
@@ -147,7 +139,7 @@ public class GamesTests
         await using var _b = b;
         await f.NewAccount("poz-offline", "sifra1");
         int ja = await Ja("poz-ja");
-        int gameId = await Kreiraj(a, 3);
+        int gameId = await a.Kreiraj(3);
 
         // MainWindow.GameInviteReceived, answered Yes.
         var primljen = Dogadjaj(RefreshEventTyp.GameInvite);
@@ -179,7 +171,7 @@ public class GamesTests
         await using var _a = a;
         await using var _b = b;
         int ja = await Ja("gled-ja");
-        int gameId = await Kreiraj(a, 2);
+        int gameId = await a.Kreiraj(2);
         (await Posalji(b, gameId, "join")).EnsureSuccessStatusCode();
         (await Posalji(a, gameId, "start")).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.Conflict, (await Posalji(b, gameId, "watch")).StatusCode);
@@ -199,7 +191,7 @@ public class GamesTests
         var (a, aId) = await f.Igrac("h2h-on");
         await using var _ = a;
         int ja = await Ja("h2h-ja");
-        int gameId = await Kreiraj(a, 2);
+        int gameId = await a.Kreiraj(2);
         await f.Store.Pridruzi(gameId, ja);
         await f.Store.Zapocni(gameId, aId);
         // The end of a game is play's part: here the record is given its scores and status directly.

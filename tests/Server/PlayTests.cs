@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using System.Text.Json;
 using Businnes;
 using Businnes.Facade;
 using Businnes.Sto;
@@ -32,9 +31,7 @@ public class PlayTests
     async Task<(RawClient A, int AId, int GameId)> Protivnik(string nick, int sekundi)
     {
         var (a, aId) = await f.Igrac(nick);
-        var odgovor = await a.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = 2, ownerId = aId, rangiranost = 1,
-            kombinacija = 1, brojKockica = 5, vrijemePoPotezu = sekundi, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
-        int gameId = (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();
+        int gameId = await a.Kreiraj(2, sekundi: sekundi);
         await Facade.Instance.RefreshGames();
         await Facade.Instance.AddPlayerInGame(gameId);
         (await a.Http.PostAsJsonAsync($"api/games/{gameId}/start", new { })).EnsureSuccessStatusCode();

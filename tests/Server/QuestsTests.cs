@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using System.Text.Json;
 using AppRes;
 using Businnes;
 using Businnes.Facade;
@@ -43,9 +42,7 @@ public class QuestsTests : IAsyncLifetime
     {
         var (a, _) = await f.Igrac(protivnik);
         drugi.Add(a);
-        var odgovor = await a.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = 2, rangiranost = 0,
-            kombinacija = 1, brojKockica = 5, vrijemePoPotezu = 60, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
-        int gameId = (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();
+        int gameId = await a.Kreiraj(2, rangiranost: 0);
         await Facade.Instance.RefreshGames();
         await Facade.Instance.AddPlayerInGame(gameId);
         (await a.Http.PostAsJsonAsync($"api/games/{gameId}/start", new { })).EnsureSuccessStatusCode();

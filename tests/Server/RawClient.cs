@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -36,6 +37,15 @@ public sealed class RawClient : IAsyncDisposable
     {
         await Hub.StartAsync();
         return await Hub.InvokeAsync<int>("Login", Token);
+    }
+
+    /// <summary>G2: this player opens a game in turns (Kombinacija_1, five dice, the three basic columns); its id.</summary>
+    public async Task<int> Kreiraj(int igraca, int rangiranost = 1, int sekundi = 60)
+    {
+        var odgovor = await Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = igraca, ownerId = 0, rangiranost,
+            kombinacija = 1, brojKockica = 5, vrijemePoPotezu = sekundi, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
+        odgovor.EnsureSuccessStatusCode();
+        return (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();
     }
 
     /// <summary>The argument of the next call of this hub method to this client.</summary>
