@@ -34,7 +34,7 @@ static class ApiClubs
         async Task<IResult> Kao(HttpContext ctx, Func<int, Task<Store.ClubResult>> akcija) =>
             store.Me(ctx) is { } me ? Odgovor(await akcija(me.PlayerId)) : Results.Unauthorized();
         IResult Citaj(HttpContext ctx, Func<int, object> upit) =>
-            store.Me(ctx) is not { } me ? Results.Unauthorized() : upit(me.PlayerId) is { } odgovor ? Results.Ok(odgovor) : Results.Forbid();
+            store.Me(ctx) is not { } me ? Results.Unauthorized() : upit(me.PlayerId) is { } odgovor ? Results.Ok(odgovor) : Results.StatusCode(403);
 
         app.MapGet("api/clubs/tags", () => store.Clubs());
         app.MapGet("api/clubs", (string q, int? skip, int? take, HttpContext ctx) => Citaj(ctx, me => store.ClubList(me, q, skip ?? 0, take ?? 50)));
