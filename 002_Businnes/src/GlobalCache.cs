@@ -530,8 +530,13 @@ namespace Businnes
                         newGame.AddProtvnik(igrac, meta.PoReduIgrac, Instance.LoggedUser.PlayerId);
                     }
                 }
-                UiSync.NaUiNiti(() => Instance.Games.Add(newGame));
-                return newGame;
+                // Checked again on the UI thread, where GetGames also adds: whichever comes second adds nothing.
+                bool dodata = false;
+                UiSync.NaUiNiti(() =>
+                {
+                    if (!Instance.Games.Any(g => g.GameId == newGame.GameId)) { Instance.Games.Add(newGame); dodata = true; }
+                });
+                return dodata ? newGame : null;
             }
             return null;
         }

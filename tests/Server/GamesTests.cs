@@ -73,8 +73,11 @@ public class GamesTests
         // panelCreateGame.btnSave_Click
         var game = new Game { Owner = GlobalCache.Instance.LoggedUser, PlayerCount = 3, Rangiranost = VrstaRangiranosti.Slobodna };
         game.SetSelektovanaKombinacija(KombinacijaName.Kombinacija_1);
+        var mojaVidi = Dogadjaj(RefreshEventTyp.NewGameAdded);
         await Facade.Instance.SaveGame(game);
         Assert.Null(GlobalCache.Instance.ErrorMessagegge);
+        await mojaVidi;
+        Assert.Single(GlobalCache.Instance.SnimakPartija(), g => g.GameId == game.GameId);
         Assert.Equal(ja, (await vidi).MetaDateListaProtivnika.Single().PlayerId);
         await Facade.Instance.SaveGame(new Game { Owner = GlobalCache.Instance.LoggedUser });
         Assert.Equal(Resource.GetString("MsgCreateAktivna"), GlobalCache.Instance.ErrorMessagegge);
@@ -94,6 +97,7 @@ public class GamesTests
         var obrisana = b.Next("GameStatusChanged", E2);
         await Facade.Instance.GameDelete(game.GameId);
         Assert.Equal(new object[] { game.GameId, (int)GameStatuses.Obisana }, await obrisana);
+        await Cekaj(() => GlobalCache.Instance.SnimakPartija().Where(g => g.GameId == game.GameId).All(g => g.Status == GameStatuses.Obisana));
         await Facade.Instance.RefreshGames();
         await Cekaj(() => Partija(game.GameId) == null);
         await f.SignOut();

@@ -168,9 +168,10 @@ namespace Businnes.Service
                 var zaDodavanje = game;
 
                 // The Games collection is changed only on the UI thread. The logged count is read
-                // when the queued add runs.
+                // when the queued add runs. A game the hub's NewGameAdded added meanwhile is not added again.
                 UiSync.NaUiNiti(() =>
                 {
+                    if (GlobalCache.Instance.Games.Any(g => g.GameId == zaDodavanje.GameId)) return;
                     GlobalCache.Instance.Games.Add(zaDodavanje);
                     Dnevnik.Poruka(nameof(GetGames),
                         $"dodata partija {zaDodavanje.GameId}, u kešu sada: {GlobalCache.Instance.Games.Count}");
