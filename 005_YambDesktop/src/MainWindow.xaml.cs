@@ -809,7 +809,7 @@ namespace YambDesktop
 			Application.Current.Dispatcher.Invoke(() =>
 			{
 				pnlMaster.AzurirajFavoritiHeader();
-				lblTokeni.Text = "0";
+				NotifyPropertyChanged("TokenCount");
 				lblNick.Text = "";
 				borderAvatar.Visibility = Visibility.Collapsed;
 				SetPlayerTypIcon();
