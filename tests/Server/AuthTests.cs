@@ -30,6 +30,12 @@ public class AuthTests
         Assert.True(await Facade.Instance.NickImeVecPostoji("REGRUTER"));
         Assert.Equal("nick", await Facade.Instance.SavePlayer(new Player(0, "Regruter", null), "druga1"));
 
+        // panelPlayer.btnSave_Click and panelSettings.btnEmailSave_Click stop here, before the server; an empty field registers with no e-mail
+        Assert.False(Facade.Instance.EmailIsCorerct("not-an-email"));
+        Assert.False(Facade.Instance.EmailIsCorerct("ana@"));
+        Assert.True(Facade.Instance.EmailIsCorerct(""));
+        Assert.True(Facade.Instance.EmailIsCorerct("pozvani@example.com"));
+
         string kod = f.Store.FindAccount("regruter").RefCode;
         Assert.False((await Facade.Instance.ResolveReferralKod("NEMA-TAKVOG")).Ok);
         Assert.Equal("regruter", (await Facade.Instance.ResolveReferralKod(kod.ToLower())).InviterNick);

@@ -1455,9 +1455,11 @@ namespace Businnes.Service
             return response != null && response.IsSuccessStatusCode;
         }
 
+        /// <summary>An empty field passes: a player may register with no e-mail (the server answers ok-bezmejla).</summary>
         public static bool EmailIsCorerct(string email)
         {
-            return true;
+            if (string.IsNullOrEmpty(email)) return true;
+            return System.Net.Mail.MailAddress.TryCreate(email, out var adresa) && adresa.Address == email;
         }
 
         private class ServerConfigDto
