@@ -2,7 +2,8 @@
 // the club symbols (the setting KlubSimboli), whose images are the blank placeholder wwwroot/blank.png. The caller
 // is the player of the bearer token; the playerId the client also sends is not trusted. A refused
 // action answers { ok: false, greska: code } with 403 (NemaPrava), 409 (NedovoljnoTokena), 404
-// (NemaKluba) or 400.
+// (NemaKluba) or 400; the two PUTs (edit, avatar) answer it with 200, as ClubService reads them through
+// Api.PutJson, which throws on any other status. Details of a club that doesn't exist are the body null.
 namespace YambServer;
 
 static class ApiClubs
@@ -33,6 +34,8 @@ static class ApiClubs
         // The caller's action, or 401 without a valid token.
         async Task<IResult> Kao(HttpContext ctx, Func<int, Task<Store.ClubResult>> akcija) =>
             store.Me(ctx) is { } me ? Odgovor(await akcija(me.PlayerId)) : Results.Unauthorized();
+        async Task<IResult> KaoPut(HttpContext ctx, Func<int, Task<Store.ClubResult>> akcija) =>
+            store.Me(ctx) is { } me ? Results.Ok(await akcija(me.PlayerId)) : Results.Unauthorized();
         IResult Citaj(HttpContext ctx, Func<int, object> upit) =>
             store.Me(ctx) is not { } me ? Results.Unauthorized() : upit(me.PlayerId) is { } odgovor ? Results.Ok(odgovor) : Results.StatusCode(403);
 
@@ -41,7 +44,7 @@ static class ApiClubs
         app.MapGet("api/clubs/my", (HttpContext ctx) => Citaj(ctx, me => store.MyClubs(me)));
         app.MapGet("api/clubs/invites", (HttpContext ctx) => Citaj(ctx, me => store.ClubInvites(me)));
         app.MapGet("api/clubs/{id:int}", (int id, HttpContext ctx) =>
-            store.Me(ctx) is not { } me ? Results.Unauthorized() : store.ClubDetails(id, me.PlayerId) is { } c ? Results.Ok(c) : Results.NotFound());
+            store.Me(ctx) is not { } me ? Results.Unauthorized() : store.ClubDetails(id, me.PlayerId) is { } c ? Results.Ok(c) : Results.Content("null", "application/json"));
         app.MapGet("api/clubs/{id:int}/requests", (int id, HttpContext ctx) => Citaj(ctx, me => store.ClubRequests(id, me)));
         app.MapGet("api/clubs/{id:int}/events", (int id, HttpContext ctx) => Citaj(ctx, me => store.ClubEvents(id, me)));
         app.MapGet("api/clubs/{id:int}/kasa", (int id, HttpContext ctx) => Citaj(ctx, me => store.ClubKasa(id, me)));
@@ -60,11 +63,11 @@ static class ApiClubs
         app.MapPost("api/clubs/{id:int}/leave", (int id, HttpContext ctx) => Kao(ctx, me => store.LeaveClub(id, me)));
         app.MapPost("api/clubs/{id:int}/kick", (int id, Cilj b, HttpContext ctx) => Kao(ctx, me => store.KickMember(id, me, b.TargetId)));
         app.MapPost("api/clubs/{id:int}/role", (int id, Uloga b, HttpContext ctx) => Kao(ctx, me => store.ChangeRole(id, me, b.TargetId, b.Role)));
-        app.MapPut("api/clubs/{id:int}", (int id, NoviKlub b, HttpContext ctx) => Kao(ctx, me => store.EditClub(id, me, b.Tag, b.TagColor, b.TagTextColor, b.Description, b.Join)));
+        app.MapPut("api/clubs/{id:int}", (int id, NoviKlub b, HttpContext ctx) => KaoPut(ctx, me => store.EditClub(id, me, b.Tag, b.TagColor, b.TagTextColor, b.Description, b.Join)));
         app.MapPost("api/clubs/{id:int}/donate", (int id, Iznos b, HttpContext ctx) => Kao(ctx, me => store.Donate(id, me, b.Amount)));
         app.MapPost("api/clubs/{id:int}/levelup", (int id, HttpContext ctx) => Kao(ctx, me => store.LevelUp(id, me)));
         app.MapPost("api/clubs/{id:int}/rename", (int id, Ime b, HttpContext ctx) => Kao(ctx, me => store.RenameClub(id, me, b.Name)));
-        app.MapPut("api/clubs/{id:int}/avatar", (int id, Avatar b, HttpContext ctx) => Kao(ctx, me => store.SetClubAvatar(id, me, b.Kind, b.AvatarRef, Simboli())));
+        app.MapPut("api/clubs/{id:int}/avatar", (int id, Avatar b, HttpContext ctx) => KaoPut(ctx, me => store.SetClubAvatar(id, me, b.Kind, b.AvatarRef, Simboli())));
         app.MapPost("api/clubs/{id:int}/avatar/upload", async (int id, HttpContext ctx) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();

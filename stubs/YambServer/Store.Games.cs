@@ -354,7 +354,8 @@ public partial class Store
 
     /// <summary>
     /// G22: the finished games the two played against each other, from the first one's side:
-    /// Ishod 1 a win, -1 a loss, 0 a draw, by the final scores.
+    /// Ishod 1 a win, -1 a loss, 0 a draw: one who left (Napustio) lost, and the final scores decide
+    /// between two who finished.
     /// </summary>
     public H2HResult H2H(int playerId, int opponentId)
     {
@@ -367,7 +368,8 @@ public partial class Store
                 var ja = g.MetaDateListaProtivnika.FirstOrDefault(m => m.PlayerId == playerId);
                 var on = g.MetaDateListaProtivnika.FirstOrDefault(m => m.PlayerId == opponentId);
                 if (ja == null || on == null) continue;
-                int ishod = Math.Sign(ja.Score - on.Score);
+                bool jaOtisao = ja.LocalStatus == GameLocalStatuses.Napustio, onOtisao = on.LocalStatus == GameLocalStatuses.Napustio;
+                int ishod = jaOtisao || onOtisao ? (onOtisao ? 1 : 0) - (jaOtisao ? 1 : 0) : Math.Sign(ja.Score - on.Score);
                 r.Mecevi.Add(new H2HMec { GameId = g.GameId, Datum = g.EndTime ?? g.CreateTime, Typ = (int)g.Typ, Kombinacija = (int)g.SelektovanaKombinacija,
                     MojRezultat = ja.Score, NjegovRezultat = on.Score, Ishod = ishod });
             }

@@ -136,6 +136,8 @@ public class ClubsTests : IAsyncLifetime
         Assert.True((await Facade.Instance.ObrisiKlub(klub)).Ok);
         Assert.Equal(klub, await obrisan);
         Assert.Empty(await Facade.Instance.MojiKlubovi());
+        // panelClubs.btnObrisiKlub_Click → Osvjezi(0) reloads the club still shown: gone, it is null
+        Assert.Null(await Facade.Instance.KlubDetalji(klub));
     }
 
     [Fact]
@@ -197,7 +199,7 @@ public class ClubsTests : IAsyncLifetime
         Assert.Equal("NemaPrava", (await Facade.Instance.IzbaciIzKluba(klub, drugiId)).Greska);
         Assert.Equal("NemaPrava", (await Facade.Instance.PozoviUKlub(klub, treciId)).Greska);
         Assert.Equal("NemaPrava", (await Facade.Instance.PromijeniUloguUKlubu(klub, drugiId, ClubRole.Zamjenik)).Greska);
-        Assert.Equal("Greska", (await Facade.Instance.UrediKlub(klub, "STR", null, null, "", ClubJoinPolicy.Otvoren)).Greska);
+        Assert.Equal("NemaPrava", (await Facade.Instance.UrediKlub(klub, "STR", null, null, "", ClubJoinPolicy.Otvoren)).Greska);
         Assert.Equal(3, (await Facade.Instance.KlubDetalji(klub)).BrojClanova);
     }
 
@@ -236,7 +238,7 @@ public class ClubsTests : IAsyncLifetime
 
         Assert.True((await Facade.Instance.PostaviAvatarKluba(klub, Grb.Kind, "krug/" + simboli[1])).Ok);
         await Cekaj(() => GlobalCache.Instance.ClubTagovi[klub].AvatarRef == "krug/" + simboli[1]);
-        Assert.False((await Facade.Instance.PostaviAvatarKluba(klub, Grb.Kind, "krug/nepostojeci")).Ok);
+        Assert.Equal("Avatar", (await Facade.Instance.PostaviAvatarKluba(klub, Grb.Kind, "krug/nepostojeci")).Greska);
 
         var slika = new byte[] { 1, 2, 3 };
         Assert.Equal(ClubService.UploadResult.NedovoljnoTokena, (await Facade.Instance.UploadAvatarKluba(klub, slika, "grb.png")).r);

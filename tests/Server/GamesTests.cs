@@ -195,17 +195,23 @@ public class GamesTests
         var (a, aId) = await f.Igrac("h2h-on");
         await using var _ = a;
         int ja = await Ja("h2h-ja");
-        int gameId = await a.Kreiraj(2);
-        await f.Store.Pridruzi(gameId, ja);
-        await f.Store.Zapocni(gameId, aId);
-        // The end of a game is play's part: here the record is given its scores and status directly.
-        var game = f.Store.FindGame(gameId);
-        game.MetaDateListaProtivnika.ForEach(m => m.Score = m.PlayerId == ja ? 300 : 250);
-        await f.Store.PostaviStatus(game, GameStatuses.Zavrseno);
+        // The end of a game is play's part: here the record is given its scores and seats' results directly.
+        async Task Odigrana(GameLocalStatuses moj, GameLocalStatuses njegov)
+        {
+            int gameId = await a.Kreiraj(2);
+            await f.Store.Pridruzi(gameId, ja);
+            await f.Store.Zapocni(gameId, aId);
+            var game = f.Store.FindGame(gameId);
+            game.MetaDateListaProtivnika.ForEach(m => (m.Score, m.LocalStatus) = m.PlayerId == ja ? (300, moj) : (250, njegov));
+            await f.Store.PostaviStatus(game, GameStatuses.Zavrseno);
+        }
+        await Odigrana(GameLocalStatuses.Pobijedio, GameLocalStatuses.Izgubio);
+        // I left the second with more points: he won it
+        await Odigrana(GameLocalStatuses.Napustio, GameLocalStatuses.Pobijedio);
 
         var h = await Facade.Instance.GetH2H(aId);
-        Assert.Equal((1, 1, 0, "h2h-on"), (h.Odigrano, h.MojePobjede, h.NjegovePobjede, h.ProtivnikNick));
-        Assert.Equal((300, 250, 1), (h.Mecevi[0].MojRezultat, h.Mecevi[0].NjegovRezultat, h.Mecevi[0].Ishod));
+        Assert.Equal((2, 1, 1, "h2h-on"), (h.Odigrano, h.MojePobjede, h.NjegovePobjede, h.ProtivnikNick));
+        Assert.Equal(new[] { (300, 250, 1), (300, 250, -1) }, h.Mecevi.OrderBy(m => m.GameId).Select(m => (m.MojRezultat, m.NjegovRezultat, m.Ishod)));
         await f.SignOut();
     }
 }
