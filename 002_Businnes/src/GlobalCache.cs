@@ -530,15 +530,23 @@ namespace Businnes
                         newGame.AddProtvnik(igrac, meta.PoReduIgrac, Instance.LoggedUser.PlayerId);
                     }
                 }
-                // Checked again on the UI thread, where GetGames also adds: whichever comes second adds nothing.
-                bool dodata = false;
-                UiSync.NaUiNiti(() =>
-                {
-                    if (!Instance.Games.Any(g => g.GameId == newGame.GameId)) { Instance.Games.Add(newGame); dodata = true; }
-                });
-                return dodata ? newGame : null;
+                return Instance.DodajPartiju(newGame) ? newGame : null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Adds the game on the UI thread, where every add runs one at a time, unless its id is
+        /// already there: of GetGames and the hub's NewGameAdded, whichever comes second adds nothing.
+        /// </summary>
+        internal bool DodajPartiju(Game game)
+        {
+            bool dodata = false;
+            UiSync.NaUiNiti(() =>
+            {
+                if (!Games.Any(g => g.GameId == game.GameId)) { Games.Add(game); dodata = true; }
+            });
+            return dodata;
         }
 
         /// <summary>

@@ -165,17 +165,11 @@ namespace Businnes.Service
                     && GlobalCache.Instance.MyGame == null)
                     GlobalCache.Instance.MyGame = game;
 
-                var zaDodavanje = game;
-
-                // The Games collection is changed only on the UI thread. The logged count is read
-                // when the queued add runs. A game the hub's NewGameAdded added meanwhile is not added again.
-                UiSync.NaUiNiti(() =>
-                {
-                    if (GlobalCache.Instance.Games.Any(g => g.GameId == zaDodavanje.GameId)) return;
-                    GlobalCache.Instance.Games.Add(zaDodavanje);
+                // The Games collection is changed only on the UI thread, and a game the hub's
+                // NewGameAdded added meanwhile is not added again.
+                if (GlobalCache.Instance.DodajPartiju(game))
                     Dnevnik.Poruka(nameof(GetGames),
-                        $"dodata partija {zaDodavanje.GameId}, u kešu sada: {GlobalCache.Instance.Games.Count}");
-                });
+                        $"dodata partija {game.GameId}, u kešu sada: {GlobalCache.Instance.Games.Count}");
             }
             Dnevnik.Poruka(nameof(GetGames), "kraj prolaska");
         }
