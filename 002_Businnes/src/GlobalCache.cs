@@ -515,11 +515,11 @@ namespace Businnes
                 if (newGame.Owner.PlayerId == Instance.LoggedUser.PlayerId)
                 {
                     var mojMeta = newGame.MetaDateListaProtivnika
-                        .Find(p => p.PlayerId == Instance.LoggedUser.PlayerId);
+                        ?.Find(p => p.PlayerId == Instance.LoggedUser.PlayerId);
                     int kol = mojMeta != null ? mojMeta.PoReduIgrac : 1;
                     newGame.AddMyTiket(Instance.LoggedUser, kol);
                 }
-                foreach (var meta in newGame.MetaDateListaProtivnika)
+                foreach (var meta in newGame.MetaDateListaProtivnika ?? Enumerable.Empty<GameHasPlayer>())
                 {
                     // Every other participant becomes an opponent carrying the local status from
                     // its meta entry.
