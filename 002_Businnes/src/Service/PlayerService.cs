@@ -1144,7 +1144,14 @@ namespace Businnes.Service
                 return;
             }
             LogoutNow();
-            await Api.PostJson("api/auth/logout", new { });
+            try
+            {
+                await Api.PostJson("api/auth/logout", new { });
+            }
+            catch (Exception ex)
+            {
+                Dnevnik.Greska(ex);
+            }
             Api.PostaviToken(null);
             await HubCache.Stop();
         }
