@@ -72,5 +72,11 @@ public class KockiceTests
         Assert.Equal(prva, k.Kocka1);
         Assert.False(k.IsRucnoBacanje);
         Assert.Null(k.Kocka6);
+
+        // a new turn's unrolled dice taken over: the hold goes with the value, so all five roll
+        k.PreuzmiStanje(new Kockice { BrojKockica = 5 });
+        Assert.False(k.KockaLock1);
+        k.BaciKockice();
+        Assert.NotNull(k.Kocka1);
     }
 }

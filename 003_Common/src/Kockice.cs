@@ -177,12 +177,20 @@ namespace Common
         }
 
         /// <summary>
-        /// Dice are copied before locks for the same reason: a lock is only accepted once its die
-        /// holds a value. If the source die is null, the lock write is ignored.
+        /// Locks are cleared first, as in ResetujKockice, while the old dice still hold values. Dice
+        /// are then copied before locks for the same reason: a lock is only accepted once its die
+        /// holds a value. If the source die is null, the lock write is ignored and the die is free.
         /// </summary>
         public void PreuzmiStanje(Kockice izvor)
         {
             if (izvor == null) return;
+
+            KockaLock1 = false;
+            KockaLock2 = false;
+            KockaLock3 = false;
+            KockaLock4 = false;
+            KockaLock5 = false;
+            KockaLock6 = false;
 
             Kocka1 = izvor.Kocka1;
             Kocka2 = izvor.Kocka2;
