@@ -51,9 +51,9 @@ public partial class ApotekaView
         // Null or blank text counts as "0".
         string raw = string.IsNullOrWhiteSpace(Broj) ? "0" : Broj!;
         int n = int.TryParse(raw, out var parsed) ? parsed : 0;
-        if (n > 9 && s.Tip == ApotekaSkin.Atari) n = 9;
+        if (n > 9 && s.Tip == ApotekaSkin.Atari) { n = 9; raw = "9"; }
         // Text that does not parse as an int, or parses to zero, shows "0"; otherwise the text is
-        // shown as typed, so "07" stays "07".
+        // shown as typed, so "07" stays "07" (an Atari value above nine shows "9").
         numberText.Text = n == 0 ? "0" : raw;
 
         // boja broja
