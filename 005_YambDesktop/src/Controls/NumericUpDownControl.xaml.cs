@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Globalization;
@@ -114,6 +115,10 @@ namespace YambDesktop.Controls
             // gives 3.5, then 3.
             var v = this.Value + _increment;
             var reminder = v % _increment;
+            // A remainder a millionth of a step short of a whole one is a rounding error: 0.5 + 0.1
+            // leaves 0.0999..., which would take the value back to 0.5.
+            if (_increment - Math.Abs(reminder) < _increment * 1e-6)
+                reminder = 0;
             v -= reminder;
             if (v < _maxValue)
             {                
@@ -129,7 +134,9 @@ namespace YambDesktop.Controls
             // + 1 - 0.5 = 2.
             var v = this.Value - _increment;
             var reminder = v % _increment;
-            if (reminder != 0)
+            // A remainder under a millionth of a step is a rounding error: 0.4 - 0.1 leaves
+            // 0.00...03, which would take the value back to 0.4.
+            if (Math.Abs(reminder) >= _increment * 1e-6)
                 v = v + _increment - reminder;
             if (v > _minValue)
             {
