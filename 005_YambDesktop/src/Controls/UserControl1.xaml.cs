@@ -8,9 +8,10 @@ namespace YambDesktop.Controls;
 public partial class UserControl1 : UserControl
 {
     /// <summary>
-    /// InitializeComponent is not called, so the XAML content never loads.
+    /// InitializeComponent is called, so the XAML content loads.
     /// </summary>
     public UserControl1()
     {
+        InitializeComponent();
     }
 }
