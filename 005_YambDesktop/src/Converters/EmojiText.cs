@@ -92,6 +92,7 @@ namespace YambDesktop.Converters
             // chars.
             for (int i = pocetak; i < tekst.Length && ime.Count < MaxKodnihTacaka;)
             {
+                if (char.IsSurrogate(tekst[i]) && !char.IsSurrogatePair(tekst, i)) break;
                 int cp = char.ConvertToUtf32(tekst, i);
                 int vel = char.IsHighSurrogate(tekst[i]) ? 2 : 1;
                 // Only the first code point must be at or above U+2000. Later ones may be
