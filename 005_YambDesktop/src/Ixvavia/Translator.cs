@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Ixvavia
 {
-    public class Translator
+    public class Translator : INotifyPropertyChanged
     {
         public static Translator Instance { get; } = new Translator();
 
