@@ -991,6 +991,7 @@ public partial class panelClubs : System.Windows.Controls.UserControl
             return;
         }
 
+        prikazani = null;
         await Osvjezi(otvoriClubId: 0);
     }
 
