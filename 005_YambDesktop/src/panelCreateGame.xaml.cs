@@ -894,6 +894,7 @@ namespace YambDesktop
                 // Solo means one player, ranking Slobodna and move type SoloIgranje. The ranking and
                 // move-type combos are locked so the player cannot leave that set while the box is
                 // ticked.
+                this.numPlayerCount.MinValue = 1;
                 this.numPlayerCount.Value = 1;
                 this.numPlayerCount.IsEnabled = false;
                 this.cboVrstaRangiranosti.IsEnabled = false;
