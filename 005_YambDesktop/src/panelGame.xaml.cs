@@ -755,6 +755,8 @@ namespace YambDesktop
                 return;
             }
 
+            // While the dice spin, ObjKockice holds animation faces, not the real roll.
+            if (kotrljam) return;
             int value = ObjKockice.GetValues(rowTyp);
             // The value goes into the column at once and PonistiUpis removes it on undo. Nothing
             // is sent until the undo window ends.
