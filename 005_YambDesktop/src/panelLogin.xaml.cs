@@ -78,9 +78,18 @@ namespace YambDesktop
                     MessageBoxImage.Information);
                 if (odgovor == MessageBoxResult.Yes)
                 {
-                    // The nick comes from the exception, not from the text box.
-                    await Facade.Instance.ResendVerification(ex.Nick);
-                    MessageBox.Show(Resource.GetString("RegVerifikacijaPoslana"), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
+                    try
+                    {
+                        // The nick comes from the exception, not from the text box.
+                        await Facade.Instance.ResendVerification(ex.Nick);
+                        MessageBox.Show(Resource.GetString("RegVerifikacijaPoslana"), "Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }
+                    catch (ExceptionJamb resendEx) { MessageBox.Show(resendEx.Message, "Greska", MessageBoxButton.OK, MessageBoxImage.Error); }
+                    catch (Exception resendEx)
+                    {
+                        Dnevnik.Greska(resendEx);
+                        MessageBox.Show(Resource.GetString("MsgNemaVeze") ?? "Nema veze sa serverom. Pokušaj ponovo.", "Greska", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
                 password.Password = "";
             }
