@@ -777,15 +777,18 @@ namespace YambDesktop
 
         internal async void LoginPlayerIsSeted()
         {
-            Application.Current.Dispatcher.Invoke(() =>
+            bool nemaKorisnika = Application.Current.Dispatcher.Invoke(() =>
             {
                 if (GlobalCache.Instance.LoggedUser is null)
                 {
                     MessageBox.Show("Nick i/ili sifra nisu ispravno uneseni!", "Greska", MessageBoxButton.OK, MessageBoxImage.Error);
                     mainWindow.SetPanel("pnlLogin");
-                    return;
+                    return true;
                 }
+                return false;
             });
+            if (nemaKorisnika)
+                return;
             var rez = await Facade.Instance.AfterLogin();
             if (!rez)
             {
