@@ -2,8 +2,8 @@
 // game's server is not rebuilt). ASP.NET Core minimal APIs + SignalR, every state in memory (Store),
 // no database and no mail: what the real server would e-mail (the verification and password-reset
 // links) is written to this console and kept in Store.Posta. It answers the client's REST calls
-// under api/ and its hub at /hubs/yamb (../../shared/notes/server-protocol.md) from what clients
-// sent, each area in its own Api<Area>.cs and Store.<Area>.cs.
+// under api/ and its hub at /hubs/yamb from what clients sent, each area in its own Api<Area>.cs
+// and Store.<Area>.cs.
 //   dotnet run --project stubs/YambServer -- --urls http://127.0.0.1:5080
 // and start the client with YAMB_SERVER_URL=http://127.0.0.1:5080.
 // Settings (appsettings.json, command line, environment): "Config" is what api/config answers,
