@@ -149,11 +149,10 @@ namespace Businnes.Service
                 }
                 else if (game.MetaDateListaProtivnika.Any(p => p.PlayerId == GlobalCache.Instance.LoggedUser.PlayerId))
                 {
-                    var bob = game.MetaDateListaProtivnika.Find(p => p.PlayerId == GlobalCache.Instance.LoggedUser.PlayerId);
-                    var bobovPotezInd = bob.PoReduIgrac;
+                    var mojaMeta = game.MetaDateListaProtivnika.Find(p => p.PlayerId == GlobalCache.Instance.LoggedUser.PlayerId);
 
-                    PostaviMojStatus(bob, game.Status == GameStatuses.UToku);
-                    game.AddMyTiket(GlobalCache.Instance.LoggedUser, bobovPotezInd);
+                    PostaviMojStatus(mojaMeta, game.Status == GameStatuses.UToku);
+                    game.AddMyTiket(GlobalCache.Instance.LoggedUser, mojaMeta.PoReduIgrac);
 
                     if (game.Status == GameStatuses.UToku)
                         await RestoreMovesOfGame(game);
@@ -186,8 +185,7 @@ namespace Businnes.Service
                     GlobalCache.Instance.MyGame = null;
                 StoStanje.Zaboravi(g.GameId);
 
-                var zaUklanjanje = g;
-                UiSync.NaUiNiti(() => GlobalCache.Instance.Games.Remove(zaUklanjanje));
+                UiSync.NaUiNiti(() => GlobalCache.Instance.Games.Remove(g));
             }
         }
 
@@ -200,10 +198,10 @@ namespace Businnes.Service
             postojeca.PostaviNapredak(svjeza.OdigranoPoteza, svjeza.UkupnoPoteza);
             postojeca.MetaDateListaProtivnika = svjeza.MetaDateListaProtivnika;
 
-            var player = GlobalCache.Instance.LoggedUser.PlayerId;
+            var mojId = GlobalCache.Instance.LoggedUser.PlayerId;
             foreach (var protivnikMeta in svjeza.MetaDateListaProtivnika)
             {
-                if (protivnikMeta.PlayerId == player)
+                if (protivnikMeta.PlayerId == mojId)
                 {
                     PostaviMojStatus(protivnikMeta, svjeza.Status == GameStatuses.UToku);
 
@@ -212,7 +210,7 @@ namespace Businnes.Service
                     if (postojeca.MyTiket == null)
                         postojeca.AddMyTiket(GlobalCache.Instance.LoggedUser, protivnikMeta.PoReduIgrac);
 
-                    postojeca.RefreshPoRedu(player, protivnikMeta.PoReduIgrac);
+                    postojeca.RefreshPoRedu(mojId, protivnikMeta.PoReduIgrac);
                     continue;
                 }
                 var p = PlayerService.IzMete(protivnikMeta) ?? PlayerService.GetPlayerSafe(protivnikMeta.PlayerId);
@@ -222,7 +220,7 @@ namespace Businnes.Service
                     ? protivnikMeta.LocalStatus
                     : GameLocalStatuses.Offline;
 
-                postojeca.AddProtvnik(p, protivnikMeta.PoReduIgrac, player);
+                postojeca.AddProtvnik(p, protivnikMeta.PoReduIgrac, mojId);
                 postojeca.RefreshPoRedu(protivnikMeta.PlayerId, protivnikMeta.PoReduIgrac);
             }
 
@@ -530,9 +528,8 @@ namespace Businnes.Service
 
         public static async Task<List<Move>> GetNewMoves(int gameId, int playerId, int moveNo)
         {
-            var ishod = await Api.GetJson<List<Move>>(
+            return await Api.GetJson<List<Move>>(
                 $"api/games/{gameId}/moves?playerId={playerId}&afterMoveNo={moveNo}");
-            return ishod;
         }
 
         public static RowTyps? NajavaSaServera { get; private set; }
@@ -574,9 +571,8 @@ namespace Businnes.Service
 
             foreach (var tiket in game.TiketiOdProtivnika)
             {
-                var ptNo = tiket.Igrac.PlayerId;
                 potezi = await GetNewMoves(game.GameId, tiket.Igrac.PlayerId, 0);
-                game.RestoreMoves(ptNo, potezi);
+                game.RestoreMoves(tiket.Igrac.PlayerId, potezi);
             }
         }
 
@@ -587,8 +583,7 @@ namespace Businnes.Service
             // A null response is logged the same way as a rejection.
             if (response == null || !response.IsSuccessStatusCode)
             {
-                var tac = nameof(GameService) + ".PomjeriZaJedanGore";
-                Dnevnik.Poruka(tac, $"partija {gameId}, igrač {playerId} - odbijeno ({(response == null ? "bez odgovora" : response.StatusCode.ToString())})");
+                Dnevnik.Poruka(nameof(GameService) + ".PomjeriZaJedanGore", $"partija {gameId}, igrač {playerId} - odbijeno ({(response == null ? "bez odgovora" : response.StatusCode.ToString())})");
             }
         }
 
