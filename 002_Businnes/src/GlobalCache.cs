@@ -99,9 +99,9 @@ namespace Businnes
         {
             var igra = SnimakPartija().FirstOrDefault(g => g.GameId == gameId);
             if (igra == null || verzija <= 0) return;
-            int stvarnaZadnja = igra.Verzija + 1;
+            int ocekivana = igra.Verzija + 1;
             igra.Verzija = verzija;
-            if (igra.Verzija > stvarnaZadnja && stvarnaZadnja > 1)
+            if (igra.Verzija > ocekivana && ocekivana > 1)
                 Instance.SomethingRefresh(RefreshEventTyp.PartijaZaostala, gameId);
         }
 
@@ -516,8 +516,8 @@ namespace Businnes
                 {
                     var mojMeta = newGame.MetaDateListaProtivnika
                         ?.Find(p => p.PlayerId == Instance.LoggedUser.PlayerId);
-                    int kol = mojMeta != null ? mojMeta.PoReduIgrac : 1;
-                    newGame.AddMyTiket(Instance.LoggedUser, kol);
+                    int poRedu = mojMeta != null ? mojMeta.PoReduIgrac : 1;
+                    newGame.AddMyTiket(Instance.LoggedUser, poRedu);
                 }
                 foreach (var meta in newGame.MetaDateListaProtivnika ?? Enumerable.Empty<GameHasPlayer>())
                 {
@@ -581,14 +581,14 @@ namespace Businnes
         {
             var data = (KeyValuePair<int, List<GameHasPlayer>>)sender;
             int gameId = data.Key;
-            List<GameHasPlayer> ponudeTikova = data.Value;
-            if (ponudeTikova == null) return false;
+            List<GameHasPlayer> noviPoredak = data.Value;
+            if (noviPoredak == null) return false;
 
             bool promijenjeno = false;
             foreach (var g in Instance.SnimakPartija())
             {
                 if (g.GameId != gameId) continue;
-                foreach (var item in ponudeTikova)
+                foreach (var item in noviPoredak)
                 {
                     // |= rather than || so RefreshPoRedu still runs for every item after the first
                     // change.
@@ -621,8 +621,7 @@ namespace Businnes
             // Only the logged user's own status changes are logged, for diagnosis.
             if (Instance.LoggedUser != null && Instance.LoggedUser.PlayerId == playerId)
             {
-                string izvor = "GlobalCache.LocalStatus";
-                Dnevnik.Dij(izvor, $"push partija={gameId} novi={novi} | mojaTekuca={Instance.MyGame?.GameId} sadaImam={Instance.LoggedUser.LocalStatus}");
+                Dnevnik.Dij("GlobalCache.LocalStatus", $"push partija={gameId} novi={novi} | mojaTekuca={Instance.MyGame?.GameId} sadaImam={Instance.LoggedUser.LocalStatus}");
             }
 
             foreach (var g in Instance.SnimakPartija())
