@@ -56,9 +56,9 @@ namespace Businnes
 
         public static void Upisi(string red)
         {
-            string nazivni = Fajl;
+            string fajl = Fajl;
             // Until Ukljuci sets a path, lines go only to the console.
-            if (string.IsNullOrEmpty(nazivni))
+            if (string.IsNullOrEmpty(fajl))
             {
                 return;
             }
@@ -66,7 +66,7 @@ namespace Businnes
             {
                 lock (brava)
                 {
-                    File.AppendAllText(nazivni, $"{DateTime.Now:HH:mm:ss.fff} {red}{Environment.NewLine}");
+                    File.AppendAllText(fajl, $"{DateTime.Now:HH:mm:ss.fff} {red}{Environment.NewLine}");
                 }
             }
             catch (Exception) { }

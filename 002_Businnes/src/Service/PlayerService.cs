@@ -705,8 +705,7 @@ namespace Businnes.Service
                 GlobalCache.Instance.FavoriteIds.Add(id);
             foreach (Player p in GlobalCache.Instance.SnimakIgraca())
                 p.IsFavorite = GlobalCache.Instance.FavoriteIds.Contains(p.PlayerId);
-            List<Player> lista = await GetFavorites();
-            List<Player> favoriti = lista;
+            List<Player> favoriti = await GetFavorites();
             foreach (Player p in favoriti)
                 p.IsFavorite = true;
             UiSync.NaUiNiti(delegate
@@ -1245,8 +1244,8 @@ namespace Businnes.Service
             }
             igraciKes[meta.PlayerId] = p;
             PopuniPrazne(p);
-            Player ugrasen = GlobalCache.Instance.SnimakIgraca().FirstOrDefault((Player x) => x.PlayerId == meta.PlayerId);
-            return ugrasen ?? p;
+            Player uSnimku = GlobalCache.Instance.SnimakIgraca().FirstOrDefault((Player x) => x.PlayerId == meta.PlayerId);
+            return uSnimku ?? p;
         }
 
         internal static Player? KesiraniIgrac(int playerId)
