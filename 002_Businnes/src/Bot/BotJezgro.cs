@@ -361,8 +361,8 @@ namespace Businnes.Bot
         {
             if (!Dnevnik.DijUkljucen) return;
             // Logging is throttled: it writes only on a new reason or after at least 3 s.
-            bool drugiRazlog = razlog != dijZadnjiRazlog, pretezak = (DateTime.UtcNow - dijZadnji).TotalSeconds >= 3;
-            if (!drugiRazlog && !pretezak) return;
+            bool drugiRazlog = razlog != dijZadnjiRazlog, prosloDovoljno = (DateTime.UtcNow - dijZadnji).TotalSeconds >= 3;
+            if (!drugiRazlog && !prosloDovoljno) return;
             dijZadnji = DateTime.UtcNow;
             dijZadnjiRazlog = razlog;
 
@@ -370,7 +370,7 @@ namespace Businnes.Bot
             try
             {
                 // da li su partija, keš i listić isti objekti i koje statuse vide
-                var x = partija.MyTiket;
+                var mojTiket = partija.MyTiket;
                 StringBuilder oni = new StringBuilder();
                 if (partija.TiketiOdProtivnika != null)
                     foreach (var t in partija.TiketiOdProtivnika)
@@ -380,7 +380,7 @@ namespace Businnes.Bot
                     $"identitet |" +
                     $" mojaPartija==izKesa: {ReferenceEquals(partija, izKesa)}" +
                     $" | mojaPartija==MyGame: {ReferenceEquals(partija, GlobalCache.Instance.MyGame)}" +
-                    $" | tiket.Igrac==LoggedUser: {ReferenceEquals(x?.Igrac, GlobalCache.Instance.LoggedUser)}" +
+                    $" | tiket.Igrac==LoggedUser: {ReferenceEquals(mojTiket?.Igrac, GlobalCache.Instance.LoggedUser)}" +
                     $" | LoggedUser.status={GlobalCache.Instance.LoggedUser?.LocalStatus}" +
                     $" | izKesa.MyTiket.status={izKesa?.MyTiket?.Igrac?.LocalStatus}" +
                     $" | MyGame.MyTiket.status={GlobalCache.Instance.MyGame?.MyTiket?.Igrac?.LocalStatus}");
@@ -389,7 +389,7 @@ namespace Businnes.Bot
                 Dnevnik.Dij("Bot." + arg.Nick,
                     $"{razlog}" +
                     $" | partija={partija.GameId} status={partija.Status} verzija={partija.Verzija} neprimijenjenih={partija.NeprimijenjeniPotezi?.Count ?? 0}" +
-                    $" | ja: potez={x?.PotezNo} status={x?.Igrac?.LocalStatus} kraj={x?.IsEnd()}"+
+                    $" | ja: potez={mojTiket?.PotezNo} status={mojTiket?.Igrac?.LocalStatus} kraj={mojTiket?.IsEnd()}"+
                     $" | naPotezu=[{string.Join(",", StoStanje.NaPotezu(partija.GameId))}]" +
                     $" | kockice: bacanja={sto?.Kockice?.BrojBacanja} preostalo={sto?.Kockice?.PreostalaBacanja} mozeBacati={sto?.MozeBacati}" +
                     $" | odigrano={odigranoPoteza} | protivnici:{oni}");
@@ -509,8 +509,7 @@ namespace Businnes.Bot
                         Dnevnik.Dij("Bot." + arg.Nick, $"korak {korak}: mozak nema odluku (bacanja={sto.Kockice.BrojBacanja})");
                         return KorakIshod.NijeMoglo;
                     }
-                    string podatak="Bot." + arg.Nick;
-                    Dnevnik.Dij(podatak, $"korak {korak}: bacanja={sto.Kockice.BrojBacanja} odluka={odluka.Akcija} {odluka.Kolona?.Typ}/{odluka.Red}");
+                    Dnevnik.Dij("Bot." + arg.Nick, $"korak {korak}: bacanja={sto.Kockice.BrojBacanja} odluka={odluka.Akcija} {odluka.Kolona?.Typ}/{odluka.Red}");
 
                     if (odluka.Akcija == BotAkcija.Bacaj)
                     {
@@ -560,8 +559,7 @@ namespace Businnes.Bot
                             $" nije prošao (polje ostalo prazno, bacanja={sto.Kockice.BrojBacanja})");
                         return KorakIshod.NijeMoglo;
                     }
-                    string podaciUpisa = "Bot." + arg.Nick;
-                    Dnevnik.Dij(podaciUpisa,
+                    Dnevnik.Dij("Bot." + arg.Nick,
                         $"korak {korak}: upis {odluka.Kolona.Typ}/{odluka.Red} -> prikaz={odluka.Kolona.Prikaz(odluka.Red)}");
 
                     return KorakIshod.Upisano;
@@ -581,8 +579,7 @@ namespace Businnes.Bot
                     // pa provjera da je najava aktivna i da se može bacati
                     if (!await sto.NaUiNiti(() => najavljenaKolona != null && najavljenaKolona.IsNajavaAktivna && najavljenaKolona.RowNajava == najavljeniRed))
                     {
-                        string podatciNajave = "BotJezgro";
-                        Dnevnik.Poruka(podatciNajave, $"najava {najavljeniRed} odbijena (bacanja={sto.Kockice.BrojBacanja}, kolona={najavljenaKolona?.Typ})");
+                        Dnevnik.Poruka("BotJezgro", $"najava {najavljeniRed} odbijena (bacanja={sto.Kockice.BrojBacanja}, kolona={najavljenaKolona?.Typ})");
                         return false;
                     }
                     // Waits up to 10 s for rolling to be allowed after the announcement.
