@@ -10,7 +10,7 @@ namespace Common
     {
         public int PlayerId { get; set; }
         private string avatarRef = "1";
-        private bool ísOnline;
+        private bool isOnline;
         private bool isFavorite;
         private bool isPlaying;
         private int avatarKind;
@@ -77,10 +77,10 @@ namespace Common
 
         public bool IsOnline
         {
-            get { return ísOnline; }
+            get { return isOnline; }
             set
             {
-                ísOnline = value;
+                isOnline = value;
                 NotifyPropertyChanged(nameof(IsOnline));
             }
         }
