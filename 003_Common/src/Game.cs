@@ -132,16 +132,16 @@ public class Game : INotifyPropertyChanged
         get
         {
             // 13 rows per checked column, so 3 checked columns give "-/39".
-            var maxPoeniPoKolci = SelectedKombinacijaKolona.ListKolona.FindAll(k => k.IsChecked).Count * 13;
+            var maxPoteza = SelectedKombinacijaKolona.ListKolona.FindAll(k => k.IsChecked).Count * 13;
 
             if (Status == GameStatuses.UToku && UkupnoPoteza > 0)
                 return $"{OdigranoPoteza}/{UkupnoPoteza}";
 
             if ((Status == GameStatuses.Waiting || Status == GameStatuses.UKreiranju))
-                return maxPoeniPoKolci > 0 ? "-/" + maxPoeniPoKolci.ToString() : "-/-";
+                return maxPoteza > 0 ? "-/" + maxPoteza.ToString() : "-/-";
 
             // After creation, this falls back to the last opponent ticket's own text.
-            return TiketiOdProtivnika == null || TiketiOdProtivnika.Count == 0 ? (maxPoeniPoKolci > 0 ? "-/" + maxPoeniPoKolci.ToString() : "-/-") : TiketiOdProtivnika[^1].DisplayBrojPoteza;
+            return TiketiOdProtivnika == null || TiketiOdProtivnika.Count == 0 ? (maxPoteza > 0 ? "-/" + maxPoteza.ToString() : "-/-") : TiketiOdProtivnika[^1].DisplayBrojPoteza;
         }
     }
 
@@ -869,12 +869,12 @@ public class Game : INotifyPropertyChanged
         // A solo continuation outside pairs has no single player on turn.
         if (SoloNastavak) return 0;
 
-        Tiket myTiket = MyTiket.Igrac.LocalStatus == GameLocalStatuses.Napustio ? null : MyTiket;
+        Tiket naPotezu = MyTiket.Igrac.LocalStatus == GameLocalStatuses.Napustio ? null : MyTiket;
         foreach (var t in TiketiOdProtivnika)
             if (t.Igrac.LocalStatus != GameLocalStatuses.Napustio
-                && (myTiket == null || t.PotezNo < myTiket.PotezNo || (t.PotezNo == myTiket.PotezNo && t.PoReduIgrac < myTiket.PoReduIgrac)))
-                myTiket = t;
-        return myTiket?.Igrac.PlayerId ?? 0;
+                && (naPotezu == null || t.PotezNo < naPotezu.PotezNo || (t.PotezNo == naPotezu.PotezNo && t.PoReduIgrac < naPotezu.PoReduIgrac)))
+                naPotezu = t;
+        return naPotezu?.Igrac.PlayerId ?? 0;
     }
 
     /// <summary>
@@ -928,26 +928,25 @@ public class Game : INotifyPropertyChanged
             return Prijedlog(sidroMe) == null && mojiPlayerId == sidroMe || Prijedlog(sidroMe) != null && mojiPlayerId != sidroMe;
         }
 
-        // This picks a member of the opposing team, not the teammate, and compares against that
-        // team's anchor ticket.
-        var partner = MetaDateListaProtivnika.FirstOrDefault(p => TimZaPoRedu(p.PoReduIgrac) != TimZaPoRedu(mojeTimskoTiket.PoReduIgrac));
-        if (partner == null) return false;
+        // Compares against the opposing team's anchor ticket.
+        var protivnik = MetaDateListaProtivnika.FirstOrDefault(p => TimZaPoRedu(p.PoReduIgrac) != TimZaPoRedu(mojeTimskoTiket.PoReduIgrac));
+        if (protivnik == null) return false;
 
-        int partnerPlayerId = partner.PlayerId;
-        int sidroPartner = SidroPlayerIdZa(partnerPlayerId);
-        Tiket partnerTimskoTiket = NadjiTiket(sidroPartner);
-        if (partnerTimskoTiket == null) return false;
+        int protivnikPlayerId = protivnik.PlayerId;
+        int sidroProtivnika = SidroPlayerIdZa(protivnikPlayerId);
+        Tiket protivnickoTimskoTiket = NadjiTiket(sidroProtivnika);
+        if (protivnickoTimskoTiket == null) return false;
 
         if (mojeTimskoTiket.PotezNo >= MaxBrojPoteza)
             return false;
 
-        if (mojeTimskoTiket.Igrac.LocalStatus == GameLocalStatuses.Napustio || partnerTimskoTiket.Igrac.LocalStatus == GameLocalStatuses.Napustio)
+        if (mojeTimskoTiket.Igrac.LocalStatus == GameLocalStatuses.Napustio || protivnickoTimskoTiket.Igrac.LocalStatus == GameLocalStatuses.Napustio)
             return false;
 
         bool isMyTimFirst = TimZaPoRedu(mojeTimskoTiket.PoReduIgrac) == 0;
-        if (isMyTimFirst && mojeTimskoTiket.PotezNo != partnerTimskoTiket.PotezNo)
+        if (isMyTimFirst && mojeTimskoTiket.PotezNo != protivnickoTimskoTiket.PotezNo)
             return false;
-        if (!isMyTimFirst && mojeTimskoTiket.PotezNo + 1 != partnerTimskoTiket.PotezNo)
+        if (!isMyTimFirst && mojeTimskoTiket.PotezNo + 1 != protivnickoTimskoTiket.PotezNo)
             return false;
 
         bool imaPrijedlog = Prijedlog(sidroMe) != null;
@@ -965,11 +964,11 @@ public class Game : INotifyPropertyChanged
         // returning. MyTiket is a plain auto-property, so the swap raises no change events.
         if (kandidat == null) return false;
 
-        Tiket mojOldKoren = MyTiket;
+        Tiket sacuvaniMojTiket = MyTiket;
         List<Tiket> neprijatelji = TiketiOdProtivnika;
 
         // rezervna svi igraci iz ovog
-        List<Tiket> svi = new List<Tiket> { mojOldKoren };
+        List<Tiket> svi = new List<Tiket> { sacuvaniMojTiket };
 
         svi.AddRange(neprijatelji);
 
@@ -979,7 +978,7 @@ public class Game : INotifyPropertyChanged
 
         bool dozvoljen = DozvoljenJeSledeciPotez();
 
-        MyTiket = mojOldKoren;
+        MyTiket = sacuvaniMojTiket;
         TiketiOdProtivnika = neprijatelji;
 
         return dozvoljen;
