@@ -55,12 +55,12 @@ namespace Common
                 var kombinacijeLocal = new List<Kombinacija>();
                 var kombinacija0 = new Kombinacija();
                 var kombinacija1 = new Kombinacija();
+                var kombinacija2 = new Kombinacija();
                 var kombinacija3 = new Kombinacija();
                 var kombinacija4 = new Kombinacija();
                 var kombinacija5 = new Kombinacija();
                 var kombinacija6 = new Kombinacija();
                 var kombinacija7 = new Kombinacija();
-                var kombinacija8 = new Kombinacija();
 
                 // Slobodna kombinacija ima sve vrste kolona (uključuje i napredne) za ručno konfigurisanje.
                 kombinacija0.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole, IsChecked = false });
@@ -81,27 +81,36 @@ namespace Common
                 kombinacija1.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
                 kombinacija1.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
 
+                kombinacija2.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole });
+                kombinacija2.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
+                kombinacija2.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
+                kombinacija2.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
+
                 kombinacija3.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole });
                 kombinacija3.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
                 kombinacija3.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
                 kombinacija3.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
+                kombinacija3.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Rucna });
 
                 kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole });
                 kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
                 kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
+                kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoIodozdo });
+                kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.IzSredine });
                 kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
-                kombinacija4.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Rucna });
 
                 kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole });
                 kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
                 kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
-                kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoIodozdo });
-                kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.IzSredine });
                 kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
+                kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Dirigovana });
+                kombinacija5.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Rucna });
 
                 kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole });
                 kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
                 kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
+                kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoIodozdo });
+                kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.IzSredine });
                 kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
                 kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Dirigovana });
                 kombinacija6.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Rucna });
@@ -114,35 +123,25 @@ namespace Common
                 kombinacija7.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
                 kombinacija7.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Dirigovana });
                 kombinacija7.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Rucna });
+                kombinacija7.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Maksimumi });
 
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoNaDole });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Slobodna });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozdoNaGore });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.OdozgoIodozdo });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.IzSredine });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Najava });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Dirigovana });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Rucna });
-                kombinacija8.ListKolona.Add(new ColumnTypClass { columnTyps = ColumnTyps.Maksimumi });
-
-                // The variable names skip 2, so kombinacija3 becomes Kombinacija_2 and so on; the
-                // list order, not the variable name, decides the index.
+                // The list order decides the index.
                 kombinacija0.Name = KombinacijaName.Null;
                 kombinacijeLocal.Add(kombinacija0);
                 kombinacija1.Name = KombinacijaName.Kombinacija_1;
                 kombinacijeLocal.Add(kombinacija1);
-                kombinacija3.Name = KombinacijaName.Kombinacija_2;
+                kombinacija2.Name = KombinacijaName.Kombinacija_2;
+                kombinacijeLocal.Add(kombinacija2);
+                kombinacija3.Name = KombinacijaName.Kombinacija_3;
                 kombinacijeLocal.Add(kombinacija3);
-                kombinacija4.Name = KombinacijaName.Kombinacija_3;
+                kombinacija4.Name = KombinacijaName.Kombinacija_4;
                 kombinacijeLocal.Add(kombinacija4);
-                kombinacija5.Name = KombinacijaName.Kombinacija_4;
+                kombinacija5.Name = KombinacijaName.Kombinacija_5;
                 kombinacijeLocal.Add(kombinacija5);
-                kombinacija6.Name = KombinacijaName.Kombinacija_5;
+                kombinacija6.Name = KombinacijaName.Kombinacija_6;
                 kombinacijeLocal.Add(kombinacija6);
-                kombinacija7.Name = KombinacijaName.Kombinacija_6;
+                kombinacija7.Name = KombinacijaName.Kombinacija_7;
                 kombinacijeLocal.Add(kombinacija7);
-                kombinacija8.Name = KombinacijaName.Kombinacija_7;
-                kombinacijeLocal.Add(kombinacija8);
 
                 // Publishing the finished list is the last step inside the lock.
                 kombinacije = kombinacijeLocal;
@@ -230,13 +229,13 @@ namespace Common
                 .SelectMany(k => k.ListKolona.Select(c => c.columnTyps)).ToList();
             // Without another set of the same size, all advanced columns of this set stay
             // candidates.
-            var harmonikaNed = takmac.Count > 0 ? napredne.Where(t => !takmac.Contains(t)).ToList() : napredne;
+            var kandidati = takmac.Count > 0 ? napredne.Where(t => !takmac.Contains(t)).ToList() : napredne;
             // If every advanced column also appears in a same-size set, nothing is excluded after
             // all.
-            if (harmonikaNed.Count == 0) harmonikaNed = napredne;
+            if (kandidati.Count == 0) kandidati = napredne;
 
             // Prikazuje se napredna kolona koju uvodi najmanje kombinacija (kod jednakih, posljednja u kombinaciji).
-            var uvodi = harmonikaNed
+            var uvodi = kandidati
                 .OrderBy(t => MVVMKombinacije.Count(k =>
                     k.Name != KombinacijaName.Null && k.ListKolona.Any(c => c.columnTyps == t)))
                 .ThenByDescending(t => napredne.IndexOf(t))
