@@ -99,7 +99,7 @@ public static class BotMozak
             return prijedlog;   // tiket pun — nema šta birati, ostaje prijedlog
 
         // Bira se polje koje ima VEĆU ocjenu.
-        return OcjenaPolja(kolona.Typ, redPrijedloga, vrijednostPrijedloga) >= najbolji.Dobit
+        return OcjenaPolja(kolona.Typ, redPrijedloga, vrijednostPrijedloga) >= najbolji.Ocjena
             ? prijedlog
             : new BotOdluka { Akcija = BotAkcija.Upisi, Kolona = najbolji.Kolona, Red = najbolji.Red, Vrijednost = najbolji.Vrijednost };
     }
@@ -145,7 +145,7 @@ public static class BotMozak
             return null;
 
         // sve normalne kolone (osim same Najave) su završene.
-        bool dometIgreSlobodan = tiket.columns
+        bool ostaleZavrsene = tiket.columns
             .Where(c => c.Typ != ColumnTyps.Sume && c.Typ != ColumnTyps.Najava)
             .All(c => c.IsEnd());
 
@@ -165,7 +165,7 @@ public static class BotMozak
 
         // rnd.Next(100) yields 0–99, so a chance of 100 or more always announces. When every other
         // column is finished the roll is skipped entirely.
-        if (!dometIgreSlobodan && rnd.Next(100) >= sansa)
+        if (!ostaleZavrsene && rnd.Next(100) >= sansa)
             return null;
 
         return new BotOdluka { Akcija = BotAkcija.Najavi, Kolona = najava, Red = kandidat.Value };
@@ -183,10 +183,10 @@ public static class BotMozak
         {
             if (!najava.JePrazno(red))
                 continue;
-            int bacanje = kockice.GetValues(red);
+            int bazna = kockice.GetValues(red);
             // Potencijal counts half as much as the current quality when choosing the row to
             // announce.
-            double blizu = Kvalitet(red, bacanje) + Potencijal(red, kockice) * 0.5;
+            double blizu = Kvalitet(red, bazna) + Potencijal(red, kockice) * 0.5;
             if (blizu > najboljeBlizu)
             {
                 najboljeBlizu = blizu;
@@ -215,17 +215,17 @@ public static class BotMozak
                     continue;
 
                 int vrijednost = Column.VrijednostZaUpis(col.Typ, red, bazna);
-                double dobit = OcjenaPolja(col.Typ, red, vrijednost);
+                double ocjena = OcjenaPolja(col.Typ, red, vrijednost);
 
                 // Strict > keeps the first candidate on ties, meaning the earlier column, then the
                 // earlier row in enum order.
-                if (najbolji is null || dobit > najbolji.Dobit)
+                if (najbolji is null || ocjena > najbolji.Ocjena)
                     najbolji = new Kandidat
                     {
                         Kolona = col,
                         Red = red,
                         Vrijednost = vrijednost,
-                        Dobit = dobit,
+                        Ocjena = ocjena,
                     };
             }
         }
@@ -631,9 +631,8 @@ public static class BotMozak
         public RowTyps Red;
         public int Vrijednost;
         /// <summary>
-        /// Holds the full OcjenaPolja score, including the bonuses for linked and Rucna columns,
-        /// not just the raw Dobit.
+        /// Holds the full OcjenaPolja score, including the bonuses for linked and Rucna columns.
         /// </summary>
-        public double Dobit;
+        public double Ocjena;
     }
 }

@@ -46,8 +46,8 @@ namespace Common.Bot
 		static Varijanta MozdaNapravi(int tip, int igraca, int kombinacija, int rangiranost,
 									 int vrijeme, int kockica, int prekid, BotParametri p)
 		{
-			// Rok is filled only for tip 2 and is 0 for every other tip.
-			bool tipRok = tip == 2;
+			// Rok is filled only for the correspondence type and is 0 for every other tip.
+			bool tipRok = (GameTypes)tip == GameTypes.URazlicitimVremenima;
 			var v = new Varijanta
 			{
 				Tip = tip, BrojIgraca = igraca, Kombinacija = kombinacija, Rangiranost = rangiranost,
@@ -170,7 +170,7 @@ namespace Common.Bot
 					case 'p': v.Prekid = broj; break;
 				}
 			}
-			// Rok is not in the key, so it stays 0 here even for tip 2.
+			// Rok is not in the key, so it stays 0 here even for the correspondence type.
 			v.BrojKolona = BrojKolona(v.Kombinacija);
 			v.TraziPremium = TraziPremium(v.Kombinacija);
 			v.Opis = Opis(v);
@@ -188,8 +188,8 @@ namespace Common.Bot
 			sb.Append(", ").Append(ImeRangiranosti((VrstaRangiranosti)v.Rangiranost));
 			sb.Append(", ").Append(v.BrojKockica).Append(" kockica");
 			sb.Append(v.VrijemePoPotezu > 0 ? $", {v.VrijemePoPotezu}s po potezu" : ", bez ograničenja");
-			// Prekid 0 is left out of the text.
-			if (v.Prekid != 0)
+			// Prekid.Nema is left out of the text.
+			if ((Prekid)v.Prekid != Prekid.Nema)
 				sb.Append(", ").Append(ImePrekida((Prekid)v.Prekid));
 			return sb.ToString();
 		}
