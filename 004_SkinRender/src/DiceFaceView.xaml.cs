@@ -73,7 +73,7 @@ public partial class DiceFaceView
         string boja = zam ? s.ZBojaLica : s.BojaLica;
         string boja2 = zam ? s.ZBojaLica2 : s.BojaLica2;
         string obruba = zam ? s.ZBojaObruba : s.BojaObruba;
-        string tacka = zam ? s.ZBojaTacke : s.BojaTacke;
+        string bojaTacke = zam ? s.ZBojaTacke : s.BojaTacke;
 
         face.Background = SkinColors.FaceBrush(boja, boja2, s.Gradijent, s.GradijentCentar);
         face.BorderBrush = SkinColors.Solid(obruba, Colors.Gray);
@@ -91,16 +91,16 @@ public partial class DiceFaceView
         var pos = Pozicije[v];
         // Radius is 9 at size 1 (diameter 18); the 0.3 floor keeps pips at least 2.7 units.
         double rad = 9 * System.Math.Max(0.3, s.VelicinaTacke);
-        var br = SkinColors.Solid(tacka, Colors.Black);
+        var br = SkinColors.Solid(bojaTacke, Colors.Black);
         // Each row holds flat x,y pairs; a lone trailing number is skipped.
         for (int i = 0; i + 1 < pos.Length; i += 2)
         {
-            var tacka2 = OblikTacke(s.OblikTacke, rad, br);
+            var tacka = OblikTacke(s.OblikTacke, rad, br);
             // Canvas places the top-left corner, so subtracting the radius centres the pip on its
             // point.
-            Canvas.SetLeft(tacka2, pos[i] - rad);
-            Canvas.SetTop(tacka2, pos[i + 1] - rad);
-            pips.Children.Add(tacka2);
+            Canvas.SetLeft(tacka, pos[i] - rad);
+            Canvas.SetTop(tacka, pos[i + 1] - rad);
+            pips.Children.Add(tacka);
         }
 
         // katanac
