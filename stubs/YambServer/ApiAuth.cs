@@ -1,5 +1,5 @@
-// Part of the YambServer stand-in (see Program.cs): sign-in, registration, passwords (A1–A11), the
-// links of the mails Store.Auth.cs writes (/verify, /reset) and the server configuration (O1).
+// Part of the YambServer stand-in (see Program.cs): sign-in, registration, passwords, the
+// links of the mails Store.Auth.cs writes (/verify, /reset) and the server configuration.
 using System.Text.Json.Nodes;
 
 namespace YambServer;

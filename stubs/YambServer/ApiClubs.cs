@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): clubs (C1–C28), the club quest bonus (Q3) and
+// Part of the YambServer stand-in (see Program.cs): clubs, the club quest bonus and
 // the club symbols (the setting KlubSimboli), whose images are the blank placeholder wwwroot/blank.png. The caller
 // is the player of the bearer token; the playerId the client also sends is not trusted. A refused
 // action answers { ok: false, greska: code } with 403 (NemaPrava), 409 (NedovoljnoTokena), 404

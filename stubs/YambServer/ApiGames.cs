@@ -1,5 +1,5 @@
-// Part of the YambServer stand-in (see Program.cs): the lobby and a game's life up to its start
-// (G1–G10, G15, G19, G20, G22), from Store.Games.cs. The caller is always the token's player; the
+// Part of the YambServer stand-in (see Program.cs): the lobby and a game's life up to its start,
+// from Store.Games.cs. The caller is always the token's player; the
 // ids the client sends beside it are only read where they name someone else.
 using Common;
 
@@ -17,10 +17,9 @@ static class ApiGames
     {
         var store = app.Services.GetRequiredService<Store>();
 
-        // G1: the client always sends playerId=0; the caller comes from the token.
+        // The client always sends playerId=0; the caller comes from the token.
         app.MapGet("api/games", (HttpContext ctx) => store.Me(ctx) is null ? Results.Unauthorized() : Results.Ok(store.Games()));
 
-        // G2
         app.MapPost("api/games", async (HttpContext ctx, NovaPartijaDto d) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
@@ -29,24 +28,22 @@ static class ApiGames
             return status == 200 ? Results.Ok(new { GameId = id }) : Results.StatusCode(status);
         });
 
-        // G15: a game that is no more answers the JSON null, which the bot reads as ended.
+        // A game that is no more answers the JSON null, which the bot reads as ended.
         app.MapGet("api/games/{gameId:int}", (HttpContext ctx, int gameId) =>
             store.Me(ctx) is null ? Results.Unauthorized()
             : store.Games().FirstOrDefault(g => g.GameId == gameId) is { } game ? Results.Ok(game) : Results.Text("null", "application/json"));
 
-        // G3
         app.MapPost("api/games/{gameId:int}/join", async (HttpContext ctx, int gameId) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.Pridruzi(gameId, me.PlayerId)) : Results.Unauthorized());
 
-        // G4: playerId is the caller, or the player the owner removes.
+        // playerId is the caller, or the player the owner removes.
         app.MapPost("api/games/{gameId:int}/leave", async (HttpContext ctx, int gameId, IgracDto d) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.Napusti(gameId, me.PlayerId, d.PlayerId)) : Results.Unauthorized());
 
-        // G5
         app.MapPost("api/games/{gameId:int}/move-up", async (HttpContext ctx, int gameId, IgracDto d) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.PomjeriGore(gameId, me.PlayerId, d.PlayerId)) : Results.Unauthorized());
 
-        // G6: only one's own status, and only the ones a player sets himself (ready, playing, paused).
+        // Only one's own status, and only the ones a player sets himself (ready, playing, paused).
         app.MapPut("api/games/{gameId:int}/players/{playerId:int}/local-status", async (HttpContext ctx, int gameId, int playerId, StatusDto d) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
@@ -55,15 +52,13 @@ static class ApiGames
             return Results.Ok(smije && await store.PostaviLokalniStatus(gameId, playerId, status));
         });
 
-        // G7
         app.MapPost("api/games/{gameId:int}/start", async (HttpContext ctx, int gameId) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.Zapocni(gameId, me.PlayerId)) : Results.Unauthorized());
 
-        // G8
         app.MapDelete("api/games/{gameId:int}", async (HttpContext ctx, int gameId) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.Obrisi(gameId, me.PlayerId)) : Results.Unauthorized());
 
-        // G9: answers the code, never an error status (the client reads any error as "no waiting game").
+        // Answers the code, never an error status (the client reads any error as "no waiting game").
         app.MapPost("api/invite", async (HttpContext ctx, PozivDto d) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
@@ -71,7 +66,6 @@ static class ApiGames
             return Results.Ok(new { Code = code, GameId = gameId });
         });
 
-        // G10
         app.MapPost("api/invite/respond", (HttpContext ctx, PozivDto d) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
@@ -79,14 +73,12 @@ static class ApiGames
             return Results.Ok();
         });
 
-        // G19
         app.MapPost("api/games/{gameId:int}/watch", (HttpContext ctx, int gameId) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
             return store.Gledaj(gameId, me.PlayerId) is { } g ? Results.Ok(g) : Results.StatusCode(409);
         });
 
-        // G20
         app.MapPost("api/games/{gameId:int}/unwatch", (HttpContext ctx, int gameId) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();
@@ -94,7 +86,7 @@ static class ApiGames
             return Results.Ok();
         });
 
-        // G22: from the caller's side.
+        // From the caller's side.
         app.MapGet("api/games/h2h", (HttpContext ctx, int opponentId) =>
             store.Me(ctx) is { } me ? Results.Ok(store.H2H(me.PlayerId, opponentId)) : Results.Unauthorized());
     }

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): chat messages (M1–M4).
+// Part of the YambServer stand-in (see Program.cs): chat messages.
 using Common;
 
 namespace YambServer;

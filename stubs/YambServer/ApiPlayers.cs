@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): players (P1–P21): the online list, own data,
+// Part of the YambServer stand-in (see Program.cs): players: the online list, own data,
 // profile and statistics, search, nick, country, e-mail, profile settings, deleting the account,
 // favourites; the e-mail confirmation link; and the badge and flag images, one blank placeholder
 // (wwwroot/blank.png) for every name. The caller is the player of the bearer token; the ids the
@@ -24,7 +24,7 @@ static class ApiPlayers
     record GroupsBody(string Groups);
     record FavoriteBody(int FavoriteId);
 
-    /// <summary>P11/P12: the client reads the error code from "Greska", with a capital G.</summary>
+    /// <summary>PUT api/players/{id}/opis and api/players/{id}/istaknuta: the client reads the error code from "Greska", with a capital G.</summary>
     static IResult Greska(string kod) => kod == "" ? Results.Ok() : Results.Json(new JsonObject { ["Greska"] = kod }, statusCode: 400);
 
     public static void MapPlayers(this WebApplication app)

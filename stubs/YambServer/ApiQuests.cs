@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the weekly quests (Q1, Q2), kept in
+// Part of the YambServer stand-in (see Program.cs): the weekly quests, kept in
 // Store.Quests.cs. The caller is the player of the bearer token; the playerId the client also
 // sends is not trusted.
 namespace YambServer;

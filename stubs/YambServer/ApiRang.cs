@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the rank lists (R1), computed in Store.Rang.cs.
+// Part of the YambServer stand-in (see Program.cs): the rank lists, computed in Store.Rang.cs.
 // The caller is the player of the bearer token (his own rows); the playerId the client also sends
 // is not trusted.
 namespace YambServer;

@@ -1,5 +1,5 @@
-// Part of the YambServer stand-in (see Program.cs): referral codes and the invitees' schemes
-// (F1–F3), kept in Store.Referral.cs. The caller is the player of the bearer token; the playerId
+// Part of the YambServer stand-in (see Program.cs): referral codes and the invitees' schemes,
+// kept in Store.Referral.cs. The caller is the player of the bearer token; the playerId
 // the client also sends is not trusted.
 using Common;
 
@@ -15,7 +15,7 @@ static class ApiReferral
 
         app.MapGet("api/referral", async (HttpContext ctx) =>
             store.Me(ctx) is { } me ? Results.Ok(await store.Referral(me.PlayerId)) : Results.Unauthorized());
-        // F2, asked on the registration screen, before any sign-in.
+        // Asked on the registration screen, before any sign-in.
         app.MapGet("api/referral/resolve", (string code) =>
             store.FindByRefCode(code) is { } a ? new ReferralResolveResponse { Ok = true, InviterNick = a.Player.NickName } : new ReferralResolveResponse());
         // The invitation link the referral page copies ({ServerUrl}/?ref=code): the code as the

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): reports (X1) and the contact form (O3).
+// Part of the YambServer stand-in (see Program.cs): reports and the contact form.
 namespace YambServer;
 
 static class ApiReports

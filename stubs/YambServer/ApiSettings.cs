@@ -11,11 +11,11 @@ static class ApiSettings
     {
         var store = app.Services.GetRequiredService<Store>();
 
-        // ST1: {"4":"sr", ...}, the SettingsEnum numbers as keys.
+        // {"4":"sr", ...}, the SettingsEnum numbers as keys.
         app.MapGet("api/players/{id:int}/settings", (int id, HttpContext ctx) =>
             store.Me(ctx) is { } me ? Results.Ok(store.Settings(me.PlayerId)) : Results.Unauthorized());
 
-        // ST2: one's own settings only; false for a key SettingsEnum doesn't have.
+        // One's own settings only; false for a key SettingsEnum doesn't have.
         app.MapPut("api/players/{id:int}/settings/{key:int}", (int id, int key, HttpContext ctx, VrijednostDto d) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the token shop, Premium and gifts (T1–T10),
+// Part of the YambServer stand-in (see Program.cs): the token shop, Premium and gifts,
 // kept in Store.Shop.cs. The caller is the player of the bearer token; the ids the client also
 // sends for itself are not trusted.
 using Common;
@@ -16,8 +16,8 @@ static class ApiShop
     {
         var store = app.Services.GetRequiredService<Store>();
 
-        // T1: there is no payment provider behind this stand-in, so no checkout opens; the desktop
-        // then tries T2, which credits nothing without a payment.
+        // There is no payment provider behind this stand-in, so no checkout opens; the desktop
+        // then tries api/tokens/buy, which credits nothing without a payment.
         app.MapPost("api/tokens/checkout", () =>
             Results.Text("This stand-in server takes no payments: no checkout is opened.", statusCode: 503));
         app.MapPost("api/tokens/buy", async (TokensBody b, HttpContext ctx) =>
@@ -29,7 +29,7 @@ static class ApiShop
         app.MapPost("api/tokens/premium", async (PremiumBody b, HttpContext ctx) =>
             store.Me(ctx) is { } me ? Results.StatusCode(await store.KupiPremium(me.PlayerId, b.Days, b.Tokens)) : Results.Unauthorized());
 
-        // T5, T6: 400 for a gift to oneself or of nothing, 404 for an unknown player.
+        // api/tokens/gift and api/tokens/gift-premium: 400 for a gift to oneself or of nothing, 404 for an unknown player.
         app.MapPost("api/tokens/gift", async (GiftBody b, HttpContext ctx) =>
             Primalac(ctx, b.ToPlayerId) is { } greska ? greska
             : b.Amount <= 0 ? Results.BadRequest()

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): skins, frames and avatars (S1–S10), kept in
+// Part of the YambServer stand-in (see Program.cs): skins, frames and avatars, kept in
 // Store.Skins.cs. The skin files (skins/{tip}/{id}.json) are static files under wwwroot; the
 // preset and frame images are the blank placeholder wwwroot/blank.png; uploads are kept in memory.
 using System.Text.Json;
@@ -43,7 +43,7 @@ static class ApiSkins
             return Results.Ok(store.Skinovi(tip).Select(p => new SkinInfo(p.Id, Naziv(tip, p.Id), p.Cijena == 0 ? "sistem" : "token",
                 p.Cijena, p.Trajanje, Ima(me, tip + "/" + p.Id, p, out var istice), istice, p.Id == aktivan)));
         });
-        // S3, S4: 404 for a skin not in the catalogue; a free one is not sold, one not owned is not worn.
+        // api/skins/buy and api/skins/equip: 404 for a skin not in the catalogue; a free one is not sold, one not owned is not worn.
         app.MapPost("api/skins/buy", async (SkinBody b, HttpContext ctx) =>
             store.Me(ctx) is not { } me ? Results.Unauthorized()
             : store.Skinovi(b.Tip).FirstOrDefault(p => p.Id == b.Id) is not { } p ? Results.NotFound()
@@ -86,7 +86,7 @@ static class ApiSkins
             : store.Ramovi().FirstOrDefault(p => p.Id == b.FrameId) is not { } p ? Results.NotFound()
             : Results.StatusCode(await store.Kupi(me.PlayerId, "ram/" + p.Id, p)));
 
-        // S10: a preset (kind 0 or 1) or one of the player's uploads (kind 2), and no frame (0) or one owned.
+        // A preset (kind 0 or 1) or one of the player's uploads (kind 2), and no frame (0) or one owned.
         app.MapPost("api/avatars/save", async (AvatarBody b, HttpContext ctx) =>
         {
             if (store.Me(ctx) is not { } me) return Results.Unauthorized();

@@ -52,7 +52,7 @@ public partial class Store
         lock (gate) return FindAccount(loginOrEmail) ?? accounts.Values.FirstOrDefault(a => !string.IsNullOrEmpty(a.Email) && string.Equals(a.Email, loginOrEmail?.Trim(), StringComparison.OrdinalIgnoreCase));
     }
 
-    /// <summary>A4: "" when the account is made, else the client's error code (nick, email, email-zauzet, nick-duzina, greska).</summary>
+    /// <summary>"" when the account is made, else the client's error code (nick, email, email-zauzet, nick-duzina, greska).</summary>
     public string Register(string nick, string email, string pass, string kod, string jezik, string baseUrl)
     {
         nick = nick?.Trim();
@@ -97,7 +97,7 @@ public partial class Store
         }
     }
 
-    /// <summary>A10: mails a reset link to the account's e-mail; false when there is no such account or no e-mail.</summary>
+    /// <summary>Mails a reset link to the account's e-mail; false when there is no such account or no e-mail.</summary>
     public bool PosaljiReset(string loginOrEmail, string baseUrl)
     {
         var a = FindByNickOrEmail(loginOrEmail);
@@ -122,7 +122,7 @@ public partial class Store
         }
     }
 
-    /// <summary>A1. A sign-in replaces the player's earlier tokens and cancels a deletion of the account; it is refused while another one still holds a live hub connection.</summary>
+    /// <summary>A sign-in replaces the player's earlier tokens and cancels a deletion of the account; it is refused while another one still holds a live hub connection.</summary>
     public (Prijava, string Token, Player Player) Login(string nick, string pass)
     {
         lock (gate)
@@ -140,7 +140,7 @@ public partial class Store
         }
     }
 
-    /// <summary>A2: resuming with a held token; Pogresno for an unknown one.</summary>
+    /// <summary>Resuming with a held token; Pogresno for an unknown one.</summary>
     public Prijava Session(string token, out Player player)
     {
         lock (gate)

@@ -175,7 +175,7 @@ public partial class Store
         return c;
     }
 
-    /// <summary>C3: clubs whose name or tag holds the text, the biggest first.</summary>
+    /// <summary>Clubs whose name or tag holds the text, the biggest first.</summary>
     public List<Club> ClubList(int playerId, string q, int skip, int take)
     {
         lock (gate)
@@ -183,25 +183,25 @@ public partial class Store
                 .OrderByDescending(k => k.Club.Clanovi.Count).ThenBy(k => k.Club.Name).Skip(skip).Take(take).Select(k => Pogled(k, playerId)).ToList();
     }
 
-    /// <summary>C4; null for an unknown club.</summary>
+    /// <summary>Null for an unknown club.</summary>
     public Club ClubDetails(int clubId, int playerId)
     {
         lock (gate) return klubZapisi.TryGetValue(clubId, out var k) ? Pogled(k, playerId) : null;
     }
 
-    /// <summary>C5: the player's clubs in the player's order, each carrying the player's own role.</summary>
+    /// <summary>The player's clubs in the player's order, each carrying the player's own role.</summary>
     public List<Club> MyClubs(int playerId)
     {
         lock (gate) return KluboviIgraca(playerId).Select(k => Pogled(k, playerId)).ToList();
     }
 
-    /// <summary>C6: the invitations the player has.</summary>
+    /// <summary>The invitations the player has.</summary>
     public List<ClubRequest> ClubInvites(int playerId)
     {
         lock (gate) return klubZapisi.Values.SelectMany(k => k.Pozivnice).Where(z => z.PlayerId == playerId).ToList();
     }
 
-    /// <summary>C7 and C9, for members only (null for anyone else): the pending requests, the activity log newest first.</summary>
+    /// <summary>For members only (null for anyone else): the pending requests, the activity log newest first.</summary>
     public List<ClubRequest> ClubRequests(int clubId, int playerId)
     {
         lock (gate) return klubZapisi.TryGetValue(clubId, out var k) && Clan(k, playerId) != null ? k.Zahtjevi.ToList() : null;
@@ -212,7 +212,7 @@ public partial class Store
         lock (gate) return klubZapisi.TryGetValue(clubId, out var k) && Clan(k, playerId) != null ? k.Dogadjaji.AsEnumerable().Reverse().ToList() : null;
     }
 
-    /// <summary>C1. A player runs one club at most, and belongs to as many as the account allows.</summary>
+    /// <summary>A player runs one club at most, and belongs to as many as the account allows.</summary>
     public async Task<ClubResult> CreateClub(int playerId, string name, string tag, string tagColor, string tagTextColor, string description, int join)
     {
         Club c;
@@ -249,7 +249,7 @@ public partial class Store
         return (description?.Trim().Length ?? 0) > Klubovi("MaxDuzinaOpisa") ? "Opis" : null;
     }
 
-    /// <summary>C8: an open club takes the player in; one that admits on request files the request for its Admin and deputies.</summary>
+    /// <summary>An open club takes the player in; one that admits on request files the request for its Admin and deputies.</summary>
     public Task<ClubResult> JoinClub(int clubId, int playerId, string poruka) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         string greska = k.Zahtjevi.Any(z => z.PlayerId == playerId) ? "VecZatrazeno" : NeMozeUci(k, playerId);
@@ -265,7 +265,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C10: false when there was no such request.</summary>
+    /// <summary>False when there was no such request.</summary>
     public async Task<bool> WithdrawRequest(int clubId, int playerId) => (await Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (k.Zahtjevi.RemoveAll(z => z.PlayerId == playerId) == 0) return ClubResult.Ne("NemaZahtjeva");
@@ -273,7 +273,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     })).Ok;
 
-    /// <summary>C11/C12: the Admin or a deputy decides; the player hears the answer.</summary>
+    /// <summary>The Admin or a deputy decides; the player hears the answer.</summary>
     public Task<ClubResult> ResolveRequest(int clubId, int playerId, int targetId, bool prihvati) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (!Uprava(ja)) return ClubResult.Ne("NemaPrava");
@@ -291,7 +291,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C13: the Admin or a deputy invites a player who is not a member yet.</summary>
+    /// <summary>The Admin or a deputy invites a player who is not a member yet.</summary>
     public Task<ClubResult> InviteToClub(int clubId, int playerId, int targetId) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (!Uprava(ja)) return ClubResult.Ne("NemaPrava");
@@ -303,7 +303,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C14/C15: the invited player accepts (and becomes a member) or declines.</summary>
+    /// <summary>The invited player accepts (and becomes a member) or declines.</summary>
     public Task<ClubResult> AnswerInvite(int clubId, int playerId, bool prihvati) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (!k.Pozivnice.Any(z => z.PlayerId == playerId)) return ClubResult.Ne("NemaPoziva");
@@ -319,7 +319,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C16: a member leaves; the Admin hands the club over or deletes it instead.</summary>
+    /// <summary>A member leaves; the Admin hands the club over or deletes it instead.</summary>
     public Task<ClubResult> LeaveClub(int clubId, int playerId) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (ja == null) return ClubResult.Ne("NijeClan");
@@ -331,7 +331,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C17: the Admin removes anyone else, a deputy only plain members.</summary>
+    /// <summary>The Admin removes anyone else, a deputy only plain members.</summary>
     public Task<ClubResult> KickMember(int clubId, int playerId, int targetId) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         var on = Clan(k, targetId);
@@ -345,7 +345,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C18: only the Admin; making another member Admin hands the club over, and the old Admin becomes a deputy.</summary>
+    /// <summary>Only the Admin; making another member Admin hands the club over, and the old Admin becomes a deputy.</summary>
     public Task<ClubResult> ChangeRole(int clubId, int playerId, int targetId, int role) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         var on = Clan(k, targetId);
@@ -363,7 +363,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C19: only the Admin edits the tag, its colours, the description and the join policy.</summary>
+    /// <summary>Only the Admin edits the tag, its colours, the description and the join policy.</summary>
     public Task<ClubResult> EditClub(int clubId, int playerId, string tag, string tagColor, string tagTextColor, string description, int join) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (ja?.Role != ClubRole.Admin) return ClubResult.Ne("NemaPrava");
@@ -380,7 +380,7 @@ public partial class Store
         return new ClubResult(true, c.ClubId);
     });
 
-    /// <summary>C20: a member gives tokens of their own (at least MinDonacija) to the kasa.</summary>
+    /// <summary>A member gives tokens of their own (at least MinDonacija) to the kasa.</summary>
     public async Task<ClubResult> Donate(int clubId, int playerId, int amount)
     {
         lock (gate)
@@ -400,7 +400,7 @@ public partial class Store
         return r;
     }
 
-    /// <summary>C21: the Admin or a deputy raises the level, paid from the kasa.</summary>
+    /// <summary>The Admin or a deputy raises the level, paid from the kasa.</summary>
     public Task<ClubResult> LevelUp(int clubId, int playerId) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (!Uprava(ja)) return ClubResult.Ne("NemaPrava");
@@ -414,7 +414,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C22: only the Admin renames the club, for CijenaPromjeneImena from the kasa.</summary>
+    /// <summary>Only the Admin renames the club, for CijenaPromjeneImena from the kasa.</summary>
     public Task<ClubResult> RenameClub(int clubId, int playerId, string name) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (ja?.Role != ClubRole.Admin) return ClubResult.Ne("NemaPrava");
@@ -430,7 +430,7 @@ public partial class Store
         return new ClubResult(true, k.Club.ClubId);
     });
 
-    /// <summary>C23: the kasa as its members see it: balance, prices, donors by total, every entry newest first. Null for non-members.</summary>
+    /// <summary>The kasa as its members see it: balance, prices, donors by total, every entry newest first. Null for non-members.</summary>
     public object ClubKasa(int clubId, int playerId)
     {
         lock (gate)
@@ -447,7 +447,7 @@ public partial class Store
         }
     }
 
-    /// <summary>C25: only the Admin; a coat of arms of a known shield and one of the served symbols.</summary>
+    /// <summary>Only the Admin; a coat of arms of a known shield and one of the served symbols.</summary>
     public Task<ClubResult> SetClubAvatar(int clubId, int playerId, int kind, string avatarRef, IReadOnlyCollection<string> simboli) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (ja?.Role != ClubRole.Admin) return ClubResult.Ne("NemaPrava");
@@ -461,7 +461,7 @@ public partial class Store
     });
 
     /// <summary>
-    /// C26: only the Admin, for CijenaUploadAvatara from the kasa; the image is kept with the
+    /// Only the Admin, for CijenaUploadAvatara from the kasa; the image is kept with the
     /// players' uploads (avatars/uploads/{ref}.png serves it). Greska is NemaPrava or NedovoljnoTokena.
     /// </summary>
     public async Task<(ClubResult R, string AvatarRef)> UploadClubAvatar(int clubId, int playerId, byte[] slika)
@@ -483,7 +483,7 @@ public partial class Store
         return (r, novi);
     }
 
-    /// <summary>C27: only the Admin, of a club left with no other member; its members hear ClubDeleted.</summary>
+    /// <summary>Only the Admin, of a club left with no other member; its members hear ClubDeleted.</summary>
     public Task<ClubResult> DeleteClub(int clubId, int playerId) => Akcija(clubId, playerId, (k, ja, javi) =>
     {
         if (ja?.Role != ClubRole.Admin) return ClubResult.Ne("NemaPrava");
@@ -495,7 +495,7 @@ public partial class Store
         return new ClubResult(true, clubId);
     });
 
-    /// <summary>C28: the player's clubs in the order given; the first one's tag goes with the player.</summary>
+    /// <summary>The player's clubs in the order given; the first one's tag goes with the player.</summary>
     public void OrderClubs(int playerId, List<int> clubIds)
     {
         lock (gate)
@@ -507,7 +507,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// Q3: the club quest bonus of this week, from the weekly quests its members finished (ZavrsenihZadataka):
+    /// The club quest bonus of this week, from the weekly quests its members finished (ZavrsenihZadataka):
     /// each member has five; a club of at least KlubskiZadaci:MinClanova members earns each tier
     /// (Pragovi: Procenat, PoClanu, Rast per ten members more) into its kasa once a week, and its
     /// members hear ClubQuestReward. Null for an unknown club.

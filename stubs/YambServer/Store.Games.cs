@@ -102,7 +102,7 @@ public partial class Store
             hub.Clients.GroupExcept(GrupaLobi, ids).SendCoreAsync(method, args));
     }
 
-    /// <summary>G2: 403 a premium combination without premium, 409 no room for another such game, 400 invalid settings.</summary>
+    /// <summary>403 a premium combination without premium, 409 no room for another such game, 400 invalid settings.</summary>
     public async Task<(int Status, int GameId)> NovaPartija(int ownerId, GameTypes typ, int playerCount, VrstaRangiranosti rangiranost,
         KombinacijaName kombinacija, int brojKockica, int vrijemePoPotezu, int rokZavrsetkaSati, List<ColumnTyps> kolone)
     {
@@ -130,7 +130,7 @@ public partial class Store
         return (200, kopija.GameId);
     }
 
-    /// <summary>G3: 404 no such game, 409 not waiting, full, or no room for another such game.</summary>
+    /// <summary>404 no such game, 409 not waiting, full, or no room for another such game.</summary>
     public async Task<int> Pridruzi(int gameId, int playerId)
     {
         GameHasPlayer ucesnik;
@@ -152,7 +152,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// G4: a player leaves a waiting game, or its owner removes one. 403 someone else's seat or the
+    /// A player leaves a waiting game, or its owner removes one. 403 someone else's seat or the
     /// owner's own (he deletes the game instead), 409 a game that is not waiting (a started one is resigned).
     /// </summary>
     public async Task<int> Napusti(int gameId, int callerId, int playerId)
@@ -180,7 +180,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>G5: the owner swaps a player with the one seated above him.</summary>
+    /// <summary>The owner swaps a player with the one seated above him.</summary>
     public async Task<int> PomjeriGore(int gameId, int callerId, int playerId)
     {
         List<GameHasPlayer> sjedista;
@@ -199,7 +199,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>G6 (and the start): a seated player's status in the game, told with the game's next version.</summary>
+    /// <summary>api/games/{id}/players/{playerId}/local-status (and the start): a seated player's status in the game, told with the game's next version.</summary>
     public async Task<bool> PostaviLokalniStatus(int gameId, int playerId, GameLocalStatuses status)
     {
         int verzija;
@@ -242,7 +242,7 @@ public partial class Store
         return NotifyGame(game.GameId, "LobiNapredak", new List<GameNapredak> { n });
     }
 
-    /// <summary>G7: only the owner starts, a waiting game, with every seat taken. Everyone seated is then Igra.</summary>
+    /// <summary>Only the owner starts, a waiting game, with every seat taken. Everyone seated is then Igra.</summary>
     public async Task<int> Zapocni(int gameId, int callerId)
     {
         Game g;
@@ -270,7 +270,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>G8: the owner deletes his game before it starts; everyone concerned hears it as Obisana.</summary>
+    /// <summary>The owner deletes his game before it starts; everyone concerned hears it as Obisana.</summary>
     public async Task<int> Obrisi(int gameId, int callerId)
     {
         Game g;
@@ -286,7 +286,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>G9: invites into the inviter's waiting game; the PlayerService.InviteCode and the game.</summary>
+    /// <summary>Invites into the inviter's waiting game; the PlayerService.InviteCode and the game.</summary>
     public async Task<(int Code, int GameId)> Pozovi(int inviterId, int inviteeId)
     {
         Partija p;
@@ -308,7 +308,7 @@ public partial class Store
         return (0, p.Game.GameId);
     }
 
-    /// <summary>G10: the invitee answers; a refusal is remembered, an acceptance is followed by the join (G3).</summary>
+    /// <summary>The invitee answers; a refusal is remembered, an acceptance is followed by the join (api/games/{id}/join).</summary>
     public void OdgovoriNaPoziv(int gameId, int inviteeId, bool prihvacen)
     {
         lock (gate)
@@ -319,7 +319,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// G19: a running game seen by someone not seated in it: the first seat as MyTiket, the others
+    /// A running game seen by someone not seated in it: the first seat as MyTiket, the others
     /// as TiketiOdProtivnika, each with the game's columns. Null when he may not watch.
     /// </summary>
     public Game Gledaj(int gameId, int playerId)
@@ -340,7 +340,6 @@ public partial class Store
         return pogled;
     }
 
-    /// <summary>G20.</summary>
     public void NeGledaj(int gameId, int playerId)
     {
         lock (gate) games.GetValueOrDefault(gameId)?.Posmatraci.Remove(playerId);
@@ -353,7 +352,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// G22: the finished games the two played against each other, from the first one's side:
+    /// The finished games the two played against each other, from the first one's side:
     /// Ishod 1 a win, -1 a loss, 0 a draw: one who left (Napustio) lost, and the final scores decide
     /// between two who finished.
     /// </summary>

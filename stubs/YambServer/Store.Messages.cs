@@ -16,8 +16,8 @@ public partial class Store
     readonly Dictionary<(int, int), int> zatvoreniRazgovori = new();
 
     /// <summary>
-    /// M1: records the message and sends it (MessageAdded) to those it is for; addressed players
-    /// who are offline get it at their next sign-in (M2). 400 a type a player can't send or an
+    /// Records the message and sends it (MessageAdded) to those it is for; addressed players
+    /// who are offline get it at their next sign-in (GET api/messages/pending). 400 a type a player can't send or an
     /// empty text, 404 an unknown game or addressee, 403 a game he neither plays nor watches, a
     /// club he is not in, or a club notice from a plain member.
     /// </summary>
@@ -92,7 +92,7 @@ public partial class Store
         await Notify(m.PlayerId, "SystemNotice", "Your message \"" + m.Msg + "\" was hidden after other players reported it.");
     }
 
-    /// <summary>M2: the waiting messages, handed over once.</summary>
+    /// <summary>The waiting messages, handed over once.</summary>
     public List<Message> TakePending(int playerId)
     {
         lock (gate)
@@ -102,7 +102,7 @@ public partial class Store
         }
     }
 
-    /// <summary>M3: the private messages the player sent or got, less those of the chats he closed before them.</summary>
+    /// <summary>The private messages the player sent or got, less those of the chats he closed before them.</summary>
     public List<Message> PrivateHistory(int playerId)
     {
         lock (gate)
@@ -111,7 +111,7 @@ public partial class Store
                 .ToList();
     }
 
-    /// <summary>M4: the player closes his private chat with the other; its messages so far stay out of his history.</summary>
+    /// <summary>The player closes his private chat with the other; its messages so far stay out of his history.</summary>
     public void ClosePrivate(int playerId, int otherId)
     {
         lock (gate) zatvoreniRazgovori[(playerId, otherId)] = lastId;

@@ -118,7 +118,7 @@ public partial class Store
         _ = NotifyGame(game.GameId, "StanjeStolaChanged", stanje, verzija);
     }
 
-    /// <summary>A spectator's view (G19) gets the table state: whose turn, the deadlines, each sheet's move count.</summary>
+    /// <summary>A spectator's view (api/games/{id}/watch) gets the table state: whose turn, the deadlines, each sheet's move count.</summary>
     partial void DopuniPogled(Game pogled)
     {
         lock (gate)
@@ -130,7 +130,7 @@ public partial class Store
         }
     }
 
-    /// <summary>H8: rolls the player's unheld dice, at most three times a turn: DiceRolled to everyone concerned, KockiceZakljucane to him after the third.</summary>
+    /// <summary>Rolls the player's unheld dice, at most three times a turn: DiceRolled to everyone concerned, KockiceZakljucane to him after the third.</summary>
     public async Task Baci(int playerId, int gameId, bool[] zadrzane)
     {
         int[] vrijednosti = null;
@@ -181,7 +181,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// H9: an announcement in the player's Najava column, only right after his first throw and on an
+    /// An announcement in the player's Najava column, only right after his first throw and on an
     /// empty row (Column.PokusajIzvrsitiNajavu). The announced row again withdraws it; another row moves it.
     /// </summary>
     public void Najavi(int playerId, int gameId, RowTyps red)
@@ -202,7 +202,7 @@ public partial class Store
         }
     }
 
-    /// <summary>H10: the player has chosen a move (true) or undone it (false).</summary>
+    /// <summary>The player has chosen a move (true) or undone it (false).</summary>
     public void OdabranPotez(int playerId, int gameId, bool odabran)
     {
         lock (gate)
@@ -215,7 +215,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// G12: the player writes his dice into a field. The value is Kockice.GetValues of the dice
+    /// The player writes his dice into a field. The value is Kockice.GetValues of the dice
     /// rolled here, stored as Column.VrijednostZaUpis. 409 when it is not his turn, he has not thrown,
     /// or the field may not be written (Column.Logic's order, the announced row, the directed row).
     /// </summary>
@@ -267,7 +267,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// H11: a client saw a deadline pass. One whose move deadline has passed (with no move chosen)
+    /// A client saw a deadline pass. One whose move deadline has passed (with no move chosen)
     /// is absent, and everyone concerned hears by when he has to come back (AbsenceDeadline); one
     /// whose deadline to come back has passed leaves the game.
     /// </summary>
@@ -303,7 +303,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// A seated player's status changed (G6): one who pauses is absent, with the deadline to come
+    /// A seated player's status changed (PostaviLokalniStatus): one who pauses is absent, with the deadline to come
     /// back by told to everyone concerned; one who plays again is back (AbsenceDeadline null) with a
     /// new move deadline if he is on turn.
     /// </summary>
@@ -335,7 +335,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// G17 (and an absence past its deadline): the player leaves a running game. His seat, marked
+    /// api/games/{id}/resign (and an absence past its deadline): the player leaves a running game. His seat, marked
     /// Napustio with his score so far, is out of the game's seats until its end; everyone concerned
     /// and he himself hear RemovePlayerFromGame, and he is no longer playing. The one left alone in
     /// a game of several is offered to play on (PredajaPonuda); the game ends when nobody is left or
@@ -383,7 +383,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>G18: the one left after the others left plays on to finish his sheet, or ends the game now.</summary>
+    /// <summary>The one left after the others left plays on to finish his sheet, or ends the game now.</summary>
     public async Task<int> Nastavak(int gameId, int playerId, bool nastavlja)
     {
         Game game;
@@ -396,7 +396,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>G16: ends a game whose sheets still in play are all full; one already ended is fine, one still being played is 409.</summary>
+    /// <summary>Ends a game whose sheets still in play are all full; one already ended is fine, one still being played is 409.</summary>
     public async Task<int> Kraj(int gameId)
     {
         Game game;
@@ -446,7 +446,7 @@ public partial class Store
         }
     }
 
-    /// <summary>G11: the caller's dice of this turn and his announced row, and who is on turn with his dice.</summary>
+    /// <summary>The caller's dice of this turn and his announced row, and who is on turn with his dice.</summary>
     public StanjePotezaDto StanjePoteza(int gameId, int playerId)
     {
         lock (gate)
@@ -459,7 +459,7 @@ public partial class Store
         }
     }
 
-    /// <summary>G13: a player's moves after the given move number, in order; empty for an unknown game.</summary>
+    /// <summary>A player's moves after the given move number, in order; empty for an unknown game.</summary>
     public List<Move> Potezi(int gameId, int playerId, int posle)
     {
         lock (gate)
@@ -468,7 +468,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// G14 (a seated player's running game) and G21 (a finished game, for anyone): the game with
+    /// A seated player's running game, or a finished game for anyone: the game with
     /// the viewer's sheet as MyTiket (the first seat's for one not seated) and the others as
     /// TiketiOdProtivnika, each with the game's columns and its move count, and the table state.
     /// </summary>
@@ -491,7 +491,7 @@ public partial class Store
         }
     }
 
-    /// <summary>O2: any answer passes and lets the player roll again; an empty one (the window was closed) is refused.</summary>
+    /// <summary>Any answer passes and lets the player roll again; an empty one (the window was closed) is refused.</summary>
     public bool ProvjeriBota(int gameId, int playerId, string token)
     {
         if (string.IsNullOrWhiteSpace(token)) return false;

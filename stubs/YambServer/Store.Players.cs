@@ -14,7 +14,7 @@ namespace YambServer;
 
 public partial class Store
 {
-    /// <summary>The profile settings of one player (P10–P16) and the times of his last nick change and deletion.</summary>
+    /// <summary>The profile settings of one player and the times of his last nick change and deletion.</summary>
     public class Profil
     {
         public string Opis;
@@ -56,7 +56,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// E19, for the areas that seat a player in a running game or let him out of it: sets his
+    /// For the areas that seat a player in a running game or let him out of it: sets his
     /// IsPlaying and tells everyone (UpdatePlaying) when it changed.
     /// </summary>
     public async Task SetPlaying(int playerId, bool uPartiji)
@@ -69,7 +69,7 @@ public partial class Store
         await NotifySignedIn("UpdatePlaying", playerId, uPartiji);
     }
 
-    /// <summary>E24, for the areas that give or extend premium: the new expiry (UTC), told to the player.</summary>
+    /// <summary>For the areas that give or extend premium: the new expiry (UTC), told to the player.</summary>
     public async Task SetPremium(int playerId, DateTime? premiumTo)
     {
         lock (gate)
@@ -90,7 +90,7 @@ public partial class Store
         lock (gate) return FavoriteIds(playerId).Where(accounts.ContainsKey).Select(id => accounts[id].Player).ToList();
     }
 
-    /// <summary>P20/P21: false for oneself or an unknown player.</summary>
+    /// <summary>False for oneself or an unknown player.</summary>
     public bool SetFavorite(int playerId, int favoriteId, bool dodaj)
     {
         lock (gate)
@@ -102,7 +102,7 @@ public partial class Store
         }
     }
 
-    /// <summary>P5: the players whose nick holds the text; TooMany past Config:PretragaMaxIgraca (30).</summary>
+    /// <summary>The players whose nick holds the text; TooMany past Config:PretragaMaxIgraca (30).</summary>
     public (List<Player> Players, bool TooMany) Search(string q)
     {
         int max = config.GetValue("Config:PretragaMaxIgraca", 30);
@@ -125,14 +125,14 @@ public partial class Store
         return Math.Max(0, (int)Math.Ceiling((kraj - DateTime.UtcNow).TotalSeconds));
     }
 
-    /// <summary>P6: the price of the next change, the seconds left until it is allowed, the balance.</summary>
+    /// <summary>The price of the next change, the seconds left until it is allowed, the balance.</summary>
     public (int Cijena, int Cooldown, int Tokens) NickInfo(int playerId)
     {
         lock (gate) return (CijenaNicka, CooldownNicka(playerId), accounts[playerId].Tokens);
     }
 
     /// <summary>
-    /// P7: "" when changed (tokens spent, everyone told: UpdateNick), else the client's error code:
+    /// "" when changed (tokens spent, everyone told: UpdateNick), else the client's error code:
     /// nick-duzina, nick-isti, nick-zauzet, cooldown, nema-tokena.
     /// </summary>
     public async Task<string> ChangeNick(int playerId, string novi)
@@ -156,7 +156,7 @@ public partial class Store
         return "";
     }
 
-    /// <summary>P9: a two-letter country code or "yamb" (no country); everyone is told (UpdateCountry).</summary>
+    /// <summary>A two-letter country code or "yamb" (no country); everyone is told (UpdateCountry).</summary>
     public async Task<bool> SetCountry(int playerId, string country)
     {
         country = country?.Trim().ToLowerInvariant();
@@ -166,7 +166,7 @@ public partial class Store
         return true;
     }
 
-    /// <summary>P11: "" when set, "predugacko" past 140 characters.</summary>
+    /// <summary>"" when set, "predugacko" past 140 characters.</summary>
     public string SetOpis(int playerId, string opis)
     {
         opis = opis?.Trim() ?? "";
@@ -175,7 +175,7 @@ public partial class Store
         return "";
     }
 
-    /// <summary>P12: 0 unpins; otherwise "partija" unless it is a finished game the player played.</summary>
+    /// <summary>0 unpins; otherwise "partija" unless it is a finished game the player played.</summary>
     public string SetIstaknuta(int playerId, int gameId, string komentar)
     {
         if (gameId != 0 && !ZavrsenePartije(playerId).Any(x => x.Game.GameId == gameId)) return "partija";
@@ -193,7 +193,7 @@ public partial class Store
         lock (gate) izmjena(ProfilOd(playerId));
     }
 
-    /// <summary>P14: 400 an invalid address, 409 one another account uses; else a confirmation link is mailed to it.</summary>
+    /// <summary>400 an invalid address, 409 one another account uses; else a confirmation link is mailed to it.</summary>
     public int ChangeEmail(int playerId, string email, string baseUrl)
     {
         email = email?.Trim();
@@ -222,13 +222,13 @@ public partial class Store
         }
     }
 
-    /// <summary>P8: the account is hidden from now on; its next sign-in (Login) brings it back.</summary>
+    /// <summary>The account is hidden from now on; its next sign-in (Login) brings it back.</summary>
     public void DeleteAccount(int playerId)
     {
         lock (gate) ProfilOd(playerId).BrisanjeOd = DateTime.UtcNow;
     }
 
-    /// <summary>P17: only the accounts this server's setting "Botovi" names may run in bot mode.</summary>
+    /// <summary>Only the accounts this server's setting "Botovi" names may run in bot mode.</summary>
     public bool IsBot(int playerId) => IsBotNick(FindAccount(playerId)?.Player.NickName);
 
     /// <summary>Whether the setting "Botovi" names the nick: a system account (its e-mail needs no verification, Store.Auth.cs).</summary>
@@ -242,7 +242,7 @@ public partial class Store
 
     static int Procenat(int dio, int od) => od == 0 ? 0 : (int)Math.Round(dio * 100.0 / od);
 
-    /// <summary>P3: the player's profile and statistics as the viewer sees them; null for an unknown or deleted player.</summary>
+    /// <summary>The player's profile and statistics as the viewer sees them; null for an unknown or deleted player.</summary>
     public PlayerStatsResponse Stats(int playerId, int viewerId)
     {
         Account a;

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the weekly quests (Q1, Q2). The quests of a
+// Part of the YambServer stand-in (see Program.cs): the weekly quests. The quests of a
 // week (ISO week, UTC: Common.QuestPeriod) come from the setting "Zadaci" (Sedmicni: the week's
 // quests, Bonus: one more; each Id, Grupa = QuestGroup, Cilj, Nagrada in tokens). Progress is read
 // from the games the player finished this week (status Zavrseno, a seat he did not leave), as the
@@ -39,7 +39,7 @@ public partial class Store
         _ => 0,
     };
 
-    /// <summary>Q1: the player's quests of this week with their progress.</summary>
+    /// <summary>The player's quests of this week with their progress.</summary>
     public QuestsResponse Quests(int playerId)
     {
         string sedmica = QuestPeriod.IsoWeekKey(DateTime.UtcNow);
@@ -73,7 +73,7 @@ public partial class Store
     }
 
     /// <summary>
-    /// Q2: credits a finished quest of this week that is not yet claimed; the tokens credited, 0 for
+    /// Credits a finished quest of this week that is not yet claimed; the tokens credited, 0 for
     /// one that is unknown, of another week, unfinished or claimed.
     /// </summary>
     public async Task<int> ClaimQuest(int playerId, string questId)

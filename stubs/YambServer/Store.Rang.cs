@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the rank lists (R1), read from the finished
+// Part of the YambServer stand-in (see Program.cs): the rank lists, read from the finished
 // games' results (each seat's final Score, Store.Play.cs). A list counts the ranked games finished
 // in its period (global, this UTC month, this ISO week): "2" the one-on-one ones (Rangirana), "2v2"
 // those of pairs (ParoviRangirana, one row a team, the anchor's score). For one column set:
@@ -75,7 +75,7 @@ public partial class Store
         return r;
     }
 
-    /// <summary>R1; scope svi, favorites or club. The caller's own rows only for a signed-in caller (playerId above 0).</summary>
+    /// <summary>Scope svi, favorites or club. The caller's own rows only for a signed-in caller (playerId above 0).</summary>
     public RangListaDto RangLista(int playerId, string brojIgraca, int kombinacija, string period, string scope)
     {
         var lista = new RangListaDto { Period = RangPeriod(period, DateTime.UtcNow, out var od) };

@@ -62,7 +62,7 @@ public partial class Store
         return r;
     }
 
-    /// <summary>F1: the player's code, the schemes and his invitees; what their schemes owe him is paid first.</summary>
+    /// <summary>The player's code, the schemes and his invitees; what their schemes owe him is paid first.</summary>
     public async Task<ReferralResponse> Referral(int playerId)
     {
         List<Account> pozvani;
@@ -90,7 +90,7 @@ public partial class Store
         };
     }
 
-    /// <summary>F3: 404 not the caller's invitee, 409 not waiting for a choice, 400 no such scheme.</summary>
+    /// <summary>404 not the caller's invitee, 409 not waiting for a choice, 400 no such scheme.</summary>
     public async Task<int> IzaberiReferralShemu(int playerId, int referralId, string sifra)
     {
         Account pozvani;

@@ -1,5 +1,5 @@
-// Part of the YambServer stand-in (see Program.cs): reports of a club, a player or a message (X1)
-// and messages to the administrator (O3). Each player may file so many reports and contact
+// Part of the YambServer stand-in (see Program.cs): reports of a club, a player or a message
+// and messages to the administrator. Each player may file so many reports and contact
 // messages a day (UTC), the settings Config:PrijaveDnevniLimit and Config:KontaktDnevniLimit; a
 // message that Config:PrijaveZaSkrivanje different players reported is hidden (Store.Messages.cs).
 // What an administrator would read is written to this console.
@@ -21,7 +21,7 @@ public partial class Store
     int Postavka(string ime) => config.GetValue<int>("Config:" + ime);
 
     /// <summary>
-    /// X1: 404 an unknown target, 429 the reporter's daily limit reached; a repeat of his report
+    /// 404 an unknown target, 429 the reporter's daily limit reached; a repeat of his report
     /// of the same target is not filed again (Duplikat). Sakriveno: this report hid the message.
     /// </summary>
     public async Task<(int Status, bool Duplikat, bool Sakriveno)> Prijavi(int reporterId, int targetType, int targetId, int reasonTyp, string comment)
@@ -48,7 +48,7 @@ public partial class Store
         return (200, false, true);
     }
 
-    /// <summary>O3: 400 an empty text, 429 the player's daily limit reached.</summary>
+    /// <summary>400 an empty text, 429 the player's daily limit reached.</summary>
     public int PosaljiKontakt(int playerId, string text)
     {
         if (string.IsNullOrWhiteSpace(text)) return 400;

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the token shop (T1–T10). This stand-in takes
+// Part of the YambServer stand-in (see Program.cs): the token shop. This stand-in takes
 // no money: no checkout is opened and a token purchase is credited only for a payment marked made,
 // which only a test's own call does (OznaciUplatu). Premium and gifts are paid in tokens.
 // What it offers comes from the settings: Config:TokenPaketi / Config:PremiumPaketi (the price
@@ -34,7 +34,7 @@ public partial class Store
         lock (gate) uplate.Add((playerId, tokena));
     }
 
-    /// <summary>T2: credits the tokens of a payment marked made; false, and nothing credited, without one.</summary>
+    /// <summary>Credits the tokens of a payment marked made; false, and nothing credited, without one.</summary>
     public async Task<bool> KupiTokene(int playerId, int tokena)
     {
         lock (gate)
@@ -51,7 +51,7 @@ public partial class Store
         return SetPremium(playerId, (sada > DateTime.UtcNow ? sada.Value : DateTime.UtcNow).AddDays(dana));
     }
 
-    /// <summary>T4: 200, 400 for a package not on the price list, 402 for too few tokens.</summary>
+    /// <summary>200, 400 for a package not on the price list, 402 for too few tokens.</summary>
     public async Task<int> KupiPremium(int playerId, int dana, int tokena)
     {
         var paketi = config.GetSection("Config:PremiumPaketi").Get<List<PremiumPaket>>() ?? new();
@@ -61,7 +61,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>T5: Preostalo is what the giver may still give today.</summary>
+    /// <summary>Preostalo is what the giver may still give today.</summary>
     public async Task<Poklon> PokloniTokene(int od, int kome, int iznos)
     {
         int preostalo;
@@ -81,7 +81,7 @@ public partial class Store
         return new Poklon(true, preostalo - iznos, false);
     }
 
-    /// <summary>T6: Shop:PoklonPremium:Dana days of Premium for Shop:PoklonPremium:Tokena tokens; false for too few tokens.</summary>
+    /// <summary>Shop:PoklonPremium:Dana days of Premium for Shop:PoklonPremium:Tokena tokens; false for too few tokens.</summary>
     public async Task<bool> PokloniPremium(int od, int kome)
     {
         if (!await Potrosi(od, config.GetValue("Shop:PoklonPremium:Tokena", 60))) return false;
@@ -108,7 +108,7 @@ public partial class Store
         lock (gate) return bonusi.GetValueOrDefault(playerId);
     }
 
-    /// <summary>T8: the bonus credited, 0 when none was waiting.</summary>
+    /// <summary>The bonus credited, 0 when none was waiting.</summary>
     public async Task<int> PreuzmiBonus(int playerId)
     {
         int iznos;
@@ -118,7 +118,7 @@ public partial class Store
         return iznos;
     }
 
-    /// <summary>T9: the promo packs the player may claim now.</summary>
+    /// <summary>The promo packs the player may claim now.</summary>
     public List<Promo> PromoPaketi(int playerId)
     {
         lock (gate)
@@ -132,7 +132,7 @@ public partial class Store
         }
     }
 
-    /// <summary>T10: the tokens of the pack, 0 when the player may not claim it.</summary>
+    /// <summary>The tokens of the pack, 0 when the player may not claim it.</summary>
     public async Task<int> PreuzmiPromo(int playerId, string promoId)
     {
         Promo p;

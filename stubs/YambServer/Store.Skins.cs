@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): skins, frames and avatars (S1–S10). The
+// Part of the YambServer stand-in (see Program.cs): skins, frames and avatars. The
 // catalogues are settings: Shop:Skinovi:{tip} (id, price in tokens, days; price 0 = free for all)
 // with the skin's own file wwwroot/skins/{tip}/{id}.json, and Shop:Ramovi (frames). What a player
 // bought is owned for the days bought (0 = for good); equipping or saving is told to every
@@ -24,7 +24,7 @@ public partial class Store
         lock (gate) return posjed.TryGetValue((playerId, stvar), out istice) && !(istice <= DateTime.UtcNow);
     }
 
-    /// <summary>S3, S9: 200; 409 when it is already owned for good; 402 for too few tokens. Days bought add to days held.</summary>
+    /// <summary>200; 409 when it is already owned for good; 402 for too few tokens. Days bought add to days held.</summary>
     public async Task<int> Kupi(int playerId, string stvar, Ponuda p)
     {
         bool imam = Posjeduje(playerId, stvar, out var istice);
@@ -35,7 +35,7 @@ public partial class Store
         return 200;
     }
 
-    /// <summary>S4: the player now shows this skin, and every signed-in player hears it (UpdateSkin).</summary>
+    /// <summary>The player now shows this skin, and every signed-in player hears it (UpdateSkin).</summary>
     public Task Opremi(int playerId, string tip, string id)
     {
         Common.Player p;
@@ -49,7 +49,7 @@ public partial class Store
         return NotifySignedIn("UpdateSkin", playerId, p.SkinKockice, p.SkinTabela, p.SkinEfekti);
     }
 
-    /// <summary>S7: keeps the image and gives back its ref, after the price is paid; null for too few tokens.</summary>
+    /// <summary>Keeps the image and gives back its ref, after the price is paid; null for too few tokens.</summary>
     public async Task<string> UploadAvatar(int playerId, byte[] slika)
     {
         if (!await Potrosi(playerId, config.GetValue("Shop:CijenaUploadAvatara", 0))) return null;
@@ -73,7 +73,7 @@ public partial class Store
         lock (gate) return uploadi.GetValueOrDefault(avatarRef);
     }
 
-    /// <summary>S10: the player now shows this avatar and frame, and every signed-in player hears it (UpdateAvatar).</summary>
+    /// <summary>The player now shows this avatar and frame, and every signed-in player hears it (UpdateAvatar).</summary>
     public Task SnimiAvatar(int playerId, int kind, string avatarRef, int frame)
     {
         lock (gate)

@@ -1,4 +1,4 @@
-// Part of the YambServer stand-in (see Program.cs): the hub's game calls (H8–H11), from
+// Part of the YambServer stand-in (see Program.cs): the hub's game calls, from
 // Store.Play.cs. The caller is the player the connection signed in as (Login).
 using Common;
 using Microsoft.AspNetCore.SignalR;
@@ -7,16 +7,14 @@ namespace YambServer;
 
 public partial class YambHub
 {
-    /// <summary>H8: the server rolls the dice not held (DiceRolled; KockiceZakljucane after the last throw).</summary>
+    /// <summary>The server rolls the dice not held (DiceRolled; KockiceZakljucane after the last throw).</summary>
     public Task Baci(int gameId, bool[] zadrzane) => store.Baci(Ja(), gameId, zadrzane);
 
-    /// <summary>H9</summary>
     public void Najavi(int gameId, int red) => store.Najavi(Ja(), gameId, (RowTyps)red);
 
-    /// <summary>H10: the playerId sent is the caller's own.</summary>
+    /// <summary>The playerId sent is the caller's own.</summary>
     public void OdabranPotez(int gameId, int playerId, bool odabran) => store.OdabranPotez(Ja(), gameId, odabran);
 
-    /// <summary>H11</summary>
     public Task IstekaoRok(int gameId) => store.IstekaoRok(gameId);
 
     int Ja() => store.IgracVeze(Context.ConnectionId) is > 0 and var id ? id : throw new HubException("Sign in first.");

@@ -11,7 +11,7 @@ public partial class YambHub : Hub
 
     public YambHub(Store store) => this.store = store;
 
-    /// <summary>H1: the player id, or 0 for an unknown token.</summary>
+    /// <summary>The player id, or 0 for an unknown token.</summary>
     public Task<int> Login(string token) => store.Bind(Context.ConnectionId, token);
 
     public Task UdjiULobi() => Groups.AddToGroupAsync(Context.ConnectionId, Store.GrupaLobi);
