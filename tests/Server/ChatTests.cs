@@ -106,7 +106,7 @@ public class ChatTests
     {
         var (vlasnik, vlasnikId) = await Igrac("part2");
         await using var _ = vlasnik;
-        var nova = await vlasnik.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 0, playerCount = 2, ownerId = vlasnikId, rangiranost = 1, kombinacija = 1, brojKockica = 6, vrijemePoPotezu = 60, rokZavrsetkaSati = 24, izabraneKolone = new[] { 0 } });
+        var nova = await vlasnik.Http.PostAsJsonAsync("api/games", new { vrstaPoteza = (int)GameTypes.SvakoZaSebe, playerCount = 2, ownerId = vlasnikId, rangiranost = (int)VrstaRangiranosti.Slobodna, kombinacija = (int)KombinacijaName.Kombinacija_1, brojKockica = 6, vrijemePoPotezu = 60, rokZavrsetkaSati = 24, izabraneKolone = new[] { (int)ColumnTyps.OdozgoNaDole } });
         int gameId = (await nova.Content.ReadFromJsonAsync<Dictionary<string, int>>())["gameId"];
         await f.NewAccount("part1", "sifra1", "part1@example.com");
         await f.SignIn("part1", "sifra1");
@@ -159,7 +159,7 @@ public class ChatTests
         {
             var (k, _) = await Igrac("skriv" + i);
             prijavili.Add(k);
-            var odgovor = await k.Http.PostAsJsonAsync("api/reports", new { reporterId = 0, targetType = 3, targetId = id, reasonTyp = 1, comment = "" });
+            var odgovor = await k.Http.PostAsJsonAsync("api/reports", new { reporterId = 0, targetType = (int)ReportService.Meta.Poruka, targetId = id, reasonTyp = 1, comment = "" });
             Assert.Equal(i == prag, (await odgovor.Content.ReadFromJsonAsync<Dictionary<string, bool>>())["sakriveno"]);
         }
         Assert.Equal(id, await skrivena);

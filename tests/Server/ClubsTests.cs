@@ -43,7 +43,7 @@ public class ClubsTests : IAsyncLifetime
     static async Task<JsonElement> Post(RawClient k, string put, object tijelo = null) =>
         await (await k.Http.PostAsJsonAsync(put, tijelo ?? new { })).Content.ReadFromJsonAsync<JsonElement>();
 
-    /// <summary>A club the other player founds (C1): its id.</summary>
+    /// <summary>A club the other player founds (POST api/clubs): its id.</summary>
     static async Task<int> Osnuj(RawClient k, string ime, string tag, ClubJoinPolicy ulazak = ClubJoinPolicy.Otvoren) =>
         (await Post(k, "api/clubs", new { name = ime, tag, description = "", join = (int)ulazak })).GetProperty("clubId").GetInt32();
 
@@ -221,7 +221,7 @@ public class ClubsTests : IAsyncLifetime
         var kasa = await Facade.Instance.KlubKasa(klub);
         Assert.Equal((0, 5000, 500), (kasa.Stanje, kasa.CijenaSljedecegNivoa, kasa.CijenaPromjeneImena));
         Assert.Equal((ja, 2500), (Assert.Single(kasa.Donatori).PlayerId, kasa.Donatori[0].Amount));
-        Assert.Equal(new[] { (3, -500), (2, -2000), (1, 2500) }, kasa.Promjene.Select(p => (p.Typ, p.Amount)));
+        Assert.Equal(new[] { (YambServer.Store.KasaIme, -500), (YambServer.Store.KasaNivo, -2000), (YambServer.Store.KasaDonacija, 2500) }, kasa.Promjene.Select(p => (p.Typ, p.Amount)));
         var d = await Facade.Instance.KlubDetalji(klub);
         Assert.Equal(("Bogatiji", 1, 40), (d.Name, d.Level, d.Kapacitet));
     }
@@ -277,7 +277,7 @@ public class ClubsTests : IAsyncLifetime
         // the weekly quest "play two kinds of game" is done.
         foreach (var typ in new[] { GameTypes.StandardniPotez, GameTypes.IstovremenoPotez })
         {
-            var (_, gameId) = await f.Store.NovaPartija(ja, typ, 2, (VrstaRangiranosti)1, (KombinacijaName)1, 5, 60, 0, new() { (ColumnTyps)0 });
+            var (_, gameId) = await f.Store.NovaPartija(ja, typ, 2, VrstaRangiranosti.Slobodna, KombinacijaName.Kombinacija_1, 5, 60, 0, new() { ColumnTyps.OdozgoNaDole });
             var partija = f.Store.FindGame(gameId);
             (partija.Status, partija.EndTime) = (GameStatuses.Zavrseno, DateTime.UtcNow);
         }

@@ -15,7 +15,7 @@ namespace Tests.Server;
 [Collection("Server")]
 public class GamesTests
 {
-    static readonly Type[] E2 = { typeof(int), typeof(int) }, E5 = { typeof(int), typeof(int), typeof(int), typeof(int) };
+    static readonly Type[] E2 = { typeof(int), typeof(int) }, E4 = { typeof(int), typeof(int), typeof(int), typeof(int) };
     readonly ServerFixture f;
 
     public GamesTests(ServerFixture f) => this.f = f;
@@ -43,13 +43,13 @@ public class GamesTests
         await Cekaj(() => Partija(gameId)?.Owner?.PlayerId == vlasnikId);
 
         var dodat = vlasnik.Next("ProtivnikInOneGameAdded", typeof(int), typeof(int), typeof(int), typeof(GameHasPlayer));
-        var ceka = vlasnik.Next("LocalStatusChenged", E5);
+        var ceka = vlasnik.Next("LocalStatusChenged", E4);
         await Facade.Instance.AddPlayerInGame(gameId);
         Assert.Equal(new object[] { gameId, ja, 2 }, (await dodat)[..3]);
         Assert.Equal(new object[] { gameId, ja, (int)GameLocalStatuses.Waiting }, (await ceka)[..3]);
         await Cekaj(() => Partija(gameId).MyTiket?.PoReduIgrac == 2);
 
-        var spreman = vlasnik.Next("LocalStatusChenged", E5);
+        var spreman = vlasnik.Next("LocalStatusChenged", E4);
         await Facade.Instance.SetGameLocalStatus(GameLocalStatuses.Pauzira, gameId);
         Assert.Equal(new object[] { gameId, ja, (int)GameLocalStatuses.Pauzira }, (await spreman)[..3]);
 

@@ -147,7 +147,7 @@ public class PlayTests
         // A throws and writes the free column's jamb; panelGame.MoveIsPlayed puts it on his sheet.
         var stigao = Dogadjaj(RefreshEventTyp.MoveIsPlayed);
         await a.Hub.InvokeAsync("Baci", gameId, new bool[6]);
-        (await a.Http.PostAsJsonAsync($"api/games/{gameId}/moves", new { playerId = aId, potezSlucaja = 1, potezReda = 13 })).EnsureSuccessStatusCode();
+        (await a.Http.PostAsJsonAsync($"api/games/{gameId}/moves", new { playerId = aId, potezSlucaja = (int)ColumnTyps.Slobodna, potezReda = (int)RowTyps.jamb })).EnsureSuccessStatusCode();
         var potez = (Move)await stigao;
         Assert.True(igra.AddOneMoveOdProtivnika(potez));
         await Cekaj(() => StoStanje.JeNaPotezu(gameId, ja));

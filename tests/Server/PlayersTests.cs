@@ -232,9 +232,9 @@ public class PlayersTests
         {
             await Facade.Instance.SpisakIgracaPrisustvo(true);
             await Facade.Instance.RefreshPlayers();
-            await f.Store.NotifySignedIn("UpdateAvatar", drugiId, 2, "slika7", 3);
+            await f.Store.NotifySignedIn("UpdateAvatar", drugiId, AvatarPutanje.KindUpload, "slika7", 3);
             await f.Store.NotifySignedIn("UpdateSkin", drugiId, "Kockice-2", "tabela-1", "efekat-3");
-            await Cekaj(() => UListi(drugiId) is { AvatarKind: 2, AvatarRef: "slika7", AvatarFrame: 3, SkinKockice: "Kockice-2", SkinTabela: "tabela-1", SkinEfekti: "efekat-3" });
+            await Cekaj(() => UListi(drugiId) is { AvatarKind: AvatarPutanje.KindUpload, AvatarRef: "slika7", AvatarFrame: 3, SkinKockice: "Kockice-2", SkinTabela: "tabela-1", SkinEfekti: "efekat-3" });
 
             var premium = DateTime.UtcNow.AddDays(30);
             await f.Store.SetPremium(GlobalCache.Instance.LoggedUser.PlayerId, premium);

@@ -107,14 +107,14 @@ public class QuestsTests : IAsyncLifetime
         Assert.NotEmpty(GlobalCache.Instance.RangNagrade);
 
         // pM.RangOsvjezi: Kombinacija_1 this week, both tables, with the rewards of the settings.
-        var lista = await Facade.Instance.GetRangListe("2", 1, "sedmica", "svi");
+        var lista = await Facade.Instance.GetRangListe("2", (int)KombinacijaName.Kombinacija_1, "sedmica", "svi");
         var moj = Assert.Single(lista.Najbolji, r => r.PlayerId1 == ja);
         Assert.Equal((gameId, moj.Rang), (moj.GameId, lista.MojNajbolji.Rang));
         Assert.Equal(ja, lista.MojTopN.PlayerId1);
         Assert.Equal(new[] { 100, 50, 25 }, lista.NagradaNajbolji);
         Assert.Empty(lista.NagradaTopN);
         // The main table is one table; the one who left is on none.
-        lista = await Facade.Instance.GetRangListe("2", -1, "global", "svi");
+        lista = await Facade.Instance.GetRangListe("2", YambServer.Store.KombinacijaKompozit, "global", "svi");
         Assert.Equal(ja, lista.MojNajbolji.PlayerId1);
         Assert.Empty(lista.TopN);
         Assert.DoesNotContain(lista.Najbolji, r => r.Igrac == "rang-a");
@@ -131,7 +131,7 @@ public class QuestsTests : IAsyncLifetime
         var nasi = new[] { p1, p2, p3 };
 
         // Best result: 120, 110, 90; sum of the best: 210, 200, 160. Ranks follow the order.
-        var lista = await Facade.Instance.GetRangListe("2", 2, "global", "svi");
+        var lista = await Facade.Instance.GetRangListe("2", (int)KombinacijaName.Kombinacija_2, "global", "svi");
         var najbolji = lista.Najbolji.Where(r => nasi.Contains(r.PlayerId1)).ToList();
         Assert.Equal(new[] { (p2, 120), (p1, 110), (p3, 90) }, najbolji.Select(r => (r.PlayerId1, r.Rezultat)));
         Assert.Equal(new[] { (p1, 210), (p2, 200), (p3, 160) }, lista.TopN.Where(r => nasi.Contains(r.PlayerId1)).Select(r => (r.PlayerId1, r.Rezultat)));
@@ -140,13 +140,13 @@ public class QuestsTests : IAsyncLifetime
 
         // Favourites: me and red-3 only.
         await Facade.Instance.AddFavorite(p3);
-        lista = await Facade.Instance.GetRangListe("2", 2, "global", "favorites");
+        lista = await Facade.Instance.GetRangListe("2", (int)KombinacijaName.Kombinacija_2, "global", "favorites");
         Assert.Equal(new[] { p1, p3 }, lista.Najbolji.Select(r => r.PlayerId1));
         Assert.Equal(1, lista.MojNajbolji.Rang);
 
         // Clubs: my club by its members' main-table score.
         int klub = (await Facade.Instance.KreirajKlub("Rangirani", "RNG", "#FF1E90FF", "#FFFFFFFF", "", ClubJoinPolicy.Otvoren)).ClubId;
-        lista = await Facade.Instance.GetRangListe("2", -1, "global", "club");
+        lista = await Facade.Instance.GetRangListe("2", YambServer.Store.KombinacijaKompozit, "global", "club");
         Assert.Equal((klub, true, 110), (lista.MojNajbolji.PlayerId1, lista.MojNajbolji.JeKlub, lista.MojNajbolji.Rezultat));
     }
 

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Common;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,7 +21,7 @@ public sealed class RawClient : IAsyncDisposable
             .AddJsonProtocol(o => o.PayloadSerializerOptions.PropertyNameCaseInsensitive = true).Build();
     }
 
-    /// <summary>A1; the token it answers goes on every later request.</summary>
+    /// <summary>POST api/auth/login; the token it answers goes on every later request.</summary>
     public async Task<HttpStatusCode> Login(string nick, string pass)
     {
         var odgovor = await Http.PostAsJsonAsync("api/auth/login", new { nick, pass });
@@ -39,11 +40,11 @@ public sealed class RawClient : IAsyncDisposable
         return await Hub.InvokeAsync<int>("Login", Token);
     }
 
-    /// <summary>G2: this player opens a game in turns (Kombinacija_1, five dice, the three basic columns); its id.</summary>
+    /// <summary>POST api/games: this player opens a game in turns (Kombinacija_1, five dice, the three basic columns); its id.</summary>
     public async Task<int> Kreiraj(int igraca, int rangiranost = 1, int sekundi = 60)
     {
-        var odgovor = await Http.PostAsJsonAsync("api/games", new { vrstaPoteza = 3, playerCount = igraca, ownerId = 0, rangiranost,
-            kombinacija = 1, brojKockica = 5, vrijemePoPotezu = sekundi, rokZavrsetkaSati = 0, izabraneKolone = new[] { 0, 1, 2 } });
+        var odgovor = await Http.PostAsJsonAsync("api/games", new { vrstaPoteza = (int)GameTypes.StandardniPotez, playerCount = igraca, ownerId = 0, rangiranost,
+            kombinacija = (int)KombinacijaName.Kombinacija_1, brojKockica = 5, vrijemePoPotezu = sekundi, rokZavrsetkaSati = 0, izabraneKolone = new[] { (int)ColumnTyps.OdozgoNaDole, (int)ColumnTyps.Slobodna, (int)ColumnTyps.OdozdoNaGore } });
         odgovor.EnsureSuccessStatusCode();
         return (await odgovor.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("gameId").GetInt32();
     }
