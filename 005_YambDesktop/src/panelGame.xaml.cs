@@ -310,18 +310,18 @@ namespace YambDesktop
             StackPanel rowLabelsStackPanel = DynamicCreateControls.GetLabelsColumn(dimension, SkinCache.TabelaZa(CurrentGame.MyTiket.Igrac));
             stackPanelIgra.Children.Add(rowLabelsStackPanel);
 
-            int sidroId = CurrentGame.MyTiket.Igrac.PlayerId;
+            int mojPlayerId = CurrentGame.MyTiket.Igrac.PlayerId;
             Tiket aktivniTiket = CurrentGame.MyTiket;
             string headerText = CurrentGame.MyTiket.Igrac.NickName;
             if (CurrentGame.JeParovi)
             {
                 // In pairs games the player's own board shows the team anchor's sheet, and the
                 // header names anchor and partner.
-                int sidroPartnera = CurrentGame.SidroPlayerIdZa(sidroId);
-                aktivniTiket = sidroPartnera == sidroId
+                int sidroPartnera = CurrentGame.SidroPlayerIdZa(mojPlayerId);
+                aktivniTiket = sidroPartnera == mojPlayerId
                     ? CurrentGame.MyTiket
                     : FindTiketByPlayerId(CurrentGame, sidroPartnera);
-                int partnerId = CurrentGame.PartnerPlayerIdZa(sidroId);
+                int partnerId = CurrentGame.PartnerPlayerIdZa(mojPlayerId);
                 Tiket sidroT = FindTiketByPlayerId(CurrentGame, sidroPartnera);
                 Tiket partnerT = FindTiketByPlayerId(CurrentGame, partnerId);
                 headerText = sidroT?.Igrac.NickName + " & " + partnerT?.Igrac.NickName;
@@ -348,7 +348,7 @@ namespace YambDesktop
 
             if (CurrentGame.JeParovi)
             {
-                int sidroZaFooter = CurrentGame.SidroPlayerIdZa(sidroId);
+                int sidroZaFooter = CurrentGame.SidroPlayerIdZa(mojPlayerId);
                 teamtStackPanel.Children.Add(FooterTima(sidroZaFooter, CurrentGame.PartnerPlayerIdZa(sidroZaFooter)));
             }
             else
@@ -832,8 +832,7 @@ namespace YambDesktop
                 if (preostalo < TimeSpan.Zero) preostalo = TimeSpan.Zero;
                 string ime = NickZaIgraca(kvp.Key);
                 string fmt = Resource.GetString("CekaPovratak");
-                string porukaSaStringom = String.Format(fmt, ime, preostalo.ToString(@"m\:ss"));
-                parts.Add(porukaSaStringom);
+                parts.Add(String.Format(fmt, ime, preostalo.ToString(@"m\:ss")));
             }
             txtAbsence.Text = string.Join("   ", parts);
 
@@ -989,7 +988,7 @@ namespace YambDesktop
             if (g.MyTiket != null) lista.Add(g.MyTiket);
             if (g.TiketiOdProtivnika != null) lista.AddRange(g.TiketiOdProtivnika);
 
-            bool bilaClubProslava = false;
+            bool bilaProslava = false;
             foreach (Tiket t in lista)
             {
                 if (t?.Igrac == null || t.Igrac.LocalStatus != GameLocalStatuses.Pobijedio) continue;
@@ -1001,11 +1000,11 @@ namespace YambDesktop
                 {
                     System.Windows.Point xy = tabla.TransformToVisual(efektiSloj).Transform(new System.Windows.Point(0, 0));
                     Rect r = new Rect(xy.X, xy.Y, tabla.ActualWidth, tabla.ActualHeight);
-                    bilaClubProslava |= EffectPlayer.PustiProslavu(efektiSloj, efekt, r, 2800);
+                    bilaProslava |= EffectPlayer.PustiProslavu(efektiSloj, efekt, r, 2800);
                 }
                 catch (Exception ex) { Dnevnik.Greska(ex); }
             }
-            return bilaClubProslava;
+            return bilaProslava;
         }
 
         /// <summary>
@@ -1300,7 +1299,7 @@ namespace YambDesktop
                 for (int i = 1; i <= 6; i++)
                     if (kotrlja[i])
                         PostaviKocku(ObjKockice, i, kotrljanjeRnd.Next(1, 7));
-                await Task.Delay(70);
+                await Task.Delay(KotrljanjePravila.IntervalPromjeneMs);
             }
             // The dice spin for at least KotrljanjeMs and never longer than KotrljanjeMaxMs.
             // Between those limits they keep spinning until the send has completed and DiceRolled
@@ -1354,7 +1353,7 @@ namespace YambDesktop
                 System.Windows.Media.RotateTransform rt = new System.Windows.Media.RotateTransform();
                 dice[i].RenderTransform = rt;
                 System.Windows.Media.Animation.DoubleAnimation spin = new System.Windows.Media.Animation.DoubleAnimation(
-                    0, 360, new Duration(TimeSpan.FromMilliseconds(280)))
+                    0, 360, new Duration(TimeSpan.FromMilliseconds(KotrljanjePravila.PunKrugMs)))
                 {
                     RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever
                 };
@@ -1455,7 +1454,7 @@ namespace YambDesktop
                 for (int i = 1; i <= 6; i++)
                     if (kotrlja[i])
                         PostaviKocku(ObjKockice, i, kotrljanjeRnd.Next(1, 7));
-                await Task.Delay(70);
+                await Task.Delay(KotrljanjePravila.IntervalPromjeneMs);
             }
             PokreniVrtenje(kotrlja, false);
             ObjKockice.PreuzmiStanje(stigloSaServera ?? stiglo);
@@ -1633,36 +1632,36 @@ namespace YambDesktop
                 return;
             }
             moveDeadlineBlinkOn = !moveDeadlineBlinkOn;
-            bool visec = moveDeadlines.Count == 1;
+            bool jedanRok = moveDeadlines.Count == 1;
 
-            if (!visec)
+            if (!jedanRok)
                 txtRokPoteza.Text = "";
 
-            foreach (KeyValuePair<int, DateTime> vlast in moveDeadlines.ToList())
+            foreach (KeyValuePair<int, DateTime> rokIgraca in moveDeadlines.ToList())
             {
-                TimeSpan preostalo = vlast.Value - DateTime.UtcNow;
+                TimeSpan preostalo = rokIgraca.Value - DateTime.UtcNow;
                 if (preostalo < TimeSpan.Zero) preostalo = TimeSpan.Zero;
                 int sek = (int)Math.Ceiling(preostalo.TotalSeconds);
                 string tekst = "(" + sek + "s)";
                 Brush boja = (sek <= 5 && moveDeadlineBlinkOn) ? Brushes.Red : Brushes.Black;
 
-                if (visec)
+                if (jedanRok)
                 {
                     txtRokPoteza.Text = sek + " s";
                     txtRokPoteza.Foreground = boja;
-                    if (deadlineLabels.TryGetValue(vlast.Key, out TextBlock vLbl))
+                    if (deadlineLabels.TryGetValue(rokIgraca.Key, out TextBlock vLbl))
                         vLbl.Text = "";
                 }
                 else
                 {
-                    if (deadlineLabels.TryGetValue(vlast.Key, out TextBlock lbl))
+                    if (deadlineLabels.TryGetValue(rokIgraca.Key, out TextBlock lbl))
                     {
                         lbl.Text = tekst;
                         lbl.Foreground = boja;
                     }
                 }
                 if (preostalo <= TimeSpan.Zero)
-                    JaviIstekaoRok(vlast.Key);
+                    JaviIstekaoRok(rokIgraca.Key);
             }
             if (moveDeadlineTimer == null)
             {
@@ -1930,12 +1929,12 @@ namespace YambDesktop
         {
             if (Visibility != Visibility.Visible) return;
             OsiguajNacrtanuTablu();
-            Game spekulira = Businnes.GlobalCache.Instance.SpectatingGame;
+            Game posmatrana = Businnes.GlobalCache.Instance.SpectatingGame;
             // A spectated game that has ended is left automatically, except while its replay is
             // running.
-            if (spekulira != null && spekulira.Status != GameStatuses.UToku && !jeReplay)
+            if (posmatrana != null && posmatrana.Status != GameStatuses.UToku && !jeReplay)
             {
-                Dnevnik.Poruka(nameof(panelGame), $"posmatrana partija {spekulira.GameId} je završena - izlazim iz posmatranja");
+                Dnevnik.Poruka(nameof(panelGame), $"posmatrana partija {posmatrana.GameId} je završena - izlazim iz posmatranja");
                 IzadjiIzPosmatranja();
                 return;
             }
