@@ -1322,7 +1322,7 @@ namespace YambDesktop
         private void AzurirajZadaciHeader()
         {
             var osnova = AppRes.Resource.GetString("TabZadaci") ?? "Zadaci";
-            ((System.Windows.Controls.HeaderedContentControl)tabZadaci).Header = Brojaci.NaslovZadataka(osnova);
+            tabZadaci.Header = Brojaci.NaslovZadataka(osnova);
         }
 
         private async void btnZadatakClaim_Click(object sender, RoutedEventArgs e)
@@ -1348,7 +1348,7 @@ namespace YambDesktop
         {
             foreach (TabItem tabItem in tcMaster.Items)
             {
-                if (((FrameworkElement)tabItem).Name == tabItemName)
+                if (tabItem.Name == tabItemName)
                 {
                     tabItem.IsSelected = true;
                     break;
@@ -1942,9 +1942,9 @@ namespace YambDesktop
             // that are not currently selected.
             myTab.SetIsNewMessage(false);
 
-            bool clanKluba = myTab.Typ == MessageTyp.Club
+            bool upravljamKlubom = myTab.Typ == MessageTyp.Club
                              && GlobalCache.Instance.MojiKlubovi.Any(c => c.ClubId == myTab.ContextId && c.MojaUloga is not null and not ClubRole.Clan);
-            chkObavjestenje.Visibility = clanKluba ? Visibility.Visible : Visibility.Collapsed;
+            chkObavjestenje.Visibility = upravljamKlubom ? Visibility.Visible : Visibility.Collapsed;
             // Every time a tab is selected the message type goes back to a normal message. A
             // notice has to be chosen again in each tab.
             chkObavjestenje.IsChecked = false;   // svaki put kreće od normalne poruke
@@ -2391,7 +2391,7 @@ namespace YambDesktop
         /// <summary>Header taba sa brojem online favorita; prazna lista prikazuje napomenu.</summary>
         public void AzurirajFavoritiHeader()
         {
-            ((System.Windows.Controls.HeaderedContentControl)tabFavoriti).Header = Brojaci.Naslov(AppRes.Resource.GetString("TabFavoriti") ?? "Favoriti", Brojaci.OnlineFavoriti());
+            tabFavoriti.Header = Brojaci.Naslov(AppRes.Resource.GetString("TabFavoriti") ?? "Favoriti", Brojaci.OnlineFavoriti());
             txtNemaFavorita.Visibility = GlobalCache.Instance.Favorites.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
@@ -2497,11 +2497,11 @@ namespace YambDesktop
                         privatna = true;
                     }
 
-                    int pamtiId = await Facade.Instance.AddMessage(msg);
+                    int serverskiId = await Facade.Instance.AddMessage(msg);
                     // The server id is written onto the message object already shown in the tab. A
                     // result of 0 or less leaves the id unchanged.
-                    if (privatna && pamtiId > 0)
-                        msg.MessageId = pamtiId;
+                    if (privatna && serverskiId > 0)
+                        msg.MessageId = serverskiId;
                 }
             }
             catch (Exception ex) { Dnevnik.Greska(ex); }
