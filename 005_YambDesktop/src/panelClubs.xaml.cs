@@ -185,9 +185,9 @@ public partial class panelClubs : System.Windows.Controls.UserControl
         // the list is used.
         if (svjezOtvor)
         {
-            var prazni = nav.FirstOrDefault(s => s.Tip == NavTip.Klub);
-            if (prazni != null)
-                return prazni;
+            var prviKlub = nav.FirstOrDefault(s => s.Tip == NavTip.Klub);
+            if (prviKlub != null)
+                return prviKlub;
         }
         return nav.FirstOrDefault(s => s.Tip == NavTip.Spisak) ?? nav[0];
     }
@@ -215,7 +215,7 @@ public partial class panelClubs : System.Windows.Controls.UserControl
     private void SetTexts()
     {
         btnPretraga.Content = Resource.GetString(key: "CmdTrazi");
-        ((FrameworkElement)txtPretraga).ToolTip = Resource.GetString(key: "KlubPretragaOpis");
+        txtPretraga.ToolTip = Resource.GetString(key: "KlubPretragaOpis");
         txtPozivniceNaslov.Text = Resource.GetString(key: "KlubPozivniceNaslov");
         txtKasaNaslov.Text = Resource.GetString(key: "KlubKasa");
         txtDonatoriNaslov.Text = Resource.GetString(key: "KlubDonatori");
@@ -1057,9 +1057,9 @@ public partial class panelClubs : System.Windows.Controls.UserControl
         if (clan.IsOnline)
             return Resource.GetString(key: "KlubOnline");
 
-        var oslobodenOd = Resource.GetString(key: "KlubOffline");
+        var offline = Resource.GetString(key: "KlubOffline");
         if (clan.LastSeenUtc == null)
-            return oslobodenOd;
+            return offline;
 
         // Under an hour the time is shown in minutes, under a day in whole hours, otherwise in
         // whole days, always truncated. Example: 90 min shows 1 h, and 30 h shows 1 d. Under a
@@ -1070,7 +1070,7 @@ public partial class panelClubs : System.Windows.Controls.UserControl
             : prosao.TotalHours < 24
                 ? string.Format(Resource.GetString(key: "KlubVrijemeSati") ?? "{0} h", (int)prosao.TotalHours)
                 : string.Format(Resource.GetString(key: "KlubVrijemeDana") ?? "{0} d", (int)prosao.TotalDays);
-        return oslobodenOd + " " + koliko;
+        return offline + " " + koliko;
     }
 
     private class ClanRed

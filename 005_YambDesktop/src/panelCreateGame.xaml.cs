@@ -586,14 +586,13 @@ namespace YambDesktop
                 // URazlicitimVremenima is a move type with a finishing deadline, distinct from the solo box,
                 // which selects SoloIgranje. A per-move time of 0 means no limit, the same value
                 // PodesiVrijemePoPotezu reads back as a ticked no-limit box.
-                bool jeSolo = this.editGame.SelectedVrstaPoteza != null && editGame.SelectedVrstaPoteza.Typ == GameTypes.URazlicitimVremenima;
-                this.editGame.VrijemePoPotezu = jeSolo || chkBezLimita.IsChecked == true ? 0 : (int)numVrijemePoPotezu.Value;
+                bool jeKorespondentna = this.editGame.SelectedVrstaPoteza != null && editGame.SelectedVrstaPoteza.Typ == GameTypes.URazlicitimVremenima;
+                this.editGame.VrijemePoPotezu = jeKorespondentna || chkBezLimita.IsChecked == true ? 0 : (int)numVrijemePoPotezu.Value;
                 // Deadline hours are kept only for URazlicitimVremenima; other types store 0.
-                this.editGame.RokZavrsetkaSati = jeSolo ? (int)numRokZavrsetka.Value : 0;
+                this.editGame.RokZavrsetkaSati = jeKorespondentna ? (int)numRokZavrsetka.Value : 0;
                 this.editGame.Owner = GlobalCache.Instance.LoggedUser;
                 this.editGame.Status = GameStatusNew;
-                int ownerStatus = 1;//signle
-                this.editGame.AddMyTiket(GlobalCache.Instance.LoggedUser, ownerStatus);
+                this.editGame.AddMyTiket(GlobalCache.Instance.LoggedUser, poRedu: 1);
                 editGame.SetSelektovanaKombinacija((KombinacijaName)cboKombinacijeColona.SelectedIndex);
                 await Facade.Instance.SaveGame(editGame);
                 // Save errors arrive through GlobalCache rather than as exceptions. When there is
@@ -724,15 +723,15 @@ namespace YambDesktop
                 }
                 numRokZavrsetka.IsEnabled = false;
             }
-            /// u soloiter partiji prikazuje se „Rok završetka partije", inače „Vrijeme za potez"
-            bool jeSolo = !isNewGame && editGame.SelectedVrstaPoteza != null
+            /// u korespondentnoj partiji prikazuje se „Rok završetka partije", inače „Vrijeme za potez"
+            bool jeKorespondentna = !isNewGame && editGame.SelectedVrstaPoteza != null
                           && editGame.SelectedVrstaPoteza.Typ == Common.GameTypes.URazlicitimVremenima;
             // For a new game, PodesiVremenskeKontrolePoTipu switches the panels from the selected
             // move type.
             if (!isNewGame)
             {
-                pnlVrijemeZaPotez.Visibility = jeSolo ? Visibility.Collapsed : Visibility.Visible;
-                pnlRokZavrsetka.Visibility = jeSolo ? Visibility.Visible : Visibility.Collapsed;
+                pnlVrijemeZaPotez.Visibility = jeKorespondentna ? Visibility.Collapsed : Visibility.Visible;
+                pnlRokZavrsetka.Visibility = jeKorespondentna ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -985,9 +984,9 @@ namespace YambDesktop
         /// </summary>
         private void PodesiVremenskeKontrolePoTipu()
         {
-            bool jeSolo = cboGameTyp.SelectedItem is VrstaPoteza tip && tip.Typ == Common.GameTypes.URazlicitimVremenima;
-            pnlVrijemeZaPotez.Visibility = jeSolo ? Visibility.Collapsed : Visibility.Visible;
-            pnlRokZavrsetka.Visibility = jeSolo ? Visibility.Visible : Visibility.Collapsed;
+            bool jeKorespondentna = cboGameTyp.SelectedItem is VrstaPoteza tip && tip.Typ == Common.GameTypes.URazlicitimVremenima;
+            pnlVrijemeZaPotez.Visibility = jeKorespondentna ? Visibility.Collapsed : Visibility.Visible;
+            pnlRokZavrsetka.Visibility = jeKorespondentna ? Visibility.Visible : Visibility.Collapsed;
             /// timska partija: napomena o vremenu po igraču
             bool timska = editGame.Rangiranost == Common.VrstaRangiranosti.ParoviRangirana
                           || editGame.Rangiranost == Common.VrstaRangiranosti.ParoviSlobodna;
@@ -995,7 +994,7 @@ namespace YambDesktop
                 ? "VrijemePoIgracu"
                 : "VrijemePoPotezuNapomena");
             /// rangirana partija: ne može se uključiti „Bez ograničenja"
-            if (isNewGame && !jeSolo)
+            if (isNewGame && !jeKorespondentna)
             {
                 // Only the 5-dice kinds count as ranked here. They must keep a time limit, so no
                 // limit is unticked and locked. Other kinds re-enable the box without changing its

@@ -473,7 +473,7 @@ namespace YambDesktop
             }
             if (stats.IsPremium)
             {
-                stavke.Add(Tuple.Create(AppRes.Resource.GetString("ProfilPremium") ?? "Premium", (Brush)Zlato));
+                stavke.Add(Tuple.Create(AppRes.Resource.GetString("ProfilPremium") ?? "Premium", Zlato));
             }
             if (stats.PosljednjaPartijaUtc != null)
             {
@@ -724,9 +724,9 @@ namespace YambDesktop
 
         private void DodajRekorde(PlayerStatsResponse stats)
         {
-            // The featured game's id is passed, or 0 when there is none, along with a limit of 3.
+            // The featured game's id is passed, or 0 when there is none, along with the limit BrojRekorda.
             // Which records are chosen is decided by ProfilPravila.IzaberiRekorde.
-            var rekordi = ProfilPravila.IzaberiRekorde(stats.VrsteIgre, stats.Istaknuta == null ? 0 : stats.Istaknuta.GameId, 3);
+            var rekordi = ProfilPravila.IzaberiRekorde(stats.VrsteIgre, stats.Istaknuta == null ? 0 : stats.Istaknuta.GameId, ProfilPravila.BrojRekorda);
             if (rekordi.Count == 0) return;
 
             var s = new StackPanel();
@@ -1198,7 +1198,7 @@ namespace YambDesktop
 
                 // Solo rows and rows with Kombinacija 0 have no ranked count or win rate; those
                 // cells get "–".
-                bool naSoulOdigrao = v.JeSolo || v.Kombinacija == 0;
+                bool bezRangStatistike = v.JeSolo || v.Kombinacija == 0;
                 // Best and average get "–" when the combination is 0 or there is no positive best
                 // score, so a 0 is never shown as a record.
                 bool nikadNisam = v.Kombinacija == 0 || v.Najbolji <= 0;
@@ -1213,8 +1213,8 @@ namespace YambDesktop
                 DodajCeliju(tabela, r, 0, naziv, false);
                 DodajCeliju(tabela, r, 1, v.BrojKockica.ToString(), false);
                 DodajCeliju(tabela, r, 2, v.Partije.ToString(), false);
-                DodajCeliju(tabela, r, 3, naSoulOdigrao ? "–" : v.Rangirano.ToString(), false);
-                DodajCeliju(tabela, r, 4, naSoulOdigrao ? "–" : ProfilPravila.ProcenatPobjeda(v.Pobjede, v.Partije) + " %", false);
+                DodajCeliju(tabela, r, 3, bezRangStatistike ? "–" : v.Rangirano.ToString(), false);
+                DodajCeliju(tabela, r, 4, bezRangStatistike ? "–" : ProfilPravila.ProcenatPobjeda(v.Pobjede, v.Partije) + " %", false);
                 DodajCeliju(tabela, r, 5, nikadNisam ? "–" : v.Najbolji.ToString(), false);
                 DodajCeliju(tabela, r, 6, nikadNisam ? "–" : v.Prosjek.ToString(), false);
 

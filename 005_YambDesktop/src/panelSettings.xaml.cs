@@ -221,10 +221,10 @@ namespace YambDesktop
         ((TextBlock)sp.Children[0]).Text = aktivan ? R("SettAvatarAktivan") : "";
         // The expiry row is child 4 and the "active" label is child 0, as built in
         // NapraviSkinTile. Changing the child order there breaks these casts.
-        var still = (TextBlock)sp.Children[4];
-        var iV = info.IsticeUtc?.ToLocalTime();
-        still.Text = iV != null ? string.Format(R("RamIstice") ?? "ističe {0}", AppRes.Datum.Kratki(iV.Value)) : "";
-        still.Foreground = aktivan ? Brushes.DarkGoldenrod : Brushes.Gray;
+        var redIstice = (TextBlock)sp.Children[4];
+        var isticeLokalno = info.IsticeUtc?.ToLocalTime();
+        redIstice.Text = isticeLokalno != null ? string.Format(R("RamIstice") ?? "ističe {0}", AppRes.Datum.Kratki(isticeLokalno.Value)) : "";
+        redIstice.Foreground = aktivan ? Brushes.DarkGoldenrod : Brushes.Gray;
       }
       // Save works only for an owned skin that differs from the active one.
       g.BtnSnimi.IsEnabled = g.Selektovani != g.Aktivni && g.SelektovaniOwned;
@@ -294,7 +294,7 @@ namespace YambDesktop
       var vr = Businnes.Facade.Facade.Instance.GetSetting(Common.SettingsEnum.WinCelebration, "true");
       // Only a parseable "false" turns the switch off. A missing value or text like "abc" leaves
       // it on.
-      chkEfektProslave.IsChecked = !bool.TryParse(vr, out var once) || once;
+      chkEfektProslave.IsChecked = !bool.TryParse(vr, out var ukljuceno) || ukljuceno;
       ucitavamProslavu = false;
     }
     private async void chkEfektProslave_Changed(object sender, RoutedEventArgs e)
@@ -532,7 +532,7 @@ namespace YambDesktop
       return new TextBlock
       {
         Text = "",
-        Height = 14, Margin = new Thickness(0, 0, 0, 3), FontSize = 10, FontWeight = FontWeights.Bold,
+        Height = 14, Margin = new Thickness(0, 0, 0, RazmakUKartici), FontSize = 10, FontWeight = FontWeights.Bold,
         Foreground = Brushes.DarkGoldenrod, HorizontalAlignment = HorizontalAlignment.Center,
         TextAlignment = TextAlignment.Center
       };
@@ -543,7 +543,7 @@ namespace YambDesktop
     {
       return new TextBlock
       {
-        Width = sirina, Height = visina, Margin = new Thickness(0, 3, 0, 0), FontSize = fontVelicina,
+        Width = sirina, Height = visina, Margin = new Thickness(0, RazmakUKartici, 0, 0), FontSize = fontVelicina,
         FontWeight = bold ? FontWeights.Bold : FontWeights.Normal,
         TextAlignment = TextAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis
       };
@@ -1147,14 +1147,13 @@ namespace YambDesktop
       set
       {
         // Only a real change of language does anything below.
-        bool izmjena = AppRes.Language.IsLanguageChanged(value);
-        if (izmjena == true)
+        if (AppRes.Language.IsLanguageChanged(value))
         {
           // Order: invalidate translations, save the setting, then broadcast LanguageChanged. This
           // panel also receives the broadcast through Refresh_InternalChanged.
           Ixvavia.Translator.Instance.Invalidate();
           Businnes.Facade.Facade.Instance.SaveSetting(
-              Common.SettingsEnum.Language, value.Key.ToString());
+              Common.SettingsEnum.Language, value.Key);
           Businnes.GlobalCache.Instance.InternalgRefresh(
               Common.InternalEventTyp.LanguageChanged, null);
         }
