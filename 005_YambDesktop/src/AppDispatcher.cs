@@ -44,14 +44,10 @@ namespace YambDesktop
         }
         public static void OnScoreboardCounterChanged(Guid id, EventArgs args)
         {
-            PlayerScorecardCounterChangedEventArgs ee = args as PlayerScorecardCounterChangedEventArgs;
 
 
         }
 
      
     }
-
-    /// <summary>Arguments of a scoreboard counter change; carries nothing beyond EventArgs.</summary>
-    public class PlayerScorecardCounterChangedEventArgs : EventArgs { }
 }

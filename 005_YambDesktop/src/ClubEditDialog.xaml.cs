@@ -25,8 +25,8 @@ namespace YambDesktop
         /// <summary>Id uredjivanog kluba; 0 je novi.</summary>
         private readonly int clubId;
 
-        private string izabraniStit = "heater";
-        private string izabraniSimbol = "kockica";
+        private string izabraniStit = Grb.PodrazumijevaniStit;
+        private string izabraniSimbol = Grb.PodrazumijevaniSimbol;
 
         public string Ime { get { return this.txtIme.Text.Trim(); } }
         public string Tag { get { return this.txtTag.Text.Trim(); } }
@@ -155,11 +155,10 @@ namespace YambDesktop
                 }
                 foreach (string sim in await Facade.Instance.SimboliGrba())
                 {
-                    string s = sim;
-                    AvatarView stavka = this.StavkaGrba(this.izabraniStit, s);
+                    AvatarView stavka = this.StavkaGrba(this.izabraniStit, sim);
                     // The shield is read at click time, so a symbol cell keeps the shape chosen by
                     // then.
-                    stavka.MouseLeftButtonUp += async (snd, ev) => await this.PostaviGrb(this.izabraniStit, s);
+                    stavka.MouseLeftButtonUp += async (snd, ev) => await this.PostaviGrb(this.izabraniStit, sim);
                     this.pnlPreseti.Children.Add(stavka);
                 }
             }
@@ -203,14 +202,14 @@ namespace YambDesktop
         private void OsvjeziGaleriju()
         {
             string boja = this.SaAlfom(this.pickerBoja.Hex, "#FF808080");
-            string boja2 = this.SaAlfom(this.pickerBojaTeksta.Hex, "#FFFFFFFF");
+            string bojaTeksta = this.SaAlfom(this.pickerBojaTeksta.Hex, "#FFFFFFFF");
             foreach (AvatarView stavka in this.pnlOblici.Children.OfType<AvatarView>())
             {
                 // Only the shape part of the cell is kept; the symbol follows the current choice.
                 Grb.Rastavi(stavka.AvatarRef, out string o, out string t);
                 stavka.AvatarRef = Grb.Sastavi(o, this.izabraniSimbol);
                 stavka.TagColor = boja;
-                stavka.TagTextColor = boja2;
+                stavka.TagTextColor = bojaTeksta;
             }
             foreach (AvatarView stavka in this.pnlPreseti.Children.OfType<AvatarView>())
             {
@@ -218,7 +217,7 @@ namespace YambDesktop
                 Grb.Rastavi(stavka.AvatarRef, out string o, out string t);
                 stavka.AvatarRef = Grb.Sastavi(this.izabraniStit, t);
                 stavka.TagColor = boja;
-                stavka.TagTextColor = boja2;
+                stavka.TagTextColor = bojaTeksta;
             }
         }
 

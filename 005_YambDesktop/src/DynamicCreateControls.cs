@@ -134,7 +134,7 @@ namespace YambDesktop
             // Height dimension plus half spacing above and below gives the same row pitch as a
             // button with Height dimension and a uniform PolaRazmaka margin. Example: 30 + 2 + 2 =
             // 34.
-            var cistac = new Border
+            var celija = new Border
             {
                 Height = dimesion,
                 Margin = new Thickness(0, PolaRazmaka, 0, PolaRazmaka),
@@ -150,8 +150,8 @@ namespace YambDesktop
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(0, 0, 5, 0)
             };
-            cistac.Child = tb;
-            return cistac;
+            celija.Child = tb;
+            return celija;
         }
 
         static FrameworkElement GetTextBlock(RowTyps rowTyp, double dimesion)
@@ -460,8 +460,8 @@ namespace YambDesktop
                 // The click handler identifies the field from this Tag: element 0 is the Column
                 // and element 1 is the RowTyps. Keep that order.
                 btn.Tag = new object[] { column, rowTyp };
-                // Without a handler the field is not clickable, and the Min and Skala background
-                // bindings below are skipped too.
+                // Without a handler the field is not clickable, and the Najava and Dirigovana
+                // background bindings below are skipped too.
                 if (BtnClickMethod != null) btn.Click += BtnClickMethod;
                 string bindingName = "", isDirBindingName = "";
                 // These strings are property names on Column and must match its spelling exactly.
@@ -489,17 +489,17 @@ namespace YambDesktop
                 bind.Mode = BindingMode.OneWay;
                 bind.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                 BindingOperations.SetBinding(btn, Button.ContentProperty, bind);
-                // For Min and Skala the background follows the announcement flag through a
+                // For Najava and Dirigovana the background follows the announcement flag through a
                 // converter. This replaces the skin cell colour set above, and it shows because
                 // the template binds to the button's Background.
                 if (column.Typ == ColumnTyps.Najava && BtnClickMethod != null)
                 {
-                    IsNajavaToColor isDirToColor = new IsNajavaToColor();
+                    IsNajavaToColor najavaToColor = new IsNajavaToColor();
                     Binding bind1 = new Binding();
                     bind1.Source = column;
                     bind1.Path = new System.Windows.PropertyPath(isDirBindingName);
                     bind1.Mode = BindingMode.OneWay;
-                    bind1.Converter = isDirToColor;
+                    bind1.Converter = najavaToColor;
                     bind1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     BindingOperations.SetBinding(btn, Button.BackgroundProperty, bind1);
                 }

@@ -141,8 +141,8 @@ namespace YambDesktop
 					GameInviteReceived((int)invite[0], (string)invite[1], (int)invite[2]);
 					break;
 				case RefreshEventTyp.ClubInvite:
-					object[] invite2 = (object[])sender;
-					ClubInviteReceived((int)invite2[0], (string)invite2[1], (string)invite2[2]);
+					object[] clubInvite = (object[])sender;
+					ClubInviteReceived((int)clubInvite[0], (string)clubInvite[1], (string)clubInvite[2]);
 					break;
 				case RefreshEventTyp.ClubChanged:
 				case RefreshEventTyp.ClubMemberRemoved:
@@ -242,7 +242,7 @@ namespace YambDesktop
 				}
 				Game _game = GlobalCache.Instance.Games.FirstOrDefault(g => g.GameId == gameId);
 				// Prijavljeni igrač učestvuje u partiji ili je to njegova partija
-				bool imaOdsustvo = GlobalCache.Instance.LoggedUser != null
+				bool ucestvujem = GlobalCache.Instance.LoggedUser != null
 					&& ((_game != null && _game.IgracJeUIgri(GlobalCache.Instance.LoggedUser.PlayerId))
 						|| (GlobalCache.Instance.MyGame != null && GlobalCache.Instance.MyGame.GameId == gameId));
 				// Must be read before ClearAbsence below, or it would always be false.
@@ -272,13 +272,13 @@ namespace YambDesktop
 					pnlGame.ClearMoveDeadlines();
 					// The notice is shown only to a participant who was marked absent and is not
 					// looking at the game panel.
-					if (imaOdsustvo && bioNaOdsustvu && pnlGame.Visibility != Visibility.Visible)
+					if (ucestvujem && bioNaOdsustvu && pnlGame.Visibility != Visibility.Visible)
 						MessageBox.Show(this,
 							Resource.GetString(gameStatus == GameStatuses.Obisana ? "MsgIgraObrisanaOdsutnost" : "MsgIgraZavrsenaOdsutnost"),
 							"Yamb Arena", MessageBoxButton.OK, MessageBoxImage.Information);
 					// A player still showing their own game goes back to the master panel, while a
 					// spectator of this game leaves spectating.
-					bool povratakSvojePartije = imaOdsustvo && GlobalCache.Instance.SpectatingGame == null
+					bool povratakSvojePartije = ucestvujem && GlobalCache.Instance.SpectatingGame == null
 						&& pnlGame.Visibility == Visibility.Visible;
 					bool posmatracIzlaz = GlobalCache.Instance.SpectatingGame != null && GlobalCache.Instance.SpectatingGame.GameId == gameId
 						&& pnlGame.Visibility == Visibility.Visible;
@@ -589,8 +589,7 @@ namespace YambDesktop
 				try
 				{
 					string poruka = string.Format(Resource.GetString("MsgPozivnicaTekst") ?? "{0} te poziva u partiju. Pridružiti se?", inviterNick);
-					MessageBoxResult od = MessageBox.Show(this, poruka, "Yamb Arena", MessageBoxButton.YesNo, MessageBoxImage.Question);
-					bool prihvatam = od == MessageBoxResult.Yes;
+					bool prihvatam = MessageBox.Show(this, poruka, "Yamb Arena", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
 					// The answer goes to the server before joining. A refusal sends only the
 					// answer.
 					await Facade.Instance.RespondInvite(inviterId, gameId, prihvatam);
@@ -640,11 +639,11 @@ namespace YambDesktop
 		// Avatar prijavljenog igrača u traci; bez prijave se skriva.
 		internal void PostaviMojAvatar()
 		{
-			Player z = GlobalCache.Instance.LoggedUser;
-			if (z == null) { borderAvatar.Visibility = Visibility.Collapsed; return; }
-			avSelf.AvatarKind = z.AvatarKind;
-			avSelf.AvatarRef = z.AvatarRef;
-			avSelf.AvatarFrame = z.AvatarFrame;
+			Player ja = GlobalCache.Instance.LoggedUser;
+			if (ja == null) { borderAvatar.Visibility = Visibility.Collapsed; return; }
+			avSelf.AvatarKind = ja.AvatarKind;
+			avSelf.AvatarRef = ja.AvatarRef;
+			avSelf.AvatarFrame = ja.AvatarFrame;
 			borderAvatar.Visibility = Visibility.Visible;
 		}
 
@@ -663,8 +662,7 @@ namespace YambDesktop
 					// Restored and activated so the question is not hidden behind other windows.
 					if (WindowState == WindowState.Minimized) WindowState = WindowState.Normal;
 					Activate();
-					MessageBoxResult od = MessageBox.Show(this, poruka, "Yamb Arena", MessageBoxButton.YesNo, MessageBoxImage.Question);
-					bool nastavlja = od == MessageBoxResult.Yes;
+					bool nastavlja = MessageBox.Show(this, poruka, "Yamb Arena", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
 					await Facade.Instance.PredajaNastavak(gameId, nastavlja);
 					if (nastavlja)
 					{

@@ -104,11 +104,11 @@ public partial class IgraciLista : UserControl
 
                 // pozovi u klub — samo ako upravljam nekim klubom, nikad na sebi, niti na već članu
                 case "CmdPozoviUKlub":
-                    bool jaSamKlubaniz = GlobalCache.Instance.MojiKlubovi
+                    bool upravljamKlubom = GlobalCache.Instance.MojiKlubovi
                         .Any(c => c.MojaUloga != null && c.MojaUloga != ClubRole.Clan);
                     bool uMomIliMojemKlubu = igrac != null
                         && GlobalCache.Instance.ClanoviMojihUpravaKlubova.Contains(igrac.PlayerId);
-                    mi.Visibility = !jaSam && jaSamKlubaniz && !uMomIliMojemKlubu
+                    mi.Visibility = !jaSam && upravljamKlubom && !uMomIliMojemKlubu
                         ? Visibility.Visible : Visibility.Collapsed;
                     break;
 
