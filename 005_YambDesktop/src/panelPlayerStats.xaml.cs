@@ -1102,7 +1102,7 @@ namespace YambDesktop
                 // TAG u boji kluba — klub se raspoznaje i bez čitanja naziva
                 cip.Children.Add(new Border
                 {
-                    Background = CetkicaIliSiva(BezAlfe(k.TagColor)),
+                    Background = Converters.ClubTag.Cetka(BezAlfe(k.TagColor)),
                     CornerRadius = new CornerRadius(5),
                     Padding = new Thickness(7, 1, 7, 2),
                     Margin = new Thickness(0, 0, 8, 0),
@@ -1112,7 +1112,7 @@ namespace YambDesktop
                         Text = k.Tag,
                         FontSize = 12,
                         FontWeight = FontWeights.Bold,
-                        Foreground = CetkicaIliSiva(BezAlfe(k.TagTextColor))
+                        Foreground = Converters.ClubTag.Cetka(BezAlfe(k.TagTextColor))
                     }
                 });
 
@@ -1148,20 +1148,6 @@ namespace YambDesktop
             if (string.IsNullOrWhiteSpace(argb)) return "#808080";
             string c = argb.TrimStart('#');
             return c.Length == 8 ? "#" + c.Substring(2) : "#" + c;
-        }
-
-        /// <summary>Četkica za boju kluba; boja koja se ne može pročitati daje sivu.</summary>
-        private static Brush CetkicaIliSiva(string hex)
-        {
-            try
-            {
-                return Cetkica(hex);
-            }
-            catch (System.Exception ex)
-            {
-                Dnevnik.Greska(ex, "CetkicaIliSiva", "D:\\Projekti\\Jamb online\\YambDesktop\\panelPlayerStats.xaml.cs");
-                return Brushes.Gray;
-            }
         }
 
         /// <summary>

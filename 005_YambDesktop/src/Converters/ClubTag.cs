@@ -39,7 +39,7 @@ namespace YambDesktop.Converters
             }
         }
 
-        private static Brush Cetka(string hex, Brush rezerva = null)
+        internal static Brush Cetka(string hex, Brush rezerva = null)
         {
             // Gray is used when no other fallback is given, e.g. the background for an unknown
             // club.
