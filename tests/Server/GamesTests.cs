@@ -190,7 +190,7 @@ public class GamesTests
     }
 
     [Fact]
-    public async Task H2H_ZavrsenePartijeDvojice()
+    public async Task H2H_ZavrsenePartijeDvojice_StatusIzPartijeUToku()
     {
         var (a, aId) = await f.Igrac("h2h-on");
         await using var _ = a;
@@ -212,6 +212,33 @@ public class GamesTests
         var h = await Facade.Instance.GetH2H(aId);
         Assert.Equal((2, 1, 1, "h2h-on"), (h.Odigrano, h.MojePobjede, h.NjegovePobjede, h.ProtivnikNick));
         Assert.Equal(new[] { (300, 250, 1), (300, 250, -1) }, h.Mecevi.OrderBy(m => m.GameId).Select(m => (m.MojRezultat, m.NjegovRezultat, m.Ishod)));
+
+        // The list pass: my status comes from the game in progress, though the pass goes on on another thread after
+        // that game's moves are fetched, and a finished game of mine follows it in the server's list.
+        var uToku = f.Store.FindGame(f.Store.Games().First(g => g.MetaDateListaProtivnika.Any(m => m.PlayerId == ja)).GameId);
+        uToku.Status = GameStatuses.UToku;
+        uToku.MetaDateListaProtivnika.First(m => m.PlayerId == ja).LocalStatus = GameLocalStatuses.Igra;
+        GlobalCache.Instance.MyGame = null;
+        await NovaNitPoNastavku.Pokreni(Facade.Instance.RefreshGames);
+        Assert.Equal(GameLocalStatuses.Igra, GlobalCache.Instance.LoggedUser.LocalStatus);
+        uToku.Status = GameStatuses.Zavrseno;
         await f.SignOut();
+    }
+
+    /// <summary>Runs each continuation on a thread of its own, as the thread pool may.</summary>
+    sealed class NovaNitPoNastavku : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object stanje) => new Thread(() => { SetSynchronizationContext(this); d(stanje); }).Start();
+
+        public static Task Pokreni(Func<Task> posao)
+        {
+            var gotovo = new TaskCompletionSource();
+            new NovaNitPoNastavku().Post(async _ =>
+            {
+                try { await posao(); gotovo.SetResult(); }
+                catch (Exception ex) { gotovo.SetException(ex); }
+            }, null);
+            return gotovo.Task;
+        }
     }
 }

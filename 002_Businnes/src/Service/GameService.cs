@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 using Businnes.HubService;
 using Businnes.Sto;
@@ -14,13 +16,12 @@ namespace Businnes.Service
     public class GameService
     {
         /// <summary>
-        /// Each thread has its own copy of this flag. GetGames clears it at the start of a pass,
-        /// and PostaviMojStatus sets it once an in-progress game has supplied the user's status.
-        /// After that, games that are not in progress cannot overwrite that status in the same
-        /// pass.
+        /// Each GetGames pass has its own copy of this flag, which follows the pass across the
+        /// threads its awaits resume on. GetGames clears it at the start of a pass, and
+        /// PostaviMojStatus sets it once an in-progress game has supplied the user's status. After
+        /// that, games that are not in progress cannot overwrite that status in the same pass.
         /// </summary>
-        [ThreadStatic] //ThreadStatic = svaka nit (thread) ima svoju odvojenu kopiju varijable.
-        private static bool statusIzPartijeUToku;
+        private static readonly AsyncLocal<StrongBox<bool>> statusIzPartijeUToku = new();
 
         public static async Task SaveGame(Game game)
         {
@@ -95,7 +96,7 @@ namespace Businnes.Service
 
             // Reset before the pass, so a status chosen by an in-progress game in an earlier pass
             // does not block updates now.
-            statusIzPartijeUToku = false;
+            statusIzPartijeUToku.Value = new StrongBox<bool>(false);
 
             // Stale games are removed before merging, so deleted games lose their MyGame slot and
             // StoStanje entry.
@@ -255,11 +256,11 @@ namespace Businnes.Service
             if (uToku)
             {
                 GlobalCache.Instance.LoggedUser.LocalStatus = mojaMeta.LocalStatus;
-                statusIzPartijeUToku = true;
+                statusIzPartijeUToku.Value.Value = true;
                 return;
             }
 
-            if (!statusIzPartijeUToku)
+            if (!statusIzPartijeUToku.Value.Value)
                 GlobalCache.Instance.LoggedUser.LocalStatus = mojaMeta.LocalStatus;
         }
 
