@@ -92,7 +92,9 @@ public class ColumnTests
         Assert.True(c.PokusajIzvrsitiNajavu(RowTyps.poker));
         Assert.False(c.PokusajIzvrsitiNajavu(RowTyps.full));
         Assert.True(c.IsNajavaAktivna);
+        Assert.False(Upis(c, RowTyps.full));
         Assert.True(Upis(c, RowTyps.poker, 64));
+        Assert.False(Upis(c, RowTyps.poker, 20));
         Assert.False(new Column(ColumnTyps.Slobodna).PokusajIzvrsitiNajavu(RowTyps.poker));
     }
 

@@ -222,7 +222,9 @@ namespace Common
                     }
                     break;
                 case ColumnTyps.Najava:
-                    if (isNajavaAktivna||isReload)
+                    // Outside a reload, the value must go to the announced row and that row must be
+                    // empty.
+                    if (isReload || (isNajavaAktivna && rowTyp == this.RowNajava && IsEmpty(rowTyp)))
                     {
                         UpisiVrijednost(rowTyp, value);
                         status = true;
